@@ -1,0 +1,28 @@
+using System;
+using UnityEngine;
+using Devdog.General2;
+using Devdog.Rucksack;
+using Devdog.Rucksack.Items;
+
+namespace TormeTec
+{
+    /// <summary>
+    /// Shared base for game item instances so they use the library's equality.
+    /// </summary>
+    [System.Serializable]
+    public class DsItemInstance : UnityItemInstance, IEquatable<DsItemInstance>
+    {
+        protected DsItemInstance() { }
+
+        public DsItemInstance(Guid ID, IUnityItemDefinition itemDefinition)
+            : base(ID, itemDefinition)
+        {
+        }
+
+        public bool Equals(DsItemInstance other)
+        {
+            // The cast selects the library's comparison instead of calling this method again.
+            return base.Equals((UnityItemInstance)other);
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+using UnityEngine.Networking;
+using System;
+
+namespace TormeTec {
+    /// <summary>
+    /// Provides networking utilities.
+    /// </summary>
+    public static class NetworkHelper
+    {
+
+        /// <summary>
+        /// RunOnServerAndClient, uses plumbing to call a function on both the server and the client.
+        /// </summary>
+        /// <param name="a"></param>
+        public static void RunOnServerAndClient(Action a)
+        {
+            //Run the given function on this computer
+            a();
+
+            //Run the given action through the client RPC
+            GenericRpc(a);
+        }
+
+
+        /// <summary>
+        /// Runs the given action, marked as a client RPC.
+        /// </summary>
+        [ClientRpc]
+        public static void GenericRpc(Action a)
+        {
+            // The action is invoked directly, so a null action throws here.
+            a();
+        }
+
+    }
+}
