@@ -1,0 +1,362 @@
+// Stand-in for the engine's physics scene: the live colliders and bodies, the box sweep behind movement, and the fixed step
+// that moves Rigidbodies and sends the trigger and collision messages.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    internal static class PhysicsWorld
+    {
+        const float Eps = 1e-4f;            // overlap needed before boxes count as intersecting
+        const float ContactMargin = 0.01f;  // gap still counted as touching, for collisions
+        const float GroundFriction = 5f;    // per second, on the horizontal velocity of a body resting on something
+
+        static readonly List<Collider> colliders = new List<Collider>();
+        static readonly List<Rigidbody> rigidbodies = new List<Rigidbody>();
+        static HashSet<(Collider, Collider)> triggerPairs = new HashSet<(Collider, Collider)>();
+        static HashSet<(Collider, Collider)> contactPairs = new HashSet<(Collider, Collider)>();
+        static bool hooked;
+
+        // A collider as seen at one moment: its world box, its body, and for a sphere its world center and radius.
+        internal sealed class Entry
+        {
+            public Collider c;
+            public Rigidbody rb;
+            public Bounds b;
+            public bool sphere;
+            public Vector3 sc;
+            public float sr;
+            public bool body => rb != null || c is CharacterController;
+
+            public Entry(Collider c, Rigidbody rb)
+            {
+                this.c = c;
+                this.rb = rb;
+                b = c.bounds;
+                if (c is SphereCollider s) { sphere = true; sc = b.center; sr = b.extents.x; }
+            }
+        }
+
+        static void Hook()
+        {
+            if (hooked) return;
+            hooked = true;
+            EngineLoop.onFixedStep += Step;
+            EngineLoop.onReset += Reset;
+        }
+
+        internal static void Register(Collider c) { Hook(); colliders.Add(c); }
+        internal static void Register(Rigidbody rb) { Hook(); rigidbodies.Add(rb); }
+
+        static void Reset()
+        {
+            colliders.Clear();
+            rigidbodies.Clear();
+            triggerPairs.Clear();
+            contactPairs.Clear();
+            Physics.gravity = new Vector3(0f, -9.81f, 0f);
+            Physics.queriesHitTriggers = true;
+        }
+
+        static bool Live(GameObject go) => !ReferenceEquals(go, null) && !go.destroyed && go.activeInHierarchy && go.isLive;
+
+        /// <summary>Colliders taking part now: enabled, on a live active object.</summary>
+        internal static List<Collider> Active(bool solidOnly = false)
+        {
+            colliders.RemoveAll(c => c.destroyed);
+            var list = new List<Collider>();
+            foreach (var c in colliders)
+                if (c.enabled && !(solidOnly && c.isTrigger) && Live(c.gameObject)) list.Add(c);
+            return list;
+        }
+
+        internal static List<Collider> Query(int layerMask, QueryTriggerInteraction q)
+        {
+            bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && Physics.queriesHitTriggers);
+            colliders.RemoveAll(c => c.destroyed);
+            var list = new List<Collider>();
+            foreach (var c in colliders)
+                if (c.enabled && (triggers || !c.isTrigger) && (layerMask & (1 << c.gameObject.layer)) != 0 && Live(c.gameObject)) list.Add(c);
+            return list;
+        }
+
+        internal static bool Touch(Bounds a, Bounds b, float margin)
+        {
+            Vector3 al = a.min, ah = a.max, bl = b.min, bh = b.max;
+            return al.x < bh.x + margin && ah.x > bl.x - margin && al.y < bh.y + margin && ah.y > bl.y - margin
+                && al.z < bh.z + margin && ah.z > bl.z - margin;
+        }
+
+        static bool SphereBox(Vector3 p, float r, Bounds b) => (b.ClosestPoint(p) - p).sqrMagnitude < (r - Eps) * (r - Eps);
+
+        internal static bool SphereOverlaps(Vector3 p, float r, Collider c) =>
+            c is SphereCollider s ? (s.worldCenter - p).magnitude < r + s.worldRadius - Eps : SphereBox(p, r, c.bounds);
+
+        internal static bool Overlaps(Bounds box, Collider c) =>
+            c is SphereCollider s ? SphereBox(s.worldCenter, s.worldRadius, box) : Touch(box, c.bounds, -Eps);
+
+        static bool Overlaps(Entry a, Entry b)
+        {
+            if (!Touch(a.b, b.b, -Eps)) return false;
+            if (a.sphere && b.sphere) return (a.sc - b.sc).magnitude < a.sr + b.sr - Eps;
+            if (a.sphere) return SphereBox(a.sc, a.sr, b.b);
+            if (b.sphere) return SphereBox(b.sc, b.sr, a.b);
+            return true;
+        }
+
+        // The nearest Rigidbody at or above each collider, found through the few registered bodies.
+        static Dictionary<Transform, Rigidbody> BodyMap()
+        {
+            rigidbodies.RemoveAll(r => r.destroyed);
+            var map = new Dictionary<Transform, Rigidbody>();
+            foreach (var rb in rigidbodies) map[rb.transform] = rb;
+            return map;
+        }
+
+        static Rigidbody BodyOf(Collider c, Dictionary<Transform, Rigidbody> map)
+        {
+            for (Transform t = c.transform; t != null; t = t.parent)
+                if (map.TryGetValue(t, out Rigidbody rb)) return rb;
+            return null;
+        }
+
+        /// <summary>Ray o + t d against the box lo..hi: the entry distance and the face normal; a ray starting inside misses
+        /// unless fromInside (then t is 0).</summary>
+        internal static bool Slab(Vector3 lo, Vector3 hi, Vector3 o, Vector3 d, out float t, out Vector3 normal, bool fromInside = false)
+        {
+            t = 0f;
+            normal = Vector3.zero;
+            float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
+            int axis = -1;
+            for (int i = 0; i < 3; i++)
+            {
+                if (Math.Abs(d[i]) < 1e-12f)
+                {
+                    if (o[i] < lo[i] || o[i] > hi[i]) return false;
+                    continue;
+                }
+                float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
+                if (t1 > t2) (t1, t2) = (t2, t1);
+                if (t1 > tmin) { tmin = t1; axis = i; }
+                tmax = Math.Min(tmax, t2);
+                if (tmin > tmax) return false;
+            }
+            if (fromInside && tmax >= 0f && (axis < 0 || tmin < 0f)) return true;
+            if (axis < 0 || tmin < 0f) return false;
+            t = tmin;
+            normal[axis] = d[axis] > 0f ? -1f : 1f;
+            return true;
+        }
+
+        // Moves b along one axis by at most d, stopping at the first obstacle ahead; obstacles it already overlaps are passed through.
+        static Bounds Axis(Bounds b, int axis, float d, List<Entry> obs, out int blocker)
+        {
+            blocker = -1;
+            if (d == 0f) return b;
+            float allowed = d;
+            Vector3 lo = b.min, hi = b.max;
+            for (int i = 0; i < obs.Count; i++)
+            {
+                Vector3 ol = obs[i].b.min, oh = obs[i].b.max;
+                bool across = true;
+                for (int k = 0; k < 3 && across; k++)
+                    if (k != axis && !(ol[k] < hi[k] - Eps && oh[k] > lo[k] + Eps)) across = false;
+                if (!across) continue;
+                if (d > 0f && ol[axis] >= hi[axis] - Eps)
+                {
+                    float gap = Math.Max(0f, ol[axis] - hi[axis]);
+                    if (gap < allowed) { allowed = gap; blocker = i; }
+                }
+                else if (d < 0f && oh[axis] <= lo[axis] + Eps)
+                {
+                    float gap = Math.Min(0f, oh[axis] - lo[axis]);
+                    if (gap > allowed) { allowed = gap; blocker = i; }
+                }
+            }
+            Vector3 c = b.center;
+            c[axis] += allowed;
+            b.center = c;
+            return b;
+        }
+
+        /// <summary>Moves box b by motion among the solid colliders in obs: vertical first, then x and z; on the ground,
+        /// a ledge up to stepOffset high is climbed. Reports each collider stopped at with its normal.</summary>
+        internal static Bounds Sweep(Bounds b, Vector3 motion, List<Entry> obs, float stepOffset,
+            List<(Collider c, Vector3 n)> hits, out CollisionFlags flags)
+        {
+            flags = CollisionFlags.None;
+            b = Axis(b, 1, motion.y, obs, out int blocker);
+            if (blocker >= 0)
+            {
+                flags |= motion.y < 0f ? CollisionFlags.Below : CollisionFlags.Above;
+                AddHit(hits, obs[blocker].c, new Vector3(0f, motion.y < 0f ? 1f : -1f, 0f));
+            }
+            for (int axis = 0; axis <= 2; axis += 2)
+            {
+                float d = motion[axis];
+                Bounds moved = Axis(b, axis, d, obs, out blocker);
+                if (blocker >= 0 && stepOffset > 0f && (flags & CollisionFlags.Below) != 0)
+                {
+                    float rise = obs[blocker].b.max.y - b.min.y;
+                    Bounds lifted = b;
+                    lifted.center += new Vector3(0f, rise, 0f);
+                    if (rise > 0f && rise <= stepOffset && !obs.Exists(o => Touch(lifted, o.b, -Eps)))
+                    {
+                        Bounds stepped = Axis(lifted, axis, d, obs, out int blocker2);
+                        if (Math.Abs(stepped.center[axis] - b.center[axis]) > Math.Abs(moved.center[axis] - b.center[axis]))
+                        {
+                            moved = stepped;
+                            blocker = blocker2;
+                        }
+                    }
+                }
+                if (blocker >= 0)
+                {
+                    flags |= CollisionFlags.Sides;
+                    var n = Vector3.zero;
+                    n[axis] = d > 0f ? -1f : 1f;
+                    AddHit(hits, obs[blocker].c, n);
+                }
+                b = moved;
+            }
+            return b;
+        }
+
+        static void AddHit(List<(Collider c, Vector3 n)> hits, Collider c, Vector3 n)
+        {
+            if (hits != null && !hits.Exists(h => h.c == c)) hits.Add((c, n));
+        }
+
+        /// <summary>Solid colliders near box b that are not the mover's own, for a CharacterController's Move.</summary>
+        internal static List<Entry> Obstacles(Bounds area, Transform self)
+        {
+            var obs = new List<Entry>();
+            foreach (var c in Active(true))
+            {
+                if (Within(c.transform, self)) continue;
+                Bounds cb = c.bounds;
+                if (Touch(area, cb, ContactMargin)) obs.Add(new Entry(c, null));
+            }
+            return obs;
+        }
+
+        static bool Within(Transform t, Transform root)
+        {
+            for (; t != null; t = t.parent) if (t == root) return true;
+            return false;
+        }
+
+        static void Step()
+        {
+            float dt = Time.fixedDeltaTime;
+            var entries = new List<Entry>();
+            var map = BodyMap();
+            foreach (var c in Active()) entries.Add(new Entry(c, BodyOf(c, map)));
+
+            foreach (var rb in rigidbodies.ToArray())
+            {
+                if (rb.destroyed || !Live(rb.gameObject)) continue;
+                if (rb.isKinematic) { rb.pendingAcceleration = Vector3.zero; continue; }
+                MoveBody(rb, dt, entries);
+            }
+
+            // Triggers: a body's collider and a trigger, exactly one of the two a trigger (two triggers do not meet).
+            var now = new HashSet<(Collider, Collider)>();
+            foreach (var a in entries)
+            {
+                if (!a.body) continue;
+                foreach (var b in entries)
+                {
+                    if (a == b || a.c.isTrigger == b.c.isTrigger || (a.rb != null && a.rb == b.rb) || a.c.gameObject == b.c.gameObject) continue;
+                    var key = a.c.isTrigger ? (a.c, b.c) : (b.c, a.c);
+                    if (!now.Contains(key) && Overlaps(a, b)) now.Add(key);
+                }
+            }
+            var before = triggerPairs;
+            triggerPairs = now;
+            foreach (var p in before) if (!now.Contains(p)) Send("OnTriggerExit", p.Item1, p.Item2, p.Item2, p.Item1);
+            foreach (var p in now) if (!before.Contains(p)) Send("OnTriggerEnter", p.Item1, p.Item2, p.Item2, p.Item1);
+            foreach (var p in now) if (before.Contains(p)) Send("OnTriggerStay", p.Item1, p.Item2, p.Item2, p.Item1);
+
+            // Collisions: a moving (non-kinematic) body's solid collider touching another solid collider (not a CharacterController).
+            var touching = new HashSet<(Collider, Collider)>();
+            foreach (var a in entries)
+            {
+                if (a.rb == null || a.rb.isKinematic || a.c.isTrigger) continue;
+                foreach (var b in entries)
+                {
+                    if (a == b || b.c.isTrigger || b.c is CharacterController || a.rb == b.rb || !Touch(a.b, b.b, ContactMargin)) continue;
+                    touching.Add(a.c.GetInstanceID() < b.c.GetInstanceID() ? (a.c, b.c) : (b.c, a.c));
+                }
+            }
+            var wasTouching = contactPairs;
+            contactPairs = touching;
+            foreach (var p in touching)
+            {
+                if (wasTouching.Contains(p)) continue;
+                Vector3 va = Velocity(p.Item1), vb = Velocity(p.Item2);
+                Send("OnCollisionEnter", p.Item1, p.Item2,
+                    new Collision { collider = p.Item2, relativeVelocity = vb - va },
+                    new Collision { collider = p.Item1, relativeVelocity = va - vb });
+            }
+        }
+
+        static Vector3 Velocity(Collider c)
+        {
+            var rb = c.attachedRigidbody;
+            return rb != null && !rb.isKinematic ? rb.velocity : Vector3.zero;
+        }
+
+        static void MoveBody(Rigidbody rb, float dt, List<Entry> entries)
+        {
+            rb.velocity += ((rb.useGravity ? Physics.gravity : Vector3.zero) + rb.pendingAcceleration) * dt;
+            rb.pendingAcceleration = Vector3.zero;
+            if (rb.drag > 0f) rb.velocity *= 1f / (1f + rb.drag * dt);
+            Vector3 motion = rb.velocity * dt;
+
+            var own = entries.FindAll(e => e.rb == rb && !e.c.isTrigger);
+            if (own.Count == 0) { rb.transform.position += motion; ShiftOwn(entries, rb, motion); return; }
+            Bounds b = own[0].b;
+            foreach (var e in own) b.Encapsulate(e.b);
+            Bounds area = b;
+            area.Encapsulate(b.min + motion);
+            area.Encapsulate(b.max + motion);
+            var obs = entries.FindAll(e => e.rb != rb && !e.c.isTrigger && !(e.c is CharacterController) && Touch(area, e.b, ContactMargin));
+            Bounds moved = Sweep(b, motion, obs, 0f, null, out CollisionFlags flags);
+            Vector3 delta = moved.center - b.center, v = rb.velocity;
+            for (int i = 0; i < 3; i++)
+                if (Math.Abs(delta[i] - motion[i]) > 1e-6f) v[i] = 0f;
+            if ((flags & CollisionFlags.Below) != 0)
+            {
+                float keep = Math.Max(0f, 1f - GroundFriction * dt);
+                v.x *= keep;
+                v.z *= keep;
+            }
+            rb.velocity = v;
+            rb.transform.position += delta;
+            ShiftOwn(entries, rb, delta);
+        }
+
+        static void ShiftOwn(List<Entry> entries, Rigidbody rb, Vector3 delta)
+        {
+            foreach (var e in entries)
+                if (e.rb == rb) { e.b.center += delta; e.sc += delta; }
+        }
+
+        // The message goes to each collider's GameObject and, when a Rigidbody owns it, to the Rigidbody's GameObject.
+        static void Send(string message, Collider a, Collider b, object argForA, object argForB)
+        {
+            SendTo(message, a, argForA);
+            SendTo(message, b, argForB);
+        }
+
+        static void SendTo(string message, Collider c, object arg)
+        {
+            GameObject go = c.gameObject;
+            if (Live(go)) go.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+            var rb = c.destroyed ? null : c.attachedRigidbody;
+            if (rb != null && rb.gameObject != go && Live(rb.gameObject))
+                rb.gameObject.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+        }
+    }
+}
