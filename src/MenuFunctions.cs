@@ -6,7 +6,6 @@ using Devdog.General2;
 using TMPro;
 using TormeTec;
 using Devdog.General2.UI;
-using Devdog.Rucksack.UnityBridge;
 
 /// <summary>
 /// Main-menu and pause-menu button actions.

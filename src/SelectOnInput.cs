@@ -4,6 +4,7 @@ using UnityEngine.EventSystems;
 public partial class SelectOnInput : MonoBehaviour
 {
     public EventSystem eventSystem;
+    public GameObject selectedObject;
     private bool buttonSelected;
 
     private void Start() { }

@@ -54,8 +54,15 @@ namespace TormeTec
         private bool isWindActive;
         private float windTurningDegreesPerTick;
         private Vector3 actualWindVelocity = Vector3.zero;
+        private Vector3 engineVelocity = Vector3.zero;
+        private Vector3 targetEngineVelocity = Vector3.zero;
+        private Vector3 burnerVelocity = Vector3.zero;
+        private Vector3 targetBurnerVelocity = Vector3.zero;
+        private Vector3 windVelocity = Vector3.zero;
+        private Vector3 targetWindVelocity = Vector3.zero;
         private Vector3 engineTransitionDelta = Vector3.zero;
         private Vector3 burnerTransitionDelta = Vector3.zero;
+        private Vector3 windTransitionDelta = Vector3.zero;
 
         public event Action OnFuelChanged;
         public event Action OnTakeoff;
@@ -96,6 +103,7 @@ namespace TormeTec
             if (DsGameSettings.isLoadingGame) {
                 var data = DsGameSettings.gameSaver.AirshipData;
                 transform.SetPositionAndRotation(data.position, data.rotation);
+                Server_SetBurnerFuel(data.burnerFuelIndexes, data.currentBurnerFuelSeconds);
             }
         }
 
@@ -553,14 +561,20 @@ namespace TormeTec
             data.rotation = transform.rotation;
             data.buildLog = GetComponent<AirshipStructure>().GetBuildLog();
             data.burnerActivated = isAscending;
+            data.burnerFuelIndexes = GetBurnerFuelIndexes();
+            data.currentBurnerFuelSeconds = currentBurnerFuelSeconds;
             return data;
         }
 
         [Serializable]
         public partial class SaveData
         {
+            public Vector3 position;
+            public Quaternion rotation;
             public bool burnerActivated;
             public AirshipStructure.BuildLog[] buildLog;
+            public int[] burnerFuelIndexes;
+            public float currentBurnerFuelSeconds;
         }
     }
 }

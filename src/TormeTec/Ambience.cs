@@ -226,7 +226,7 @@ namespace TormeTec
                 playSound = flyingAmbient[UnityEngine.Random.Range(0, flyingAmbient.Length)];
                 currentPlaying = Playing.FlyingAmbience;
             }
-            else if (currentPlaying != Playing.DesertAmbience)
+            else if (!isFlying && currentPlaying != Playing.DesertAmbience)
             {
                 playSound = desertAmbient[UnityEngine.Random.Range(0, desertAmbient.Length)];   
                 currentPlaying = Playing.DesertAmbience;

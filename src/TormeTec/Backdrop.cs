@@ -10,6 +10,7 @@ namespace TormeTec
         /// </summary>
         private float distanceTravelled = 0.0f;
         private bool startingBackdropRaised = false;
+        private Vector3 newPosition;
 
         void FixedUpdate()
         {

@@ -16,6 +16,10 @@ namespace TormeTec
         private AirshipStructure airshipStructure;
 
         // blueprint
+        private GameObject blueprint;
+        private Vector3 blueprintPosition;
+        private Vector3 blueprintModelRotationAngles;
+        private Vector3 blueprintRotationAngles;
         private bool isShowingBlueprint;
         private Vector3Int blueprintGridPosition;
         private bool blueprintCollision;

@@ -9,6 +9,8 @@ namespace TormeTec
         private float timeUntilGiveUp;
         private bool targetSide;
         private float targetSideSwitchTime;
+        private Vector3 lastHeardNoise;
+        private Vector3 lastChasePosition;
 
         public ChaseState(EnemyController owner) : base(owner)
         {

@@ -14,6 +14,8 @@ namespace TormeTec
         private ConsumableType _consumableType;
         public ConsumableType ConsumableType { get { return _consumableType; } }
 
+        [SerializeField]
+        private GameObject _useModel;
         public UnityEngine.GameObject useModel
         {
             // Read through GetUnityObjectValue rather than the field, so the value is looked up

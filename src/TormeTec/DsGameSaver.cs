@@ -376,7 +376,7 @@ public class DsGameSaver
         {
             // Only builds with an appliance or decoration are moved; plain structure pieces keep
             // their position.
-            if(buildLog.applianceType != AirshipStructure.Appliance.None ||
+            if(buildLog.applianceType != AirshipStructure.Appliances.None ||
             buildLog.decorationDefinitionID != Guid.Empty)
             {
                 buildLog.localPosition.y -= 0.11f;  // This was previously adjusted in the prefab so we need to remove that correction since it is already applied here

@@ -2,7 +2,6 @@ using Devdog.General2;
 using Devdog.Rucksack;
 using Devdog.Rucksack.Collections;
 using Devdog.Rucksack.Items;
-using Devdog.Rucksack.Saving;
 using Devdog.Rucksack.UI;
 using Devdog.Rucksack.UI.DragAndDropUtility;
 using UnityEngine;

@@ -6,12 +6,14 @@ namespace TormeTec{
 public partial class DsNetworkActivator : MonoBehaviour
 {
     [SerializeField] private float activationRange = 4;
+    [SerializeField] private GameObject activatedPrefab;
     public bool isItem;
 
     private SphereCollider sphereCollider;
     private Transform model;
     private bool hasBeenActivated;
     private bool itemTaken;
+    private GameObject activatedObject;
 
     private void Awake()
     {

@@ -5,6 +5,21 @@ namespace TormeTec
 {
     public partial class ExploreState : State<EnemyController>
     {
+        private Transform player;
+        private Vector3 anchorPosition;
+        private float exploreRadiusAroundAnchor;
+        private float exploreRadiusAroundPlayer;
+        private float timeBeforeMoving;
+        private float targetDetectionTime;
+        private float timeUntilLostPlayer;
+        private float instantDetectionTimeLeft;
+        private bool firstMove;
+        private bool actionPending;
+        private Vector3 lastHeardNoise;
+        private float targetDetectionTimeLeft;
+        private float timeUntilLostPlayerLeft;
+        private Coroutine setNewDestinationCoroutine;
+
         public ExploreState(
             EnemyController owner,
 

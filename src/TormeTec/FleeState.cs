@@ -7,6 +7,8 @@ namespace TormeTec
     {
         private bool hasFleed;
         private float minimumFleeTime;
+        private Vector3 fleeTarget;
+        private Vector3 afterFleeTarget;
 
         public FleeState(EnemyController owner) : base(owner)
         {

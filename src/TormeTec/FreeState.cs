@@ -1,6 +1,5 @@
 using Devdog.General2;
 using UnityEngine;
-using UnityEngine.AI;
 
 namespace TormeTec
 {
@@ -36,6 +35,7 @@ namespace TormeTec
 
         public override void OnStateEnter()
         {
+            base.OnStateEnter();
             // Removed again in OnStateExit. Keeping the pair balanced stops repeated entries from
             // stacking duplicate handlers.
             owner.Player.OnTriggerChanged += HandleTriggerChanged;

@@ -22,8 +22,12 @@ namespace TormeTec
     public RectTransform seekerAlertContainer;
     public Image seekerAlertIcon;
     public Image seekerAlertBar;
+    public Color seekerAlertIconBaseColour;
+    public Color seekerAlertIconPulseColour;
     public TextMeshProUGUI crosshairMessageTextbox;
     public TextMeshProUGUI storyMessageTextbox;
+    public GameObject playerLogItemPrefab;
+    GameObject actionBar;
     PlayerController player;
     AirshipController airship;
     bool fadingOutStoryMessage;
@@ -113,7 +117,6 @@ namespace TormeTec
     public void DisplayAlertBar(float value)
     {
       seekerAlertContainer.gameObject.SetActive(true);
-      // The bar fill is not set here; only the container is shown.
       UpdateAlertBar(value, false, false);
     }
 
@@ -132,6 +135,7 @@ namespace TormeTec
 
     public void UpdateAlertBar(float value, bool pulse, bool hideAfterPulse)
     {
+      seekerAlertBar.fillAmount = value;
       if (pulse)
       {
         // Only one pulse may run; the pulse time is not reset, so a restarted pulse carries on

@@ -51,6 +51,8 @@ namespace TormeTec
 
         public Animator harvestAnimator;
 
+        public GameObject rangeHandler;
+
         /// <summary>
         /// The total item yield if every harvest runs, e.g. 3 harvests x 1 item + 2 final items =
         /// 5.

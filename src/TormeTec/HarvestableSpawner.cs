@@ -11,6 +11,7 @@ namespace TormeTec
         /// </summary>
         public int MaxNumberCanSpawn => mountPointsContainer.childCount;
 
+        public GameObject harvestablePrefab;
         public DsItemDefinition harvestItem;        
         public MadeOfType harvestItemMadeOf;
         public bool alwaysSpawn;

@@ -1,8 +1,6 @@
 using Devdog.General2;
 using System.Collections;
 using System.Collections.Generic;
-using Devdog.Rucksack.Heroes;
-using Devdog.Rucksack.UnityBridge;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Serialization;

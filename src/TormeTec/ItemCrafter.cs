@@ -16,6 +16,7 @@ namespace TormeTec
     {
         public UnityItemDefinition fuelDefinition;
         public float secondsPer;
+        public GameObject[] inPlaceFuelModels;
     }
 
     public partial class ItemCrafter : NetworkBehaviour
@@ -25,6 +26,7 @@ namespace TormeTec
         {
             public Recipe recipe;
             public Transform outputSpawnPoint;
+            public GameObject inputModel;
             public bool mustBeLearned;
             public bool hasBeenLearned;
         }

@@ -45,10 +45,10 @@ namespace TormeTec
 
             var player = character as DsPlayer;
 
-            // The alternate trigger picks the second fuel slot, but only if the crafter has more
-            // than one fuel.
+            // The second alternate trigger (G) picks the second fuel slot, but only if the crafter
+            // has more than one fuel; F, like the burner's, adds the first.
             int slot = 0;
-            if (itemCrafter.fuels.Length > 1 && player.AltTrigger)
+            if (itemCrafter.fuels.Length > 1 && player.Alt2Trigger)
             {
                 slot = 1;
             }

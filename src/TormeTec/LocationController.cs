@@ -20,6 +20,7 @@ namespace TormeTec
         public float musicOnExitVolume;
         public Door[] doorsToOpen;
         public Door[] doorsToUnblock;
+        public GameObject[] traps;
         public bool mustGetAllLoot;
         public bool gameOverAfterExit;
         public bool pulseItems = true;

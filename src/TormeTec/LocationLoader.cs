@@ -180,7 +180,7 @@ namespace TormeTec {
       if (isServer)
         Server_SceneLoaded();
       else
-        NetworkManager.singleton.client.Send(SCENE_LOADED, new NetworkSystem.EmptyMessage());
+        NetworkManager.singleton.client.Send(SCENE_LOADED, new UnityEngine.Networking.NetworkSystem.EmptyMessage());
     }
 
     private void Configure(GameObject[] rootGameObjects) {
@@ -212,7 +212,7 @@ namespace TormeTec {
         if (locationTrapsPercentToKeep < 1f && locationController.traps != null && locationController.traps.Length > 0) {
           var numberOfTrapsToKeep = Mathf.FloorToInt(locationTrapsPercentToKeep * locationController.traps.Length);
           var allTraps = locationController.traps.OrderBy(t => Random.Range(0, int.MaxValue)).ToArray();
-          for (int i = 0; i < numberOfTrapsToKeep; i++) {
+          for (int i = numberOfTrapsToKeep; i < allTraps.Length; i++) {
             Destroy(allTraps[i]);
           }
         }
@@ -315,7 +315,7 @@ namespace TormeTec {
               alwaysSpawnHarvestable.numberOfHarvests = Random.Range(2, Mathf.Min(alwaysSpawnHarvestable.numberOfHarvests, lootEntryForLocation.Remaining));
               lootEntryForLocation.spawnedAsHarvestable += alwaysSpawnHarvestable.numberOfHarvests;
             } else {
-              lootEntryForLocation.spawnedAsHarvestable = Mathf.Clamp(0, lootEntryForLocation.Remaining, lootEntryForLocation.spawnedAsHarvestable + alwaysSpawnHarvestable.numberOfHarvests);
+              lootEntryForLocation.spawnedAsHarvestable = Mathf.Clamp(lootEntryForLocation.spawnedAsHarvestable + alwaysSpawnHarvestable.numberOfHarvests, 0, lootEntryForLocation.Remaining);
             }
           }
         } else if (alwaysSpawnHarvestable.madeOf == MadeOfType.Food) {
@@ -615,7 +615,7 @@ namespace TormeTec {
         if (locationTrapsPercentToKeep < 1f && locationController.traps != null && locationController.traps.Length > 0) {
           var numberOfTrapsToKeep = Mathf.FloorToInt(locationTrapsPercentToKeep * locationController.traps.Length);
           var allTraps = locationController.traps.OrderBy(t => Random.Range(0, int.MaxValue)).ToArray();
-          for (int i = 0; i < numberOfTrapsToKeep; i++) {
+          for (int i = numberOfTrapsToKeep; i < allTraps.Length; i++) {
             Destroy(allTraps[i]);
           }
         }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using TMPro;
-using UnityEngine.Audio;
 using UnityEngine.UI;
 using Devdog.General2.UI;
 

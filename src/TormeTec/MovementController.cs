@@ -66,6 +66,8 @@ namespace TormeTec
         // Movement
         private bool startFalling; // Hit our head on the ceiling? No longer stay on the ground. Fall.
         private CollisionFlags collisionFlags; // Where are we primarily colliding?
+        private Vector3 movement;
+        private Vector3 currentPosition;
         private bool isMoving;
         private bool isStrafing;
         private bool isSprinting;

@@ -1,7 +1,8 @@
 namespace TormeTec
 {
     /// <summary>
-    /// Implicit values run 0 to 5 in declaration order; inserting a member shifts every later one.
+    /// Implicit values run 0 to 6 in declaration order; inserting a member shifts every later one,
+    /// so None ("not set") comes last.
     /// </summary>
     public enum NoiseLevel
     {
@@ -11,5 +12,6 @@ namespace TormeTec
         VeryLoud,
         Deafening,
         InstantSpawn,
+        None,
     }
 }

@@ -14,6 +14,8 @@ namespace TormeTec
         [SerializeField] Spline spline;
         [SerializeField] Transform spawnParent;
         [SerializeField] float loopTime;
+        [SerializeField] GameObject prefabToSpawn;
+        List<GameObject> spawned;
         
         void Start()
         {

@@ -14,6 +14,9 @@ namespace TormeTec
         private float targetDetectionTimeLeft;
         private float instantDetectionTimeLeft;
         private bool hasRoared;
+        private Vector3 initialTarget;
+        private Vector3 lastHeardNoise;
+        private Vector3[] waypoints;
 
         public SeekState(EnemyController owner, float targetDetectionTime) : base(owner)
         {

@@ -32,6 +32,8 @@ namespace TormeTec
 
         private LocationController activeLocationController;
         private EnemyController spawnedSeekerController;
+        private GameObject spawnedSeeker;
+        private Vector3 lastNoisePosition;
 
         private bool playerIsDead;
         private bool playerOnGround;
@@ -63,6 +65,8 @@ namespace TormeTec
         public bool SeekerCanSpawn { get { return !seekerSpawning && !seekerSpawned && !seekerDead; } }
 
         public DsItemDefinition seekerTrophyItem;
+        public GameObject seekerSpawnerPrefab;
+        public GameObject seekerLootContainerPrefab;
 
         public GameObject SpawnedSeeker { get { return spawnedSeeker; } }
 
@@ -496,7 +500,7 @@ namespace TormeTec
                     StartSeekerDespawnTimer(desertSeekerDespawnDuration);
                 }
 
-                OnSeekerSpawned();
+                if (OnSeekerSpawned != null) OnSeekerSpawned();
             }
         }
 
@@ -528,7 +532,7 @@ namespace TormeTec
                     activeLocationController.SeekerDead();
                 }
 
-                OnSeekerDespawned();
+                if (OnSeekerDespawned != null) OnSeekerDespawned();
                 // When a respawn is allowed the meter restarts at respawnStartNoiseLevel instead
                 // of zero, so the next seeker comes sooner.
                 if (canRespawn)

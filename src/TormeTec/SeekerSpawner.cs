@@ -10,8 +10,12 @@ namespace TormeTec
     {
         public Transform spawnPoint;
         public Transform anchorPoint;
+        public GameObject hardSeekerPrefab;
+        public GameObject normalSeekerPrefab;
+        public Quaternion seekerRotation;
 
         private AudioSource audioSource;
+        private GameObject seeker;
 
         private void Start()
         {

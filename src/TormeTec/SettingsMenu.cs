@@ -26,6 +26,8 @@ namespace TormeTec
 
         [SerializeField] Slider musicVolumeSlider = null;
         [SerializeField] Slider soundVolumeSlider = null;
+        [SerializeField] Color selectedOptionColour;
+        [SerializeField] Color notSelectedOptionColour;
 
         /// <summary>
         /// currentSettings holds what was saved; pendingSettings holds edits made on screen until
@@ -153,6 +155,7 @@ namespace TormeTec
 
             // One save covers every key written above.
             PlayerPrefs.Save();
+            currentSettings = pendingSettings;
         }
         public void CancelChanges()
         {

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Devdog.General2;
-using Fentetia.Helpers;
 using Fentetia.Utility;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -22,6 +21,9 @@ namespace TormeTec
         public Transform terrainContainer;
         public Wind wind;
         public AirshipController airship;
+        public GameObject locationLoaderPrefab;
+        public GameObject birdPrefab;
+        public GameObject tumbleweedPrefab;
         
         public ZoneDefinition normalZoneDefinition;
         public ZoneDefinition explorationModeZoneDefinition;
@@ -51,6 +53,7 @@ namespace TormeTec
         private bool generating;
         private bool doingInitialGeneration;
         private GridPosition previousAirshipGrid;
+        private Vector3 previousAirshipPosition;
         private GridPosition previousPlayerGrid;
         private GridPosition previousHunterGrid;
         private bool hasCliff;
@@ -596,7 +599,7 @@ namespace TormeTec
                         durationMoveOffset = Mathf.FloorToInt((location.size.x - 1) / 2f) + 2;
                         if (Random.Range(0, 2) == 0)
                         {
-                            if (location.size.x * 2 == 0)
+                            if (location.size.x % 2 == 0)
                             {
                                 durationMoveOffset++;
                             }
@@ -1966,7 +1969,7 @@ namespace TormeTec
             var combinedParent = gp.tileConfig.tile.transform.Find("batched");
             if (combinedParent != null)
             {
-                for (int i = 0; i < combinedParent.childCount; i++)
+                for (int i = combinedParent.childCount - 1; i >= 0; i--)
                 {
                     var go = combinedParent.GetChild(i).gameObject;
                     DestroyImmediate(go.GetComponent<MeshFilter>().sharedMesh, true);
@@ -2379,6 +2382,7 @@ namespace TormeTec
             public int locationAngle;
 
             public bool hasTile;
+            public GameObject tile;
             public NetworkInstanceId tileId;
             public bool hasContent, dontSpawnContent;
             public bool endOfZoneMode;

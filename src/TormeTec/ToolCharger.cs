@@ -28,6 +28,10 @@ namespace TormeTec
         public AudioClip directUseSound;
         public float directUseVolume;
         public Transform indicator;
+        public Vector3 indicatorEmptyPosition;
+        public Vector3 indicatorFullPosition;
+        public Vector3 indicatorEmptyScale;
+        public Vector3 indicatorFullScale;
 
         [SyncVar]
         private int chargeCount;

@@ -1,6 +1,5 @@
 using Devdog.Rucksack;
 using Devdog.Rucksack.Items;
-using Devdog.Rucksack.Scripting;
 using UnityEngine;
 
 
@@ -111,6 +110,14 @@ namespace TormeTec
 			get => useBusyTime;
 		}
 
+		[SerializeField]
+		GameObject _heldModel;
+
+		[SerializeField]
+		GameObject _blueprintModel;
+
+		[SerializeField]
+		GameObject _decorationModel;
 
 		public GameObject HeldModel {
 			get { return _heldModel;}

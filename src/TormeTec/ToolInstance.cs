@@ -1,11 +1,7 @@
 using System;
 using Devdog.General2;
 using Devdog.Rucksack;
-using Devdog.Rucksack.UnityBridge;
-using Devdog.Rucksack.Equipment;
-using Devdog.Rucksack.Extensions;
 using Devdog.Rucksack.Items;
-using Devdog.Rucksack.Scripting;
 using UnityEngine;
 
 namespace TormeTec {

@@ -197,6 +197,9 @@ namespace TormeTec
         public string containerName;
 
         [SyncVar]
+        public Vector3 modelRotation;
+
+        [SyncVar]
         public bool noDeconstruction = false;
 
         public Recipe recipe;

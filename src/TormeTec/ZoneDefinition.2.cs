@@ -4,12 +4,7 @@ using UnityEngine;
 
 namespace TormeTec
 {
-    [CreateAssetMenu(
-        fileName = "ZoneDefinition",
-        menuName = "TormeTec/Zone Definition",
-        order = 2
-    )]
-    public class ZoneDefinition : ScriptableObject
+    public partial class ZoneDefinition : ScriptableObject
     {
         /// <summary>
         /// A non-generic subclass, so that Unity can serialize the list.

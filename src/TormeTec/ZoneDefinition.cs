@@ -8,7 +8,7 @@ namespace TormeTec
     /// and loot generation read their settings from here.
     /// </summary>
     [CreateAssetMenu(fileName = "ZoneDefinition", menuName = "TormeTec/Zone Definition", order = 2)]
-    public class ZoneDefinition : ScriptableObject
+    public partial class ZoneDefinition : ScriptableObject
     {
         /// <summary>
         /// Explicit values start at 1, so a default-initialized field (0) matches no named size.
@@ -49,6 +49,12 @@ namespace TormeTec
         public float postStartPerlinScale = 1f;
         public float minPerlinScale = 0.25f;
         public float maxPerlinScale = 3f;
+
+        [Reorderable]
+        public GameObjectList terrainTiles;
+
+        [Reorderable]
+        public GameObjectList cliffTiles;
 
         [Reorderable]
         public MaterialList terrainMaterials;
@@ -114,6 +120,9 @@ namespace TormeTec
         [System.Serializable]
         public class TerrainHarvestable
         {
+            [Reorderable]
+            public GameObjectList harvestablePrefabs;
+
             /// <summary>
             /// Min and max bound the average spawn count per tile; pre-start and post-start give
             /// the values before and after the start.
@@ -140,6 +149,9 @@ namespace TormeTec
         [System.Serializable]
         public class FlightPathHarvestable
         {
+            [Reorderable]
+            public GameObjectList harvestablePrefabs;
+
             /// <summary>
             /// Becomes eligible only once this location index has been passed; spawns within
             /// maxDistanceFromFlightPath of the flight path.
@@ -158,6 +170,9 @@ namespace TormeTec
         [System.Serializable]
         public class TerrainDecoration
         {
+            [Reorderable]
+            public GameObjectList decorationPrefabs;
+
             public float minAveragePerTile;
             public float maxAveragePerTile;
             public float preStartAveragePerTile;
@@ -176,6 +191,9 @@ namespace TormeTec
         [System.Serializable]
         public class Vistas
         {
+            [Reorderable]
+            public GameObjectList vistaPrefabs;
+
             public float minSpawnChance;
             public float maxSpawnChance;
             public float minScale;
@@ -185,6 +203,9 @@ namespace TormeTec
         [System.Serializable]
         public class Clouds
         {
+            [Reorderable]
+            public GameObjectList cloudPrefabs;
+
             /// <summary>
             /// Indices of the places where clouds may appear; the remaining fields follow the
             /// per-tile pattern used by harvestables.
