@@ -176,15 +176,6 @@ namespace TormeTec
             currentState.Tick();
         }
 
-        private void OnDestroy()
-        {
-            // The bar belongs to this seeker only while it is partly filled.
-            if (detectionBarValue > 0f && detectionBarValue < 1f && HUD.instance != null)
-            {
-                HUD.instance.HideAlertBar(false);
-            }
-        }
-
         #region States
 
         private void EnterState(State<EnemyController> state)
@@ -276,24 +267,24 @@ namespace TormeTec
             LastHeardNoise = position;
         }
 
+        /// <summary>
+        /// Runs fleeDistance straight away from the player; FleeState then brings it back to
+        /// search where it was hit.
+        /// </summary>
         private void Flee()
         {
-            Vector3 away = transform.position;
-            if (chaseTarget == null && PlayerManager.currentPlayer != null)
+            Vector3 away = -transform.forward;
+            if (PlayerManager.currentPlayer != null)
             {
-                away -= PlayerManager.currentPlayer.transform.position;
-            }
-            else if (chaseTarget != null)
-            {
-                away -= chaseTarget.position;
-            }
-            away.y = 0f;
-            if (away.sqrMagnitude < 0.0001f)
-            {
-                away = -transform.forward;
+                Vector3 fromPlayer = transform.position - PlayerManager.currentPlayer.transform.position;
+                fromPlayer.y = 0f;
+                if (fromPlayer.sqrMagnitude > 0.0001f)
+                {
+                    away = fromPlayer.normalized;
+                }
             }
             ExitCurrentState();
-            fleeState.SetFleeTarget(transform.position + away.normalized * fleeDistance);
+            fleeState.SetFleeTarget(transform.position + away * fleeDistance);
             EnterState(fleeState);
         }
 
