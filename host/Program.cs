@@ -1,44 +1,39 @@
 using System;
 using System.IO;
-using UnityEngine;
 
 namespace Host
 {
-    // The start: what the engine host does. It runs the player loop and reads typed commands, one a line.
+    // The start: what the engine host does. It boots the game at its main menu, runs the player loop and
+    // reads typed commands, one a line (README lists them).
     public static class Program
     {
         public static int Main(string[] args)
         {
-            Console.WriteLine("Ready. Type 'help' for the commands.");
-            return Run(Console.In, Console.Out);
+            Boot.Start();
+            bool piped = Console.IsInputRedirected;
+            if (!piped)
+                Console.WriteLine("Type 'help' for the commands.");
+            return Run(Console.In, Console.Out, echo: piped);
         }
 
-        public static int Run(TextReader input, TextWriter output)
+        /// <summary>
+        /// Runs the first frame, then each command line until quit or the end of input. With echo each
+        /// command is printed before what it brings, so a piped run reads like play.
+        /// </summary>
+        public static int Run(TextReader input, TextWriter output, bool echo = false)
         {
+            var commands = new Commands(output);
+            commands.Run(1);
+            commands.Report();
             string line;
             while ((line = input.ReadLine()) != null)
             {
-                string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                if (words.Length == 0 || words[0].StartsWith("#"))
-                    continue;
-                switch (words[0])
-                {
-                    case "frames":
-                        EngineLoop.RunFrames(words.Length > 1 ? int.Parse(words[1]) : 1);
-                        break;
-                    case "show":
-                        output.WriteLine("frame " + EngineLoop.frameCount);
-                        break;
-                    case "quit":
-                        return 0;
-                    case "help":
-                        output.WriteLine("frames N | show | quit");
-                        break;
-                    default:
-                        output.WriteLine("unknown command: " + words[0]);
-                        break;
-                }
+                if (echo && line.Trim().Length > 0 && !line.TrimStart().StartsWith("#"))
+                    output.WriteLine("> " + line.Trim());
+                if (!commands.Execute(line))
+                    break;
             }
+            output.Flush();
             return 0;
         }
     }
