@@ -18,11 +18,23 @@ namespace Host
         public static void Start()
         {
             DefineInput();
+            DefineLayerCollisions();
             GameData.Build();
             SceneManager.Register("Menu", MenuScene.Build);
             SceneManager.Register("Game", GameScene.Build);
             WorldPrefabs.RegisterLocationScenes();
             SceneManager.LoadScene("Menu");
+        }
+
+        /// <summary>
+        /// The physics settings' layer collision matrix: the layers whose colliders never meet. The
+        /// large trigger spheres on Ignore Raycast (the harvestables' activators, the locations'
+        /// entry triggers) are for players on foot; the airship, which stops on any trigger it
+        /// touches, passes them by.
+        /// </summary>
+        static void DefineLayerCollisions()
+        {
+            Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Ignore Raycast"), LayerMask.NameToLayer("Airship"));
         }
 
         static void DefineInput()

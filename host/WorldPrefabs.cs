@@ -344,7 +344,6 @@ namespace Host
             spawner.normalSeekerPrefab = normalSeeker;
             spawner.hardSeekerPrefab = hardSeeker;
             Animate(go, GameData.SeekerSpawnerController);
-            Add<PlayOnStart>(go).trigger = "Spawn";
             return go;
         }
 
@@ -390,7 +389,10 @@ namespace Host
             ground.layer = Layer("Terrain");
             Box(ground, new Vector3(30f, 1f, 30f), new Vector3(0f, -0.5f, 0f));
 
+            // The entry trigger, for players on foot: on Ignore Raycast, as the game puts its other
+            // large trigger spheres (DsNetworkActivator), so rays and the airship pass it by.
             var location = new GameObject("Location");
+            location.layer = Layer("Ignore Raycast");
             var body = Add<Rigidbody>(location);
             body.isKinematic = true;
             body.useGravity = false;
@@ -585,20 +587,6 @@ namespace Host
             foreach (var text in texts)
                 list.Add(Speech(text));
             return list;
-        }
-    }
-
-    /// <summary>
-    /// Host helper standing in for an Animator's default state: sets the trigger when the object
-    /// starts, so the clip an engine would play on entry plays (the seeker spawner's rise).
-    /// </summary>
-    public class PlayOnStart : MonoBehaviour
-    {
-        public string trigger;
-
-        private void Start()
-        {
-            GetComponent<Animator>().SetTrigger(trigger);
         }
     }
 }

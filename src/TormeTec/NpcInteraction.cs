@@ -363,6 +363,7 @@ namespace TormeTec
                 }
                 quest.started = true;
                 quest.questTracker.Activate();
+                return;
             }
             else if (!quest.complete)
             {

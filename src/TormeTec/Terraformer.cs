@@ -2012,6 +2012,7 @@ namespace TormeTec
             gp.tileConfig.tileId = NetworkInstanceId.Invalid;
             gp.tileConfig.locationMultiTiles = null;
             gp.tileConfig.isCliff = false;
+            gp.isActivated = false;
             gp.isMultiTileLocation = false;
             gp.isMultiTileWithinVisibleZone = false;
             gp.multiTileLocationSpawnGridPosition = null;

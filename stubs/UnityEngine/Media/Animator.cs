@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Animator, its controller, AnimatorStateInfo and StateMachineBehaviour: parameters held; clips that a trigger or bool starts play, send their animation events and end.
+// Stand-in for UnityEngine's Animator, its controller, AnimatorStateInfo and StateMachineBehaviour: parameters held; clips that a trigger or bool starts (or the controller's default clip, when the Animator is enabled) play, send their animation events and end.
 using System;
 using System.Collections.Generic;
 
@@ -44,10 +44,12 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>The controller asset; in the stand-in, a list of clips.</summary>
+    /// <summary>The controller asset; in the stand-in, a list of clips and the default one.</summary>
     public class RuntimeAnimatorController : Object
     {
         public List<AnimatorClip> clips = new List<AnimatorClip>();
+        /// <summary>Stand-in only: the name of the clip that plays when the Animator is enabled (the entry state), or null.</summary>
+        public string defaultClip;
     }
 
     public struct AnimatorStateInfo
@@ -108,6 +110,15 @@ namespace UnityEngine
             if (!Live || GetBool(name) == value) return;
             bools[name] = value;
             if (!changedBools.Contains(name)) changedBools.Add(name);
+            MarkBusy();
+        }
+
+        // As the engine enters the controller's default state when the Animator is enabled.
+        void OnEnable()
+        {
+            var clip = runtimeAnimatorController?.clips.Find(c => c.name == runtimeAnimatorController.defaultClip);
+            if (clip == null) return;
+            StartClip(clip);
             MarkBusy();
         }
 

@@ -60,7 +60,7 @@ namespace UnityEngine
             area.Encapsulate(start.min + motion);
             area.Encapsulate(start.max + motion);
             area.extents += Vector3.one * stepOffset;
-            var obstacles = PhysicsWorld.Obstacles(area, transform);
+            var obstacles = PhysicsWorld.Obstacles(area, this);
             Bounds b = PhysicsWorld.Sweep(start, motion, obstacles, stepOffset, hits, out CollisionFlags flags);
             Vector3 delta = b.center - start.center;
             transform.position += delta;

@@ -12,11 +12,12 @@ namespace UnityEngine
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
 
-        /// <summary>The Rigidbody on this GameObject or the nearest ancestor that has one.</summary>
+        /// <summary>The Rigidbody on this GameObject or the nearest ancestor that has one; none for a CharacterController, a body of its own.</summary>
         public Rigidbody attachedRigidbody
         {
             get
             {
+                if (this is CharacterController) return null;
                 for (Transform t = transform; t != null; t = t.parent)
                 {
                     var rb = t.gameObject.GetComponent<Rigidbody>();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Physics queries, RaycastHit, QueryTriggerInteraction and LayerMask (with the game's layer names).
+// Stand-in for UnityEngine's Physics queries and layer collision matrix, RaycastHit, QueryTriggerInteraction and LayerMask (with the game's layer names).
 using System;
 using System.Collections.Generic;
 
@@ -56,6 +56,17 @@ namespace UnityEngine
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
         /// <summary>Whether queries with UseGlobal hit triggers (Unity's default: true).</summary>
         public static bool queriesHitTriggers = true;
+        // The layer collision matrix: bit b of ignoredLayers[a] set when layers a and b do not meet.
+        internal static readonly int[] ignoredLayers = new int[32];
+
+        /// <summary>Whether colliders on the two layers meet (triggers, contacts and movement); all do unless set so.</summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore) { ignoredLayers[layer1] |= 1 << layer2; ignoredLayers[layer2] |= 1 << layer1; }
+            else { ignoredLayers[layer1] &= ~(1 << layer2); ignoredLayers[layer2] &= ~(1 << layer1); }
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (ignoredLayers[layer1] & (1 << layer2)) != 0;
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)

@@ -56,7 +56,11 @@ namespace UnityEngine
             contactPairs.Clear();
             Physics.gravity = new Vector3(0f, -9.81f, 0f);
             Physics.queriesHitTriggers = true;
+            Array.Clear(Physics.ignoredLayers);
         }
+
+        // The layer collision matrix: whether the two colliders' layers meet.
+        static bool Meet(Collider a, Collider b) => !Physics.GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer);
 
         static bool Live(GameObject go) => !ReferenceEquals(go, null) && !go.destroyed && go.activeInHierarchy && go.isLive;
 
@@ -104,7 +108,7 @@ namespace UnityEngine
             return true;
         }
 
-        // The nearest Rigidbody at or above each collider, found through the few registered bodies.
+        // The nearest Rigidbody at or above each collider (none for a CharacterController, a body of its own), found through the few registered bodies.
         static Dictionary<Transform, Rigidbody> BodyMap()
         {
             rigidbodies.RemoveAll(r => r.destroyed);
@@ -115,6 +119,7 @@ namespace UnityEngine
 
         static Rigidbody BodyOf(Collider c, Dictionary<Transform, Rigidbody> map)
         {
+            if (c is CharacterController) return null;
             for (Transform t = c.transform; t != null; t = t.parent)
                 if (map.TryGetValue(t, out Rigidbody rb)) return rb;
             return null;
@@ -148,8 +153,9 @@ namespace UnityEngine
             return true;
         }
 
-        // Moves b along one axis by at most d, stopping at the first obstacle ahead; obstacles it already overlaps are passed through.
-        static Bounds Axis(Bounds b, int axis, float d, List<Entry> obs, out int blocker)
+        // Moves b along one axis by at most d, stopping at the first obstacle ahead; obstacles it already overlaps are passed through,
+        // except that going down, one whose top is at most sunk above b's bottom stops it on that top (it is lifted out).
+        static Bounds Axis(Bounds b, int axis, float d, List<Entry> obs, out int blocker, float sunk = 0f)
         {
             blocker = -1;
             if (d == 0f) return b;
@@ -167,9 +173,9 @@ namespace UnityEngine
                     float gap = Math.Max(0f, ol[axis] - hi[axis]);
                     if (gap < allowed) { allowed = gap; blocker = i; }
                 }
-                else if (d < 0f && oh[axis] <= lo[axis] + Eps)
+                else if (d < 0f && oh[axis] <= lo[axis] + Math.Max(Eps, sunk))
                 {
-                    float gap = Math.Min(0f, oh[axis] - lo[axis]);
+                    float gap = Math.Min(sunk, oh[axis] - lo[axis]);
                     if (gap > allowed) { allowed = gap; blocker = i; }
                 }
             }
@@ -180,12 +186,13 @@ namespace UnityEngine
         }
 
         /// <summary>Moves box b by motion among the solid colliders in obs: vertical first, then x and z; on the ground,
-        /// a ledge up to stepOffset high is climbed. Reports each collider stopped at with its normal.</summary>
+        /// a ledge up to stepOffset high is climbed. Moving down, ground it has sunk into up to stepOffset deep (carried
+        /// there by a moving parent) lifts it out, as the engine's overlap recovery. Reports each collider stopped at with its normal.</summary>
         internal static Bounds Sweep(Bounds b, Vector3 motion, List<Entry> obs, float stepOffset,
             List<(Collider c, Vector3 n)> hits, out CollisionFlags flags)
         {
             flags = CollisionFlags.None;
-            b = Axis(b, 1, motion.y, obs, out int blocker);
+            b = Axis(b, 1, motion.y, obs, out int blocker, stepOffset);
             if (blocker >= 0)
             {
                 flags |= motion.y < 0f ? CollisionFlags.Below : CollisionFlags.Above;
@@ -228,12 +235,12 @@ namespace UnityEngine
         }
 
         /// <summary>Solid colliders near box b that are not the mover's own, for a CharacterController's Move.</summary>
-        internal static List<Entry> Obstacles(Bounds area, Transform self)
+        internal static List<Entry> Obstacles(Bounds area, Collider self)
         {
             var obs = new List<Entry>();
             foreach (var c in Active(true))
             {
-                if (Within(c.transform, self)) continue;
+                if (Within(c.transform, self.transform) || !Meet(c, self)) continue;
                 Bounds cb = c.bounds;
                 if (Touch(area, cb, ContactMargin)) obs.Add(new Entry(c, null));
             }
@@ -267,7 +274,7 @@ namespace UnityEngine
                 if (!a.body) continue;
                 foreach (var b in entries)
                 {
-                    if (a == b || a.c.isTrigger == b.c.isTrigger || (a.rb != null && a.rb == b.rb) || a.c.gameObject == b.c.gameObject) continue;
+                    if (a == b || a.c.isTrigger == b.c.isTrigger || (a.rb != null && a.rb == b.rb) || a.c.gameObject == b.c.gameObject || !Meet(a.c, b.c)) continue;
                     var key = a.c.isTrigger ? (a.c, b.c) : (b.c, a.c);
                     if (!now.Contains(key) && Overlaps(a, b)) now.Add(key);
                 }
@@ -285,7 +292,7 @@ namespace UnityEngine
                 if (a.rb == null || a.rb.isKinematic || a.c.isTrigger) continue;
                 foreach (var b in entries)
                 {
-                    if (a == b || b.c.isTrigger || b.c is CharacterController || a.rb == b.rb || !Touch(a.b, b.b, ContactMargin)) continue;
+                    if (a == b || b.c.isTrigger || b.c is CharacterController || a.rb == b.rb || !Meet(a.c, b.c) || !Touch(a.b, b.b, ContactMargin)) continue;
                     touching.Add(a.c.GetInstanceID() < b.c.GetInstanceID() ? (a.c, b.c) : (b.c, a.c));
                 }
             }
@@ -321,7 +328,8 @@ namespace UnityEngine
             Bounds area = b;
             area.Encapsulate(b.min + motion);
             area.Encapsulate(b.max + motion);
-            var obs = entries.FindAll(e => e.rb != rb && !e.c.isTrigger && !(e.c is CharacterController) && Touch(area, e.b, ContactMargin));
+            var obs = entries.FindAll(e => e.rb != rb && !e.c.isTrigger && !(e.c is CharacterController) && own.Exists(o => Meet(o.c, e.c))
+                && Touch(area, e.b, ContactMargin));
             Bounds moved = Sweep(b, motion, obs, 0f, null, out CollisionFlags flags);
             Vector3 delta = moved.center - b.center, v = rb.velocity;
             for (int i = 0; i < 3; i++)
