@@ -417,7 +417,7 @@ namespace Host
             chest.transform.localPosition = new Vector3(4f, 0f, 3f);
             Model(chest);
             Box(chest, new Vector3(1f, 1f, 1f), new Vector3(0f, 0.5f, 0f));
-            SetUpContainer(chest, 8, false);
+            SetUpContainer(chest, 10, false); // as many slots as the Container window: loot beyond them is lost
 
             PlaceItem(GameData.Bucket, new Vector3(-2f, 0f, 3f), true);
             PlaceItem(GameData.Wood, new Vector3(2f, 0f, -3f), false);
