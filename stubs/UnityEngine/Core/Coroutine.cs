@@ -22,7 +22,6 @@ namespace UnityEngine
         internal bool done;
         internal Action run;
         internal int requestFrame = Time.frameCount;
-        public bool isDone => done;
         public float progress => done ? 1f : 0f;
     }
 

@@ -14,7 +14,6 @@ namespace UnityEngine.SceneManagement
         SceneManager.Info info => SceneManager.infos.TryGetValue(handle, out var i) ? i : null;
         public string name => info?.name;
         public bool isLoaded => info != null && info.loaded;
-        public bool IsValid() => info != null;
 
         public GameObject[] GetRootGameObjects()
         {
@@ -119,13 +118,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static Scene GetActiveScene() => new Scene(activeHandle);
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded || scene.handle == dontDestroyScene) return false;
-            activeHandle = scene.handle;
-            return true;
-        }
 
         public static Scene GetSceneByName(string name)
         {

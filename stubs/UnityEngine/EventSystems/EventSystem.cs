@@ -21,7 +21,6 @@ namespace UnityEngine.EventSystems
 
         [NonSerialized] GameObject selected;
 
-        public GameObject currentSelectedGameObject => selected;
 
         public void SetSelectedGameObject(GameObject selected) => this.selected = selected;
 

@@ -18,7 +18,6 @@ namespace UnityEngine.Events
         // Unity removes every listener with the same target and method.
         internal void Remove(Delegate call) => calls?.RemoveAll(c => c.Equals(call));
 
-        public void RemoveAllListeners() => calls?.Clear();
 
         // A copy, so listeners added or removed while invoking take effect from the next Invoke.
         internal Delegate[] Snapshot() => calls == null ? Array.Empty<Delegate>() : calls.ToArray();

@@ -57,7 +57,6 @@ namespace UnityEngine
         internal string name;
         public float length { get; internal set; }
         public float normalizedTime { get; internal set; }
-        public bool IsName(string name) => this.name == name;
     }
 
     public abstract class StateMachineBehaviour : ScriptableObject
@@ -102,7 +101,6 @@ namespace UnityEngine
 
         public void SetTrigger(string name) { if (Live && !triggers.Contains(name)) { triggers.Add(name); MarkBusy(); } }
         public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
-        public int GetInteger(string name) => ints.TryGetValue(name, out var v) ? v : 0;
         public void SetInteger(string name, int value) { if (Live) ints[name] = value; }
 
         public void SetBool(string name, bool value)

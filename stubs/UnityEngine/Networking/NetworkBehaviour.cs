@@ -26,7 +26,6 @@ namespace UnityEngine.Networking
 
         protected uint syncVarDirtyBits => m_SyncVarDirtyBits;
         public void SetDirtyBit(uint dirtyBit) { m_SyncVarDirtyBits |= dirtyBit; }
-        public void ClearAllDirtyBits() { m_SyncVarDirtyBits = 0; }
 
         protected void SetSyncVar<T>(T value, ref T fieldValue, uint dirtyBit)
         {

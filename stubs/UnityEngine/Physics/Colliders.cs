@@ -118,7 +118,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
-        public bool convex;
 
         internal override void LocalBox(out Vector3 c, out Vector3 s)
         {
