@@ -23,6 +23,10 @@ namespace Game.Tests
         {
             Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", dataPath);
             EngineLoop.Reset();
+            // The loading screen keeps its last hint in a static and draws random numbers until the
+            // next one differs, so the world a test gets would hang on the tests before it.
+            typeof(TormeTec.LoadingScreen).GetField("loadingMessageIndex",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, -1);
             UnityEngine.Random.InitState(1);
             Boot.Start();
             commands = new Commands(screen);

@@ -1,0 +1,134 @@
+using System.Linq;
+using Devdog.Rucksack.Items;
+using Host;
+using TormeTec;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class AirshipAndWorldTests : GameTest
+    {
+        AirshipController Airship => Find<AirshipController>();
+
+        // A new game, the airship settled on the ground and the player on its deck with this fuel in hand, facing the burner.
+        PlayerController AtTheBurner(int wood, int coal)
+        {
+            NewGame();
+            Play("seconds 3");
+            var player = Find<PlayerController>();
+            player.CreateAndAddItem(GameData.Wood, wood);
+            player.CreateAndAddItem(GameData.Coal, coal);
+            Play("mouse 112.5 -20");
+            return player;
+        }
+
+        /// <summary>
+        /// How many of the item the start location holds: in its containers, lying about, and as
+        /// harvestable nodes its spawners will raise.
+        /// </summary>
+        internal static int LocationLoot(UnityItemDefinition item)
+        {
+            var location = Find<LocationController>().GetComponentInParent<LocationLoader>();
+            int count = 0;
+            foreach (var container in location.GetComponentsInChildren<DsItemCollectionCreator>())
+                for (int i = 0; i < container.collection.slotCount; i++)
+                    if (container.collection[i]?.itemDefinition == item)
+                        count += container.collection.GetAmount(i);
+            count += location.GetComponentsInChildren<TriggerItemPickup>().Where(p => p.itemDefinition == item).Sum(p => p.amount);
+            count += location.GetComponentsInChildren<HarvestableSpawner>().Where(s => s.harvestItem == item).Sum(s => s.numberOfNodesToSpawn);
+            return count;
+        }
+
+        // The z of each row of ground tiles in the world.
+        static float[] TileRows() => GameObject.Find("Terrain").GetComponentsInChildren<Transform>()
+            .Where(t => t.name.StartsWith("Terrain Tile")).Select(t => Mathf.Round(t.position.z)).Distinct().OrderBy(z => z).ToArray();
+
+        [Fact]
+        public void BurnerTakesWoodWithFCoalWithGAndGoesUpAndDown()
+        {
+            var player = AtTheBurner(2, 2);
+            string screen = Play("press F", "frames 1", "press G", "frames 1");
+            Assert.Contains("2/4 fuel", screen);
+            Assert.Contains("F to add Wood (1)", screen);
+            Assert.Contains("G to add Coal (1)", screen);
+            Assert.Equal(new[] { 0, 1 }, Airship.GetBurnerFuelIndexes());
+            Assert.Equal(1, player.GetItemCount(GameData.Coal));
+
+            float grounded = Airship.transform.position.y;
+            Assert.Contains("E to descend", Play("press E", "seconds 3"));
+            Assert.True(Airship.IsBurnerAscending);
+            float risen = Airship.transform.position.y;
+            Assert.InRange(risen - grounded, 1.5f, 3f);             // 1 a second after the burner warms up
+
+            Assert.Contains("E to ascend", Play("press E", "seconds 3"));
+            Assert.False(Airship.IsBurnerAscending);
+            Assert.True(Airship.transform.position.y < risen - 0.5f);   // slowing, then 2 a second down
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void FuelBurnsInTurnOnlyWhileAirborne()
+        {
+            AtTheBurner(1, 1);
+            Play("press F", "frames 1", "press G", "frames 1", "seconds 2");
+            Assert.Equal(90f, Airship.GetFuelTimeLeft());           // 30 s of wood and 60 of coal, none burnt aground
+
+            Play("press E", "seconds 31");
+            Assert.Equal(new[] { 1 }, Airship.GetBurnerFuelIndexes());   // the wood is spent, the coal burns
+            Assert.InRange(Airship.GetFuelTimeLeft(), 58.5f, 59.5f);
+            Assert.Equal(Airship.GetFuelTimeLeft() / 240f, HUD.instance.fuelBar.fillAmount, 3);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void WindCarriesTheAirshipOnlyAboveItsHeight()
+        {
+            AtTheBurner(0, 1);
+            Play("press G", "frames 1", "press E");
+            for (int i = 0; i < 40 && Airship.transform.position.y < Terraformer.elevationHeight + Airship.yWindKicksIn; i++)
+            {
+                Assert.Equal(Vector3.zero, Vector3.Scale(Airship.transform.position, new Vector3(1f, 0f, 1f)));   // becalmed below
+                Play("seconds 0.5");
+            }
+            var start = Airship.transform.position;
+            float yaw = Airship.transform.eulerAngles.y;
+            Play("seconds 3");
+            var drift = Vector3.Scale(Airship.transform.position - start, new Vector3(1f, 0f, 1f));
+            Assert.True(drift.magnitude > 5f, "drifted " + drift);
+            Assert.True(Vector3.Angle(drift, Wind.instance.Velocity) < 10f);
+            Assert.InRange(Airship.transform.eulerAngles.y - yaw, 0.5f, 1.5f);   // turning about 0.35° a second to the wind's heading, right of +z here
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void TilesAreMadeAheadAndClearedBehindAsTheAirshipFlies()
+        {
+            AtTheBurner(0, 1);
+            var before = TileRows();
+            Play("press G", "frames 1", "press E");
+            for (int i = 0; i < 40 && Airship.transform.position.z < 16f; i++)
+                Play("seconds 0.5");                                // up into the wind and on into the next tile, 30 ahead
+            var after = TileRows();
+            Assert.Equal(before.Select(z => z + 30f), after);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void StartLocationLoadsWithItsLoot()
+        {
+            NewGame();
+            var location = Find<LocationController>();
+            Assert.Equal(new Vector3(0f, 0f, 30f), location.GetComponentInParent<LocationLoader>().transform.position);
+            Assert.Equal("The camp falls behind. The desert opens ahead.", location.onExitMessage);
+            // The start cadence's loot, with the zone's 25% buffer on the wood.
+            Assert.Equal(5, LocationLoot(GameData.Wood));
+            Assert.Equal(2, LocationLoot(GameData.Stone));
+            Assert.Equal(1, LocationLoot(GameData.FoodTin));
+            Assert.Equal(1, LocationLoot(GameData.Waterskin));
+            Assert.Equal(2, LocationLoot(GameData.Fibre));
+            Assert.Single(Object.FindObjectsOfType<GravelPatch>());   // of two
+            AssertNoErrors();
+        }
+    }
+}
