@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using Devdog.General2;
 using Devdog.Rucksack.Characters;
@@ -176,6 +177,9 @@ namespace Host
             structurePrefabs[(int)AirshipStructure.Structures.LeavesPlatform] = platform;
             structurePrefabs[(int)AirshipStructure.Structures.LatticeWall] = wall;
             structurePrefabs[(int)AirshipStructure.Structures.LeavesWall] = wall;
+            // Each part knows the recipe it was built from, for what taking it down gives back.
+            foreach (var recipe in GameData.PlatformRecipes.Concat(GameData.WallRecipes).Concat(GameData.RampRecipes))
+                structurePrefabs[(int)recipe.outputStructure].GetComponent<AirshipPart>().recipe = recipe;
             return structurePrefabs;
         }
 
@@ -196,6 +200,8 @@ namespace Host
                 Crafter("Lab", null, Craft(GameData.ResearchRecipe), Craft(GameData.GoldBulletRecipe, true));
             appliancePrefabs[(int)AirshipStructure.Appliances.SmallStorage] = Storage("Small Storage", 10);
             appliancePrefabs[(int)AirshipStructure.Appliances.MediumStorage] = Storage("Medium Storage", 20);
+            foreach (var recipe in GameData.ApplianceRecipes)
+                appliancePrefabs[(int)recipe.outputAppliance].GetComponent<AirshipPart>().recipe = recipe;
             return appliancePrefabs;
         }
 

@@ -1,0 +1,94 @@
+using System.Linq;
+using Host;
+using TormeTec;
+using UnityEngine;
+using Xunit;
+using Spot = TormeTec.StructureSpaceDefinition.SpaceSpot;
+
+namespace Game.Tests
+{
+    public class BuildingTests : PlayTest
+    {
+        readonly AirshipStructure ship;
+        /// <summary>The floor of the cell beside the starting platform (cell 5,4,5), where the tests build.</summary>
+        readonly Vector3 floor;
+        readonly Vector3 wall;
+
+        public BuildingTests()
+        {
+            ship = Find<AirshipStructure>();
+            floor = ship.ToWorldPosition(5, 4, 6, Spot.Floor) - Vector3.up;
+            wall = ship.ToWorldPosition(5, 4, 7, Spot.ZWall);
+            // The hammer as looted from the camp's chest, and the wood that trees and chests would give.
+            Give(GameData.Hammer);
+            Give(GameData.Wood, 10);
+        }
+
+        /// <summary>Opens the build menu (B), picks the recipe with the pointer, aims and left-clicks to build.</summary>
+        void Build(string group, string recipe, Vector3 at)
+        {
+            Play("press B", "click " + group, "click " + recipe);
+            Aim(at);
+            Play("press Build", "frames 1");
+        }
+
+        AirshipStructure.BuildLog[] Built(AirshipStructure.Structures structure) =>
+            ship.GetBuildLog().Where(l => l.structureType == structure).ToArray();
+
+        [Fact]
+        public void BuildingAPlatformAWallAndAWorkbench()
+        {
+            Build("Platforms", "Platform", floor);
+            Assert.Contains(Built(AirshipStructure.Structures.Platform), l => (l.x, l.y, l.z, l.spot) == (5, 4, 6, Spot.Floor));
+            Assert.Equal(8, Player.GetItemCount(GameData.Wood));
+
+            Build("Walls", "Wall", wall);
+            Assert.Contains(Built(AirshipStructure.Structures.Wall), l => (l.x, l.y, l.z, l.spot) == (5, 4, 7, Spot.ZWall));
+            Assert.Equal(6, Player.GetItemCount(GameData.Wood));
+
+            Build("Appliances", "Workbench", floor);
+            Assert.Contains(ship.GetBuildLog(), l => l.applianceType == AirshipStructure.Appliances.Workbench);
+            Assert.Equal(3, Player.GetItemCount(GameData.Wood));
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void TakingDownAWallGivesItsWoodBack()
+        {
+            Build("Platforms", "Platform", floor);
+            Build("Walls", "Wall", wall);
+            Play("press B", "click Deconstruct");
+            Aim(wall + Vector3.up * 0.5f);
+            Assert.StartsWith("Left click to select for deconstruction", HUD.instance.storyMessageTextbox.text);
+
+            string screen = Play("press Build", "frames 1", "press Build", "frames 1");
+
+            Assert.Empty(Built(AirshipStructure.Structures.Wall));
+            Assert.Contains("log: +2 Wood", screen);
+            Assert.Equal(8, Player.GetItemCount(GameData.Wood));
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void CraftingRopeAtTheWorkbench()
+        {
+            Give(GameData.Fibre, 3); // as looted from the camp's chest
+            Build("Platforms", "Platform", floor);
+            Build("Appliances", "Workbench", floor);
+            Play("press Exit Build Mode");
+            var workbench = Find<ItemCrafter>();
+            Aim(workbench.GetComponentInChildren<ItemCrafterInput>().transform.position);
+            Assert.StartsWith("Craft Rope", Prompt);
+
+            Play("press Use", "seconds 5");
+            var rope = Nearest<DsUNetItemPickup>(p => p.itemDefinition == GameData.Rope);
+            Aim(rope.transform.position);
+            string screen = Play("press Use");
+
+            Assert.Contains("log: +1 Rope", screen);
+            Assert.Equal(1, Player.GetItemCount(GameData.Rope));
+            Assert.Equal(0, Player.GetItemCount(GameData.Fibre));
+            AssertNoErrors();
+        }
+    }
+}
