@@ -1,5 +1,4 @@
 using Devdog.General2;
-using Devdog.Rucksack.Characters;
 using Devdog.Rucksack.Items;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -19,37 +18,12 @@ namespace TormeTec
         [ServerCallback]
         public void OnTriggerUsed(Character character, TriggerEventData eventData)
         {
-            if (!NetworkServer.active)
+            if (!NetworkServer.active || itemInstance == null || amount <= 0)
             {
                 return;
             }
 
-            PlayerController player = character.GetComponent<PlayerController>();
-            InventoryPlayer inventory = character.GetComponent<InventoryPlayer>();
-            if (player == null || inventory == null || itemInstance == null || amount <= 0)
-            {
-                return;
-            }
-
-            DsItemDefinition definition = itemInstance.itemDefinition as DsItemDefinition;
-            if (!player.CanLootItem(definition))
-            {
-                return;
-            }
-
-            int taking = Mathf.Min(amount, inventory.itemCollectionGroup.GetCanAddAmount(itemInstance, amount).result);
-            if (taking <= 0 || inventory.itemCollectionGroup.Add(itemInstance, taking).error != null)
-            {
-                return;
-            }
-
-            amount -= taking;
-            player.ShowLogItem(string.Format("+{0} {1}", taking, itemInstance.itemDefinition.name));
-            if (definition != null && definition.PickupSound != null)
-            {
-                AudioSource.PlayClipAtPoint(definition.PickupSound, transform.position, definition.PickupVolume);
-            }
-
+            amount -= DsUNetItemPickup.Give(character, itemInstance, amount, transform.position);
             if (amount <= 0)
             {
                 NetworkServer.Destroy(gameObject);
