@@ -239,7 +239,7 @@ namespace TormeTec
       fadingOutStoryMessage = false;
       // Shows the queued message without pulsing, so it stays until replaced.
       if (!string.IsNullOrEmpty(pendingStoryMessage))
-        HandleStoryMessageChanged(pendingStoryMessage, false);
+        HandleStoryMessageChanged(pendingStoryMessage, false, overrideCurrentMessage: true);
     }
 
     void HandleStatsChanged()

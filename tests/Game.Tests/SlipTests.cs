@@ -12,7 +12,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    /// <summary>The rules behind issue 17's mended slips, each played or called as the game does.</summary>
+    /// <summary>The rules behind the mended slips of issues 17 and 24, each played or called as the game does.</summary>
     public class SlipTests : GameTest
     {
         const BindingFlags AnyMember = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
@@ -23,6 +23,8 @@ namespace Game.Tests
 
         static object Call(object target, string name, params object[] args) =>
             target.GetType().GetMethods(AnyMember).Single(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(target, args);
+
+        void SaveAndContinue() => Play("press Escape", "click Save and Main Menu", "seconds 1", "click Continue", "click Continue Normal", "seconds 5", "press Space", "frames 2");
 
         // Slip 1: leaving build mode must let FreeState use tools again.
         [Fact]
@@ -125,7 +127,7 @@ namespace Game.Tests
             NewGame();
             Assert.Equal(2, Traps());
 
-            Play("press Escape", "click Save and Main Menu", "seconds 1", "click Continue", "click Continue Normal", "seconds 5", "press Space", "frames 2");
+            SaveAndContinue();
             Assert.Equal(2, Traps());
         }
 
@@ -222,5 +224,17 @@ namespace Game.Tests
 
             Assert.Equal(0, batched.transform.childCount);
         }
+
+        // Issue 24, 1: a story message that comes while another fades is shown when the fade ends.
+        [Fact]
+        public void StoryMessageThatComesWhileAnotherFadesIsShownAfterIt()
+        {
+            NewGame();
+            Player.SetStoryMessage("An abandoned camp.", true);
+            Player.SetStoryMessage("Something stirs beneath the sand");
+
+            Assert.Contains("story: Something stirs beneath the sand", Play("seconds 7"));
+        }
+
     }
 }
