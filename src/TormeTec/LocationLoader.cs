@@ -578,6 +578,13 @@ namespace TormeTec {
       }
       Debug.Log($"{count} harvestables in level, {saveData.harvestables.Length} harvestables in save");
 
+      // Doors are saved at world positions; the level is not yet parented under this loader here.
+      foreach (var door in doors) {
+        var doorData = saveData.doors.SingleOrDefault(d => Vector3.Distance(d.position, transform.TransformPoint(door.transform.position)) < 0.1f);
+        if (doorData != null)
+          door.isOpen = doorData.isOpen;
+      }
+
       // Saves may lack NPC arrays, so null here means nothing is restored.
       if (saveData.npcs != null) {
         count = npcs.Count;

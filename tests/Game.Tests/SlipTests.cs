@@ -236,5 +236,17 @@ namespace Game.Tests
             Assert.Contains("story: Something stirs beneath the sand", Play("seconds 7"));
         }
 
+        // Issue 24, 2: a door left open is still open after Save and Continue.
+        [Fact]
+        public void DoorLeftOpenIsStillOpenAfterContinue()
+        {
+            NewGame();
+            Find<Door>().OnTriggerUsed(Player.GetComponent<DsPlayer>(), null);
+
+            SaveAndContinue();
+            Assert.True(Find<Door>().isOpen);
+            AssertNoErrors();
+        }
+
     }
 }
