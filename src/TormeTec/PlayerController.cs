@@ -374,7 +374,12 @@ namespace TormeTec
         private void DropCoffin()
         {
             if (coffinPrefab == null || !Collections.Any(c => c.GetAll().Any())) { return; }
-            GameObject coffin = Instantiate(coffinPrefab, transform.position, Quaternion.Euler(0f, transform.eulerAngles.y, 0f), transform.parent);
+            // It goes on what the player lies on: after a fatal fall from the airship the player is still
+            // the airship's child, as the fall damage comes before the move to the ground.
+            RaycastHit ground;
+            Transform airship = Physics.Raycast(transform.TransformPoint(characterController.center), Vector3.down, out ground, characterController.height,
+                ~LayerMask.GetMask("Player"), QueryTriggerInteraction.Ignore) ? DsGameHelper.FindAirshipParent(ground.transform) : null;
+            GameObject coffin = Instantiate(coffinPrefab, transform.position, Quaternion.Euler(0f, transform.eulerAngles.y, 0f), airship != null ? airship : GameObject.Find("Terrain").transform);
             DsItemCollectionCreator creator = coffin.GetComponent<DsItemCollectionCreator>();
             foreach (ItemCollection collection in Collections)
             {

@@ -248,5 +248,27 @@ namespace Game.Tests
             AssertNoErrors();
         }
 
+        // Issue 24, 3: after a fatal fall from the airship the coffin lies where the player landed,
+        // through Save and Continue, with the items in it.
+        [Fact]
+        public void CoffinOfAFatalFallFromTheAirshipStaysWhereThePlayerLanded()
+        {
+            NewGame();
+            Play("seconds 3");
+            Player.CreateAndAddItem(GameData.Wood, 1);
+            Player.CreateAndAddItem(GameData.Axe, 1);
+            // At the burner, up some 15 above the ground, then off the deck.
+            Play("mouse 112.5 -20", "press F", "press E", "seconds 17", "mouse -67.5 20", "hold W 60", "seconds 3");
+            Assert.True(Player.IsDead);
+            var landed = Player.transform.position;
+
+            Play("seconds 6");
+            SaveAndContinue();
+            var coffin = Object.FindObjectsOfType<DsItemCollectionCreator>().Single(c => c.name.StartsWith("Coffin")).transform;
+            Assert.InRange(Vector3.Distance(landed, coffin.position), 0f, 0.1f);
+            Assert.Equal(1, coffin.GetComponent<DsItemCollectionCreator>().collection.GetAll().Count(i => i.itemDefinition == GameData.Axe));
+            AssertNoErrors();
+        }
+
     }
 }
