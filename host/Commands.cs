@@ -396,7 +396,7 @@ namespace Host
                 if (hud.staminaContainer.gameObject.activeInHierarchy) bars.Add(Percent("stamina", hud.staminaBar));
                 if (hud.fuelContainer.gameObject.activeInHierarchy) bars.Add(Percent("fuel", hud.fuelBar));
                 if (hud.seekerAlertContainer.gameObject.activeInHierarchy) bars.Add(Percent("seeker alert", hud.seekerAlertBar));
-                if (hud.seekerHeardNoiseIcon.gameObject.activeInHierarchy) bars.Add("the Seeker heard a noise");
+                if (hud.seekerHeardNoiseIcon.gameObject.activeInHierarchy && hud.seekerHeardNoiseIcon.fadeAlpha > 0f) bars.Add("the Seeker heard a noise");
                 var group = hud.GetComponent<CanvasGroup>();
                 if (group != null && group.alpha == 0f) bars.Add("(HUD hidden)");
                 output.WriteLine("HUD: " + string.Join(", ", bars));

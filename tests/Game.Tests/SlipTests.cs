@@ -270,5 +270,15 @@ namespace Game.Tests
             AssertNoErrors();
         }
 
+        // Issue 24, 4: show tells of the Seeker's heard-noise icon only while the HUD shows it.
+        [Fact]
+        public void ShowTellsOfTheHeardNoiseIconOnlyWhileItShows()
+        {
+            NewGame();
+            HUD.instance.ShowEnemyHeardNoiseIcon();
+
+            Assert.Contains("the Seeker heard a noise", Play("show"));
+            Assert.DoesNotContain("the Seeker heard a noise", Play("seconds 1", "show"));
+        }
     }
 }
