@@ -440,6 +440,12 @@ namespace Host
             }
             if (Wind.instance != null)
                 output.WriteLine("wind " + Position(Wind.instance.Velocity));
+            // What is heard and seen playing: the ambience or music, the player's last sound, effects, animations.
+            if (Ambience.instance != null)
+                Say("hearing", string.Join(", ", Ambience.instance.GetComponents<AudioSource>().Where(s => s.isPlaying && s.volume > 0f).Select(s => s.clip.name)));
+            Say("player's last sound", player?.GetComponent<AudioSource>()?.lastOneShot?.name);
+            Say("effects", string.Join(", ", Object.FindObjectsOfType<ParticleSystem>().Where(p => p.isPlaying).Select(p => p.name)));
+            Say("animating", string.Join(", ", Object.FindObjectsOfType<Animator>().SelectMany(a => a.playingClips.Select(c => a.name + " (" + c + ")"))));
 
             foreach (var ui in Object.FindObjectsOfType<DsItemCollectionUI>())
                 if (ui.window == null)

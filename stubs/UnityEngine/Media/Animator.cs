@@ -99,6 +99,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Stand-in only: the names of the clips playing, one a layer.</summary>
+        public IEnumerable<string> playingClips { get { foreach (var p in playing.Values) yield return p.clip.name; } }
+
         public void SetTrigger(string name) { if (Live && !triggers.Contains(name)) { triggers.Add(name); MarkBusy(); } }
         public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
         public void SetInteger(string name, int value) { if (Live) ints[name] = value; }

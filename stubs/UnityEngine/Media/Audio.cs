@@ -41,8 +41,11 @@ namespace UnityEngine
 
         public void Stop() => playing = false;
 
+        /// <summary>Stand-in only: the clip PlayOneShot played last.</summary>
+        [NonSerialized] public AudioClip lastOneShot;
+
         /// <summary>Plays over whatever plays: isPlaying and clip do not change.</summary>
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { lastOneShot = clip; }
 
         /// <summary>As Unity: a "One shot audio" object at the point plays the clip and is destroyed at its end.</summary>
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
