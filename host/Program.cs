@@ -10,6 +10,9 @@ namespace Host
         public static int Main(string[] args)
         {
             Boot.Start();
+            // The inspector's part: "--god-mode" ticks PlayerController.godMode on the player prefab.
+            if (Array.IndexOf(args, "--god-mode") >= 0)
+                GameScene.PlayerPrefab().GetComponent<TormeTec.PlayerController>().godMode = true;
             bool piped = Console.IsInputRedirected;
             if (!piped)
                 Console.WriteLine("Type 'help' for the commands.");

@@ -563,6 +563,65 @@ namespace Host
             area.sound = GameData.Clip("Tent Flaps", 5f);
             area.volume = 0.5f;
             area.noMusic = true;
+
+            // Round the camp's edges: a note (a scroll), a flag raised once, a trip wire that starts
+            // the location's event (the seeker), the graves' music, a fire pit that glows while the
+            // player is near, a pool, a skeleton held in its pose, a canteen (an item instance with
+            // its charges) and, in god mode only, the looter.
+            var note = Prop("Note", new Vector3(7f, 0f, 0f), new Vector3(0.3f, 0.1f, 0.3f));
+            UseTrigger(note, 3f);
+            var scroll = Add<ShowStory>(note);
+            GameData.Set(scroll, "isBook", false);
+            GameData.Set(scroll, "story", "We strung a wire west of the camp to warn us. It only woke what sleeps under the sand.");
+
+            var flag = Prop("Flagpole", new Vector3(11f, 0f, 2f), new Vector3(0.2f, 4f, 0.2f));
+            UseTrigger(flag, 3f, true, false, "A furled flag. E to raise it");
+            var raise = Add<AnimationPlayer>(flag);
+            GameData.Set(raise, "animator", Animate(flag, GameData.ActivateController));
+            GameData.Set(raise, "firstTriggerOnly", true);
+
+            var wire = Prop("Trip Wire", new Vector3(-11f, 0f, 0f), new Vector3(0.3f, 0.5f, 4f), true);
+            Add<DsUNetTriggerColliderUse>(wire);
+            UseTrigger(wire, 0f, false);
+            Add<DsEventStarter>(wire).dsEvent = controller;
+
+            var graves = Prop("Graves", new Vector3(0f, 0f, 12f), new Vector3(4f, 2f, 3f), true);
+            Add<DsUNetTriggerColliderUse>(graves);
+            UseTrigger(graves, 0f, false);
+            var music = Add<MusicPlayer>(graves);
+            music.music = GameData.Clip("Graveside Hymn", 60f);
+            music.volume = 0.5f;
+            music.chaseCanInterrupt = true;
+
+            var firePit = Prop("Fire Pit", new Vector3(4f, 0f, 8f), new Vector3(4f, 2f, 4f), true);
+            GameData.Set(Add<FxArea>(firePit), "fx", Particles(firePit, "Embers"));
+
+            // Shallow: a jump's top (half a unit) clears it, so the player falls back into the water.
+            Add<Water>(Prop("Pool", new Vector3(-4f, 0f, -10f), new Vector3(3f, 0.3f, 3f), true));
+
+            var skeleton = Prop("Skeleton", new Vector3(-11f, 0f, -6f), new Vector3(0.6f, 0.3f, 1.8f));
+            Animate(skeleton, GameData.Controller("Skeleton", GameData.TriggerClip("Slumped", 1000f)));
+            Add<LockAnimation>(skeleton).trigger = "Slumped";
+
+            var canteen = Prop("Canteen", new Vector3(-1f, 0f, -12f), new Vector3(0.3f, 0.3f, 0.3f));
+            UseTrigger(canteen, 3f);
+            var full = (ToolInstance)Devdog.Rucksack.Items.ItemFactory.CreateInstance(GameData.Canteen, System.Guid.NewGuid());
+            full.Setup(0, GameData.Canteen.MaximumCharges);
+            Add<DsUNetItemInstancePickup>(canteen).itemInstance = full;
+
+            var looter = Prop("Location Looter", new Vector3(12f, 0f, -3f), new Vector3(0.5f, 1f, 0.5f));
+            UseTrigger(looter, 3f, true, false, "God mode: E to loot the location");
+            Add<GodModeLocationLooter>(looter);
+        }
+
+        /// <summary>A prop placed in the location: its model and a box of that size standing on the ground (solid, or a trigger).</summary>
+        static GameObject Prop(string name, Vector3 position, Vector3 size, bool trigger = false)
+        {
+            var go = new GameObject(name);
+            go.transform.localPosition = position;
+            Model(go);
+            Box(go, size, new Vector3(0f, size.y / 2f, 0f), trigger);
+            return go;
         }
 
         /// <summary>An item's world model placed in the location; kinematic, so it stays where it lies.</summary>

@@ -85,7 +85,9 @@ namespace TormeTec
                 yield return new WaitForEndOfFrame();
                 yield return new WaitForFixedUpdate();
 
-                container.GetComponent<DsUNetTrigger>().Use(PlayerManager.currentPlayer);
+                // Loot All has closed the window already when everything fit.
+                if (container.IsOpen(null))
+                    container.GetComponent<DsUNetTrigger>().Use(PlayerManager.currentPlayer);
 
                 yield return new WaitForEndOfFrame();
                 yield return new WaitForFixedUpdate();

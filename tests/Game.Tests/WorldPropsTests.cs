@@ -135,6 +135,115 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void NoteIsReadAsAScroll()
+        {
+            Assert.Contains("prompt: E to read", Before("Note"));
+
+            string screen = Play("press E");
+
+            Assert.Contains("[StoryScroll opens]\n  We strung a wire west of the camp to warn us.", screen.Replace("\r", ""));
+            Assert.Contains("[StoryScroll closes]", Play("click Close Scroll"));
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void FlagIsRaisedOnce()
+        {
+            Before("Flagpole");
+
+            Assert.Contains("Flagpole (Activate)", Play("press E", "show"));
+            Assert.DoesNotContain("Flagpole (Activate)", Play("seconds 2", "press E", "show"));
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void TripWireWakesTheSeeker()
+        {
+            NewGame();
+            PutAt(At("Trip Wire") + Vector3.right * 1.5f);
+            Play("seconds 1");
+            Assert.True(SeekerAlertSystem.instance.SeekerCanSpawn);
+
+            Play("hold A 30");
+
+            Assert.False(SeekerAlertSystem.instance.SeekerCanSpawn);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void GravesPlayTheirMusic()
+        {
+            NewGame();
+            PutAt(At("Graves") + Vector3.back * 3f);
+            Play("seconds 1");
+
+            Play("hold W 30", "seconds 1.5");
+
+            Assert.Equal("Graveside Hymn", Heard());
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void FirePitGlowsWhileThePlayerIsNear()
+        {
+            NewGame();
+            var embers = GameObject.Find("Fire Pit").GetComponentInChildren<ParticleSystem>();
+            PutAt(At("Fire Pit"));
+
+            Assert.Contains("Embers", Play("frames 30", "show"));
+            Play("hold W 60");
+            Assert.False(embers.isPlaying);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void PoolSilencesTheLanding()
+        {
+            NewGame();
+            PutAt(At("Pool"));
+
+            Assert.Contains("player's last sound: land in water", Play("frames 30", "press Jump", "seconds 1", "show"));
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void SkeletonHoldsItsPoseAndNoLooterOutsideGodMode()
+        {
+            Assert.Contains("Skeleton (Slumped)", NewGame() + Play("show"));
+            Assert.Null(GameObject.Find("Location Looter"));
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void LooterEmptiesTheLocationInGodMode()
+        {
+            GameScene.PlayerPrefab().GetComponent<PlayerController>().godMode = true;   // as the start's --god-mode
+            Before("Location Looter");
+            var player = Find<PlayerController>();
+
+            string screen = Play("press E", "seconds 2");
+
+            Assert.Equal(0, AirshipAndWorldTests.LocationLoot(GameData.Wood));
+            Assert.Equal(5, player.GetItemCount(GameData.Wood));
+            Assert.Equal(1, player.GetItemCount(GameData.Hammer));
+            Assert.DoesNotContain("[Container opens]", screen);   // Loot All closed it; the looter leaves it closed
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void CanteenIsTakenWithItsCharges()
+        {
+            Assert.Contains("prompt: E to pick up Canteen", Before("Canteen"));
+
+            string screen = Play("press E", "show");
+
+            Assert.Contains("log: +1 Canteen", screen);
+            Assert.Contains("0: 1 Canteen (5/5)", screen);
+            Assert.Null(GameObject.Find("Canteen"));
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void AmbienceTurnsToFlyingWindAloft()
         {
             NewGame();
