@@ -21,7 +21,7 @@ namespace Host
         static GameObject terrainTile, cliffTile, treeHarvestable, cactusHarvestable, rockHarvestable;
         static GameObject decoration, cloud, vista, bird, tumbleweed, locationLoader;
         static GameObject seekerSpawner, normalSeeker, hardSeeker, seekerLootContainer, coffin;
-        static GameObject decorationBlueprint, decorationPart;
+        static GameObject decorationBlueprint, decorationPart, thrownBait;
         static readonly Dictionary<DsItemDefinition, GameObject> worldModels = new Dictionary<DsItemDefinition, GameObject>();
         static readonly Dictionary<ToolDefinition, GameObject> heldModels = new Dictionary<ToolDefinition, GameObject>();
 
@@ -55,6 +55,8 @@ namespace Host
         public static GameObject DecorationBlueprint => Get(ref decorationBlueprint);
         /// <summary>The placed decoration on the airship (AirshipPart, NetworkIdentity, "Model").</summary>
         public static GameObject DecorationPart => Get(ref decorationPart);
+        /// <summary>The bait's useModel, thrown from the view: where it lands, its Bait calls the seeker for baitTime seconds.</summary>
+        public static GameObject ThrownBait => Get(ref thrownBait);
 
         /// <summary>The item's pickup in the world (its definition's worldModel).</summary>
         public static GameObject ItemWorldModel(DsItemDefinition item)
@@ -229,6 +231,17 @@ namespace Host
             Add<NetworkIdentity>(decorationPart);
             Add<AirshipPart>(decorationPart);
             Box(Model(decorationPart), new Vector3(0.6f, 1f, 0.6f), new Vector3(0f, 0.5f, 0f));
+
+            // A body and a box, so its first collision starts the lure; the rattle it plays, then fades.
+            thrownBait = NewPrefab("Thrown Bait");
+            Add<Rigidbody>(thrownBait);
+            Box(thrownBait, new Vector3(0.3f, 0.3f, 0.3f), new Vector3(0f, 0.15f, 0f));
+            var rattle = Add<AudioSource>(thrownBait);
+            rattle.clip = GameData.Clip("Bait Rattle");
+            rattle.loop = true;
+            rattle.playOnAwake = false;
+            Add<Bait>(thrownBait);
+            Model(thrownBait);
 
             normalSeeker = MakeSeeker("Seeker", 3, 20, 40);
             hardSeeker = MakeSeeker("Hard Seeker", 5, 35, 70);
