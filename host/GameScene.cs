@@ -224,12 +224,15 @@ namespace Host
             return root;
         }
 
-        /// <summary>A wall on a cell face, along x before the XWall turn; the root is tagged "Wall" for the parent walks.</summary>
+        /// <summary>
+        /// A wall on a cell face, along x before the XWall turn; the root is tagged "Wall" for the parent walks.
+        /// Its box stops half its thickness short of each corner, so two walls can meet there.
+        /// </summary>
         static GameObject Wall(string name, float height, float thickness)
         {
             var root = Part(name);
             root.tag = "Wall";
-            Model(root.transform, new Vector3(0f, -Cell / 2f + height / 2f, 0f), new Vector3(Cell, height, thickness), "Airship", "Wall");
+            Model(root.transform, new Vector3(0f, -Cell / 2f + height / 2f, 0f), new Vector3(Cell - thickness, height, thickness), "Airship", "Wall");
             return root;
         }
 
@@ -346,7 +349,7 @@ namespace Host
                     models[i] = Go(fuels[f].name + " " + (i + 1), fuel.transform, new Vector3(0f, 0.05f * i, 0f));
                     models[i].SetActive(false);
                 }
-                crafter.fuels[f] = new FuelProfile { fuelDefinition = fuels[f], secondsPer = 30f, inPlaceFuelModels = models };
+                crafter.fuels[f] = new FuelProfile { fuelDefinition = fuels[f], secondsPer = 10f, inPlaceFuelModels = models };
             }
             return root;
         }

@@ -641,7 +641,8 @@ namespace TormeTec
             isCrafting = true;
             pausedMidCrafting = false;
             float leftOverDelay = 0f;
-            while (craftingProgressSeconds < CurrentRecipe.craftingSeconds)
+            // Ends with the craft too: once the animation event has finished it, no more fuel burns.
+            while (isCrafting && craftingProgressSeconds < CurrentRecipe.craftingSeconds)
             {
                 if (maxFuel > 0 && currentFuelSeconds <= 0f)
                 {
