@@ -60,7 +60,7 @@ namespace Host
             // "Left click to deconstruct", "Right click to exit build mode".
             Button("Build Mode", KeyCode.B);
             Button("Build", KeyCode.Mouse0);
-            Button("Exit Build Mode", KeyCode.Mouse1, KeyCode.Escape);
+            Button("Exit Build Mode", KeyCode.Mouse1);
             Button("Rotate Blueprint", KeyCode.Q);
             Button("Rotate Blueprint Anticlockwise", KeyCode.Z);
             // "Space to take all items".

@@ -7,6 +7,7 @@ using TMPro;
 using TormeTec;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host
@@ -27,9 +28,9 @@ namespace Host
             BuildHUD(canvas);
             BuildLoadingScreen(canvas);
             BuildStory(canvas);
-            var buildWindow = BuildBuildMenu(canvas);
+            BuildBuildMenu(canvas);
             BuildItemWindows(canvas);
-            BuildPauseMenu(canvas, buildWindow, settings);
+            BuildPauseMenu(canvas, settings);
         }
 
         // ---- HUD ----
@@ -105,7 +106,7 @@ namespace Host
         /// "Platforms" is 1) that open the panels of recipe buttons, whose indexes are those of the
         /// player's recipe lists; and the tooltip the recipe buttons show.
         /// </summary>
-        static UIWindow BuildBuildMenu(Transform canvas)
+        static void BuildBuildMenu(Transform canvas)
         {
             // The window is beside BuildMenu: the player opens it from there.
             var window = Window("BuildMenu", canvas, out var content);
@@ -153,7 +154,6 @@ namespace Host
             buildTooltip.description = Text("Tooltip Description", tooltipContent);
             // The pointer leaves the recipe buttons when the menu closes.
             window.OnHide += tooltip.Hide;
-            return window;
         }
 
         static RectTransform Panel(string name, Transform parent)
@@ -237,7 +237,10 @@ namespace Host
             return window;
         }
 
-        /// <summary>A slot of one window, made once: the slot UI, a drop handler and a right-click handler to the target windows.</summary>
+        /// <summary>
+        /// A slot of one window, made once: the slot UI, a drop handler and a right-click handler to the
+        /// target windows; a container's slot takes its item on a left click too ("Left click to take item").
+        /// </summary>
         static GameObject SlotPrefab(string collectionName, string[] targets)
         {
             if (slotPrefabs.TryGetValue(collectionName, out var cached) && cached != null)
@@ -246,33 +249,44 @@ namespace Host
             EngineLoop.MakePrefab(slot);
             slot.AddComponent<CollectionSlotUIBase<IItemInstance>>();
             slot.AddComponent<DsItemCollectionSlotDragHandler>();
-            var switcher = slot.AddComponent<DsItemCollectionSlotSwitchCollectionInputHandler>();
-            switcher.targetCollections = targets;
-            switcher.switchSound = GameData.Clip("item switch");
-            switcher.switchVolume = 0.2f;
+            var buttons = collectionName == "Container"
+                ? new[] { PointerEventData.InputButton.Right, PointerEventData.InputButton.Left }
+                : new[] { PointerEventData.InputButton.Right };
+            foreach (var button in buttons)
+            {
+                var switcher = slot.AddComponent<DsItemCollectionSlotSwitchCollectionInputHandler>();
+                switcher.switchButton = button;
+                switcher.targetCollections = targets;
+                switcher.switchSound = GameData.Clip("item switch");
+                switcher.switchVolume = 0.2f;
+            }
             return slotPrefabs[collectionName] = slot;
         }
 
         // ---- pause menu ----
 
         /// <summary>
-        /// Escape opens it (not while the build menu is open, where Escape leaves build mode); it pauses
-        /// the game while open. Its buttons call MenuFunctions; "Save" is off while the player is dead.
+        /// Escape opens it, in build mode too (the right click leaves build mode); it pauses
+        /// the game while open. Its buttons call MenuFunctions and SettingsMenu; "Save" is off while the player is dead.
         /// </summary>
-        static void BuildPauseMenu(Transform canvas, UIWindow buildWindow, DsGameSettings settings)
+        static void BuildPauseMenu(Transform canvas, DsGameSettings settings)
         {
             var window = Window("PauseMenu", canvas, out var content);
             var functions = window.gameObject.AddComponent<MenuFunctions>();
             var key = window.gameObject.AddComponent<WindowKey>();
             key.key = KeyCode.Escape;
             key.window = window;
-            key.blockedBy = buildWindow;
 
             Button("Resume", content, "Resume", window.Hide);
             var save = Button("Save", content, "Save", null);
             var saveFunctions = save.gameObject.AddComponent<MenuFunctions>();
             save.onClick.AddListener(saveFunctions.Save);
             save.onClick.AddListener(window.Hide);
+            // The main menu's settings window; in the game its changes reach the ambience and the camera.
+            var settingsMenu = window.gameObject.AddComponent<SettingsMenu>();
+            var settingsPanel = MenuScene.SettingsPanel(content, settingsMenu);
+            settingsPanel.SetActive(false);
+            Button("Settings", content, "Settings", () => { settingsPanel.SetActive(true); settingsMenu.LoadSettings(); });
             Button("Save and Main Menu", content, "Save and main menu", () => { window.Hide(); functions.SaveAndLoadMainMenu(); });
             Button("Save and Quit", content, "Save and quit", () => { window.Hide(); functions.SaveAndQuit(); });
             Button("Main Menu", content, "Main menu", () => { window.Hide(); functions.LoadMainMenu(); });
@@ -285,6 +299,7 @@ namespace Host
             window.OnHide += () =>
             {
                 settings.SetPause(false);
+                settingsPanel.SetActive(false);
             };
         }
 
@@ -330,26 +345,16 @@ namespace Host
 
     /// <summary>
     /// Stands in for Devdog's window input handler: a key shows or hides a window (the inventory on
-    /// Tab, the pause menu on Escape), unless the blocking window is open or was open when the frame
-    /// began (the build menu closes on the same key).
+    /// Tab, the pause menu on Escape).
     /// </summary>
     public class WindowKey : MonoBehaviour
     {
         public KeyCode key;
         public UIWindow window;
-        public UIWindow blockedBy;
-        bool blocked;
-
-        void LateUpdate()
-        {
-            blocked = blockedBy != null && blockedBy.isVisible;
-        }
 
         void Update()
         {
-            bool wasBlocked = blocked;
-            blocked = blockedBy != null && blockedBy.isVisible;
-            if (!Input.GetKeyDown(key) || wasBlocked || blocked)
+            if (!Input.GetKeyDown(key))
                 return;
             if (window.isVisible)
                 window.Hide();

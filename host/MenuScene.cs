@@ -67,23 +67,8 @@ namespace Host
             Button("Back From Continue", continuePanel.transform, "Back", () => continuePanel.SetActive(false));
 
             // Settings panel (an overlay): loads the settings when opened; edits stay pending until applied.
-            var settingsPanel = Panel("Settings Panel", canvas);
+            var settingsPanel = SettingsPanel(canvas, settings);
             Button("Settings", canvas, "Settings", () => { settingsPanel.SetActive(true); settings.LoadSettings(); });
-            var p = settingsPanel.transform;
-            Set(settings, "normalMouseButtonText", Label(Button("Normal Mouse", p, "Normal", () => settings.SetMouseInvertY(false))));
-            Set(settings, "invertMouseButtonText", Label(Button("Invert Mouse", p, "Inverted", () => settings.SetMouseInvertY(true))));
-            Set(settings, "musicOnButtonText", Label(Button("Music On", p, "On", () => settings.SetMusicEnabled(true))));
-            Set(settings, "musicOffButtonText", Label(Button("Music Off", p, "Off", () => settings.SetMusicEnabled(false))));
-            Set(settings, "mouseSensitivitySlider", Slider("Mouse Sensitivity", p, 0.1f, 10f, settings.SetMouseSensitivity));
-            Set(settings, "musicVolumeSlider", Slider("Music Volume", p, 0f, 1f, settings.SetMusicVolume));
-            Set(settings, "brightnessSlider", Slider("Brightness", p, 0f, 2f, settings.SetBrightness));
-            Set(settings, "fieldOfViewSlider", Slider("Field Of View", p, 40f, 100f, settings.SetFieldOfView));
-            Set(settings, "selectedOptionColour", Color.white);
-            Set(settings, "notSelectedOptionColour", dimmed);
-            Button("Apply", p, "Apply", settings.ApplyChanges);
-            Button("Cancel", p, "Cancel", settings.CancelChanges);
-            Button("Reset Settings", p, "Reset to defaults", settings.ResetToDefaults);
-            Button("Close Settings", p, "Back", () => { settings.CancelChanges(); settingsPanel.SetActive(false); });
 
             Button("Quit", canvas, "Quit", functions.Quit);
             Button("Website", canvas, "News and updates", () => functions.OpenWeb(WebLink));
@@ -100,6 +85,31 @@ namespace Host
             screen.announcementNumber = 8;
             screen.announcements = window;
             screen.overlays = new[] { continuePanel.transform, settingsPanel.transform };
+        }
+
+        /// <summary>
+        /// The settings window, the main menu's and the pause menu's: SettingsMenu's buttons and
+        /// sliders, wired as the inspector would.
+        /// </summary>
+        internal static GameObject SettingsPanel(Transform parent, SettingsMenu settings)
+        {
+            var settingsPanel = Panel("Settings Panel", parent);
+            var p = settingsPanel.transform;
+            Set(settings, "normalMouseButtonText", Label(Button("Normal Mouse", p, "Normal", () => settings.SetMouseInvertY(false))));
+            Set(settings, "invertMouseButtonText", Label(Button("Invert Mouse", p, "Inverted", () => settings.SetMouseInvertY(true))));
+            Set(settings, "musicOnButtonText", Label(Button("Music On", p, "On", () => settings.SetMusicEnabled(true))));
+            Set(settings, "musicOffButtonText", Label(Button("Music Off", p, "Off", () => settings.SetMusicEnabled(false))));
+            Set(settings, "mouseSensitivitySlider", Slider("Mouse Sensitivity", p, 0.1f, 10f, settings.SetMouseSensitivity));
+            Set(settings, "musicVolumeSlider", Slider("Music Volume", p, 0f, 1f, settings.SetMusicVolume));
+            Set(settings, "brightnessSlider", Slider("Brightness", p, 0f, 2f, settings.SetBrightness));
+            Set(settings, "fieldOfViewSlider", Slider("Field Of View", p, 40f, 100f, settings.SetFieldOfView));
+            Set(settings, "selectedOptionColour", Color.white);
+            Set(settings, "notSelectedOptionColour", dimmed);
+            Button("Apply", p, "Apply", settings.ApplyChanges);
+            Button("Cancel", p, "Cancel", settings.CancelChanges);
+            Button("Reset Settings", p, "Reset to defaults", settings.ResetToDefaults);
+            Button("Close Settings", p, "Back", () => { settings.CancelChanges(); settingsPanel.SetActive(false); });
+            return settingsPanel;
         }
 
         static GameObject Panel(string name, Transform parent)
