@@ -420,9 +420,9 @@ namespace Host
                 var controller = player.GetComponent<PlayerController>();
                 var camera = Camera.main;
                 float pitch = camera != null ? (camera.transform.eulerAngles.x + 180f) % 360f - 180f : 0f;
-                output.WriteLine(string.Format(CultureInfo.InvariantCulture, "player at {0}, facing {1:0}°, looking {2:0}° {3}{4}",
+                output.WriteLine(string.Format(CultureInfo.InvariantCulture, "player at {0}, facing {1:0}°, looking {2:0}° {3}, field of view {5:0}°{4}",
                     Position(player.transform.position), player.transform.eulerAngles.y, Mathf.Abs(pitch), pitch > 0f ? "down" : "up",
-                    controller != null && controller.IsDead ? " (dead)" : ""));
+                    controller != null && controller.IsDead ? " (dead)" : "", camera != null ? camera.fieldOfView : 0f));
             }
 
             var airship = Object.FindObjectOfType<AirshipController>();

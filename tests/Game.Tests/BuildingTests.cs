@@ -53,6 +53,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EscapePausesBuildingWhichGoesOnAfter()
+        {
+            Play("press B", "click Platforms", "click Platform");
+            Aim(floor);
+            Assert.Contains("[PauseMenu opens]", Play("press Escape"));
+
+            Play("frames 1", "press Escape", "press Build", "frames 1");
+
+            Assert.Single(Built(AirshipStructure.Structures.Platform), l => l.z == 6);
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void TakingDownAWallGivesItsWoodBack()
         {
             Build("Platforms", "Platform", floor);
@@ -88,6 +101,69 @@ namespace Game.Tests
             Assert.Contains("log: +1 Rope", screen);
             Assert.Equal(1, Player.GetItemCount(GameData.Rope));
             Assert.Equal(0, Player.GetItemCount(GameData.Fibre));
+            AssertNoErrors();
+        }
+
+        /// <summary>Picks up what the station made (it waits at the station until taken).</summary>
+        string TakeOutput()
+        {
+            Aim(Nearest<DsUNetItemPickup>().transform.position);
+            return Play("press Use");
+        }
+
+        [Fact]
+        public void SmelterBurnsItsWoodAndAWaitingCraftGoesOnWithMore()
+        {
+            Give(GameData.Stone, 4);   // as mined from the camp's boulders
+            Give(GameData.IronOre, 4); // as looted from the camp's chest
+            Build("Platforms", "Platform", floor);
+            Build("Appliances", "Smelter", floor);
+            Play("press Exit Build Mode");
+            var smelter = Find<ItemCrafter>();
+            Vector3 fuel = smelter.GetComponentInChildren<ItemCrafterFuelInput>().transform.position;
+            Vector3 ore = smelter.GetComponentInChildren<ItemCrafterInput>().transform.position;
+            Vector3 board = smelter.GetComponentInChildren<ItemCrafterRecipe>().transform.position;
+
+            // A piece of wood (G) burns 10 s: one 6 s ingot; it burns only while the smelter works, so what
+            // is left stays for the next.
+            Aim(fuel);
+            Play("press Alt2 Use");
+            Aim(ore);
+            Play("press Use", "seconds 6.5");
+            Assert.Contains("log: +1 Iron Ingot", TakeOutput());
+            Play("seconds 5");
+            Aim(fuel);
+            Assert.StartsWith("1/4 fuel", Prompt);
+
+            // Too little for the next: it waits, the ore kept, until more wood goes in.
+            Aim(board);
+            Assert.Contains("Add more fuel", Prompt);
+            Aim(ore);
+            Play("press Use");
+            Assert.Equal(2, Player.GetItemCount(GameData.IronOre));
+            Aim(fuel);
+            Play("press Alt2 Use");
+            Assert.StartsWith("2/4 fuel", Prompt);
+            Aim(ore);
+            Play("press Use", "seconds 4.5");
+            Aim(fuel);
+            Assert.StartsWith("1/4 fuel", Prompt);
+            Play("seconds 2");
+
+            Assert.Contains("log: +1 Iron Ingot", TakeOutput());
+            Assert.Equal(2, Player.GetItemCount(GameData.IronIngot));
+            Assert.Equal(0, Player.GetItemCount(GameData.IronOre));
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void TwoWallsMeetAtACorner()
+        {
+            Build("Platforms", "Platform", floor);
+            Build("Walls", "Wall", wall);
+            Build("Walls", "Wall", ship.ToWorldPosition(5, 4, 6, Spot.XWall));
+
+            Assert.Equal(2, Built(AirshipStructure.Structures.Wall).Length);
             AssertNoErrors();
         }
     }

@@ -206,6 +206,43 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void LeftClickTakesAnItemFromTheChest()
+        {
+            var chest = Nearest<DsItemCollectionCreator>(c => c.name == "Chest");
+            var first = chest.collection[0].itemDefinition;
+            Play("seconds 1");
+            Play(WorldPropsTests.Approach(chest.transform.position));
+            Assert.Contains("Left click to take item", Play("press Use"));
+
+            string screen = Play("slot Container 0");
+
+            Assert.Contains("log: +1 " + first.name, screen);
+            Assert.Null(chest.collection[0]);
+            Assert.Equal(1, Player.GetItemCount((UnityItemDefinition)first));
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void ReadInstructionsTeachTheGoldBulletALabOffers()
+        {
+            Give(GameData.GoldBulletInstructions); // as looted from the camp's chest
+            // A lab just ahead of the player, its recipe board in view.
+            Find<AirshipStructure>().Server_BuildAppliance(AirshipStructure.Appliances.Lab, new Vector3(0f, 0f, 2f), Vector3.zero,
+                5, 4, 5, StructureSpaceDefinition.SpaceSpot.Floor);
+            var board = Find<ItemCrafterRecipe>();
+            Aim(board.transform.position);
+            Play("press Alt Use");
+            Assert.StartsWith("Study Seeker sample", Prompt);
+
+            Assert.Contains("log: Learned Gold Bullet", Play("press 1", "frames 1"));
+            Play("press Alt Use");
+
+            Assert.StartsWith("Gold Bullet", Prompt);
+            Assert.Equal(0, Player.GetItemCount(GameData.GoldBulletInstructions));
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void FoodTinEatenFromTheActionBar()
         {
             Give(GameData.FoodTin, 2); // as looted from chests

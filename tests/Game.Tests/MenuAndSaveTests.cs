@@ -74,6 +74,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SettingsFromThePauseMenuTakeEffectInTheGameAtOnce()
+        {
+            Enter("New Game");
+            Play("press Escape", "click Settings", "slide Field Of View 90");
+            Assert.Equal(65f, Camera.main.fieldOfView);
+
+            string screen = Play("click Apply", "click Close Settings", "click Resume", "show");
+
+            Assert.Contains("field of view 90°", screen);
+            Assert.Equal(90f, PlayerPrefs.GetFloat("FOV"));
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void SaveIsRefusedWhileDead()
         {
             Enter("New Game");

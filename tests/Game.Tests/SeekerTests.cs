@@ -68,6 +68,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ThrownBaitLuresTheSeeker()
+        {
+            NewGame();
+            Find<PlayerController>().CreateAndAddItem(GameData.Bait, 1); // as looted from the camp's chest
+            var player = InCampWithSeeker();
+
+            // Thrown from the action bar onto the sand ahead, it rattles there, and the seeker goes to it.
+            Play("mouse 0 -15", "press 1", "seconds 1");
+            var bait = Find<Bait>();
+            Assert.True(bait.IsBaiting);
+            Assert.Equal(0, player.GetItemCount(GameData.Bait));
+            Play("seconds 3");
+
+            Assert.True(Vector3.Distance(Find<EnemyController>().transform.position, bait.transform.position) < 2f);
+            Assert.Equal(100, player.Health);
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void SeekerGivesUpOnAPlayerHidingInTheTent()
         {
             // Its 60 s search shortened to 4 s (past the spawner's 3.5 s rise), so the test stays short.
