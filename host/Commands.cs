@@ -440,6 +440,9 @@ namespace Host
             }
             if (Wind.instance != null)
                 output.WriteLine("wind " + Position(Wind.instance.Velocity));
+            var seeker = Object.FindObjectOfType<EnemyController>();
+            if (seeker != null)
+                output.WriteLine("seeker at " + Position(seeker.transform.position));
 
             foreach (var ui in Object.FindObjectsOfType<DsItemCollectionUI>())
                 if (ui.window == null)
