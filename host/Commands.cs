@@ -420,9 +420,9 @@ namespace Host
                 var controller = player.GetComponent<PlayerController>();
                 var camera = Camera.main;
                 float pitch = camera != null ? (camera.transform.eulerAngles.x + 180f) % 360f - 180f : 0f;
-                output.WriteLine(string.Format(CultureInfo.InvariantCulture, "player at {0}, facing {1:0}°, looking {2:0}° {3}{4}",
+                output.WriteLine(string.Format(CultureInfo.InvariantCulture, "player at {0}, facing {1:0}°, looking {2:0}° {3}, field of view {5:0}°{4}",
                     Position(player.transform.position), player.transform.eulerAngles.y, Mathf.Abs(pitch), pitch > 0f ? "down" : "up",
-                    controller != null && controller.IsDead ? " (dead)" : ""));
+                    controller != null && controller.IsDead ? " (dead)" : "", camera != null ? camera.fieldOfView : 0f));
             }
 
             var airship = Object.FindObjectOfType<AirshipController>();
@@ -446,6 +446,9 @@ namespace Host
             Say("player's last sound", player?.GetComponent<AudioSource>()?.lastOneShot?.name);
             Say("effects", string.Join(", ", Object.FindObjectsOfType<ParticleSystem>().Where(p => p.isPlaying).Select(p => p.name)));
             Say("animating", string.Join(", ", Object.FindObjectsOfType<Animator>().SelectMany(a => a.playingClips.Select(c => a.name + " (" + c + ")"))));
+            var seeker = Object.FindObjectOfType<EnemyController>();
+            if (seeker != null)
+                output.WriteLine("seeker at " + Position(seeker.transform.position));
 
             foreach (var ui in Object.FindObjectsOfType<DsItemCollectionUI>())
                 if (ui.window == null)
