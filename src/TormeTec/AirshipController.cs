@@ -147,7 +147,7 @@ namespace TormeTec
             engineVelocity = GetNewVelocity(engineVelocity, targetEngineVelocity, engineTransitionDelta);
             burnerVelocity = GetNewVelocity(burnerVelocity, targetBurnerVelocity, burnerTransitionDelta);
             windVelocity = GetNewVelocity(windVelocity, targetWindVelocity, windTransitionDelta);
-            var velocity = engineVelocity + burnerVelocity + windVelocity;
+            var velocity = engineVelocity + burnerVelocity + Quaternion.Inverse(transform.rotation)*windVelocity;
             if (velocity != Vector3.zero) {
                 // While rising the rollback point is lifted by one step of climb, so a collision
                 // restores to slightly above the previous position.
@@ -155,7 +155,8 @@ namespace TormeTec
                 if (targetBurnerVelocity.y > 0f) {
                     lastPosition += targetBurnerVelocity*Time.fixedDeltaTime;
                 }
-                // Translate is in local space, so the engine's +z pushes along the hull's forward.
+                // Translate is in local space, so the engine's +z pushes along the hull's forward;
+                // the wind's world velocity was turned into the hull's space above.
                 transform.Translate(velocity*Time.fixedDeltaTime);
             }
 

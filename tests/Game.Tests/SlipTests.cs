@@ -222,5 +222,27 @@ namespace Game.Tests
 
             Assert.Equal(0, batched.transform.childCount);
         }
+
+        // Issue 21: the wind's push is a world vector, whichever way the hull faces (only the engine's is
+        // the hull's own): turned from the wind, the airship still drifts with it.
+        [Fact]
+        public void HullTurnedFromTheWindStillDriftsWithIt()
+        {
+            NewGame();
+            Play("seconds 3");
+            var airship = Find<AirshipController>();
+            Player.CreateAndAddItem(GameData.Coal, 1);
+            Play("mouse 112.5 -20", "press G", "frames 1", "press E");
+            for (int i = 0; i < 40 && airship.transform.position.y < Terraformer.elevationHeight + airship.yWindKicksIn; i++)
+                Play("seconds 0.5");
+            airship.transform.rotation = Quaternion.Euler(0f, airship.transform.eulerAngles.y + 90f, 0f);
+
+            var start = airship.transform.position;
+            Play("seconds 2");
+
+            var drift = Vector3.Scale(airship.transform.position - start, new Vector3(1f, 0f, 1f));
+            Assert.True(drift.magnitude > 5f, "drifted " + drift);
+            Assert.True(Vector3.Angle(drift, Wind.instance.Velocity) < 5f, "drifted " + drift + " in the wind " + Wind.instance.Velocity);
+        }
     }
 }
