@@ -50,6 +50,7 @@ namespace UnityEngine
         {
             c.go = this;
             components.Add(c);
+            added++;
             if (c is Behaviour b) EngineLoop.behaviours.Add(b);
         }
 
@@ -83,6 +84,7 @@ namespace UnityEngine
             if (m_Active == value) return;
             bool was = activeInHierarchy;
             m_Active = value;
+            PhysicsWorld.Moved(m_Transform);
             if (was == activeInHierarchy) return;
             if (value) WakeTree(); else DeactivateTree();
         }

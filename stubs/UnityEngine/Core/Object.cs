@@ -95,19 +95,28 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Live<T>(includeInactive, false).ToArray();
 
+        // Each type's objects and components in the order of GameObject.all, gathered again only after one is added.
+        static readonly Dictionary<Type, (int added, List<Object> found)> byType = new Dictionary<Type, (int, List<Object>)>();
+        internal static int added;
+
         static List<T> Live<T>(bool includeInactive, bool first) where T : Object
         {
-            var list = new List<T>();
-            var all = GameObject.all;
-            for (int i = 0; i < all.Count; i++)
+            if (!byType.TryGetValue(typeof(T), out var known) || known.added != added)
             {
-                var go = all[i];
-                if (go.destroyed || !(includeInactive || go.activeInHierarchy) || !go.isLive) continue;
-                if (go is T g) list.Add(g);
-                var cs = go.components;
-                for (int j = 0; j < cs.Count; j++)
-                    if (cs[j] is T tc && !cs[j].destroyed) list.Add(tc);
-                if (first && list.Count > 0) break;
+                byType[typeof(T)] = known = (added, new List<Object>());
+                foreach (var go in GameObject.all)
+                {
+                    if (go is T) known.found.Add(go);
+                    foreach (var c in go.components) if (c is T) known.found.Add(c);
+                }
+            }
+            var list = new List<T>();
+            foreach (var o in known.found)
+            {
+                var go = o as GameObject ?? ((Component)o).gameObject;
+                if (o.destroyed || go.destroyed || !(includeInactive || go.activeInHierarchy) || !go.isLive) continue;
+                list.Add((T)o);
+                if (first) break;
             }
             return list;
         }

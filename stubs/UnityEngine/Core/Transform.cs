@@ -15,19 +15,32 @@ namespace UnityEngine
         [NonSerialized] internal Transform parentT;
         [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
 
-        public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
-        public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
-        public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
+        // Colliders read the world matrix often: it is kept until this transform or a parent changes.
+        static long changes;
+        [NonSerialized] long changed = ++changes, cachedAt = -1;
+        [NonSerialized] Matrix4x4 world;
+        void Changed() { changed = ++changes; PhysicsWorld.Moved(this); }
+
+        internal Matrix4x4 WorldTRS()
+        {
+            for (Transform t = this; t != null; t = t.parentT)
+                if (t.changed > cachedAt) { world = Matrix4x4.TRS(position, rotation, lossyScale); cachedAt = changes; break; }
+            return world;
+        }
+
+        public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; Changed(); } }
+        public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = value; Changed(); } }
+        public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; Changed(); } }
 
         public Vector3 position
         {
             get => parentT == null ? m_LocalPosition : parentT.TransformPoint(m_LocalPosition);
-            set => m_LocalPosition = parentT == null ? value : parentT.InverseTransformPoint(value);
+            set { m_LocalPosition = parentT == null ? value : parentT.InverseTransformPoint(value); Changed(); }
         }
         public Quaternion rotation
         {
             get => parentT == null ? m_LocalRotation : parentT.rotation * m_LocalRotation;
-            set => m_LocalRotation = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
+            set { m_LocalRotation = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value; Changed(); }
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentT == null ? m_LocalScale : Vector3.Scale(parentT.lossyScale, m_LocalScale);
@@ -76,13 +89,13 @@ namespace UnityEngine
         public void Rotate(Vector3 eulers, Space relativeTo)
         {
             Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * q;
+            if (relativeTo == Space.Self) localRotation = m_LocalRotation * q;
             else rotation = q * rotation;
         }
         public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Rotate(new Vector3(x, y, z), relativeTo);
         public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
         {
-            if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
+            if (relativeTo == Space.Self) localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
@@ -117,6 +130,7 @@ namespace UnityEngine
             bool wasActive = go.activeInHierarchy && go.isLive;
             parentT?.children.Remove(this);
             parentT = p;
+            Changed();
             if (p != null) { p.children.Add(this); go.SetSceneTree(p.go.sceneHandle); }
             if (worldPositionStays)
             {

@@ -7,10 +7,11 @@ namespace UnityEngine
     {
         bool m_Enabled = true;
         public bool isTrigger;
+        [NonSerialized] internal PhysicsWorld.Entry entry;
 
         public Collider() { PhysicsWorld.Register(this); }
 
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
+        public bool enabled { get => m_Enabled; set { m_Enabled = value; if (go != null) PhysicsWorld.Moved(transform); } }
 
         /// <summary>The Rigidbody on this GameObject or the nearest ancestor that has one; none for a CharacterController, a body of its own.</summary>
         public Rigidbody attachedRigidbody
@@ -43,7 +44,7 @@ namespace UnityEngine
             }
         }
 
-        internal Matrix4x4 WorldMatrix() => Matrix4x4.TRS(transform.position, transform.rotation, transform.lossyScale);
+        internal Matrix4x4 WorldMatrix() => transform.WorldTRS();
 
         // The shape as a box (center, size) in the transform's own space.
         internal virtual void LocalBox(out Vector3 center, out Vector3 size) { center = Vector3.zero; size = Vector3.zero; }

@@ -73,7 +73,9 @@ namespace UnityEngine
             hitInfo = default;
             bool found = false;
             if (ray.direction.sqrMagnitude == 0f) return false;
-            foreach (var c in PhysicsWorld.Query(layerMask, queryTriggerInteraction))
+            var reach = new Bounds(ray.origin, Vector3.zero);
+            reach.Encapsulate(ray.GetPoint(Math.Min(maxDistance, 1e6f)));
+            foreach (var c in PhysicsWorld.Query(layerMask, queryTriggerInteraction, reach))
             {
                 Bounds b = c.bounds;
                 if (!PhysicsWorld.Slab(b.min, b.max, ray.origin, ray.direction, out float near, out _, true)
@@ -100,7 +102,7 @@ namespace UnityEngine
             for (int i = 0; i < 8; i++)
                 box.Encapsulate(m.MultiplyPoint3x4(new Vector3((i & 1) - 0.5f, ((i >> 1) & 1) - 0.5f, ((i >> 2) & 1) - 0.5f)));
             var found = new List<Collider>();
-            foreach (var c in PhysicsWorld.Query(layerMask, queryTriggerInteraction))
+            foreach (var c in PhysicsWorld.Query(layerMask, queryTriggerInteraction, box))
                 if (PhysicsWorld.Overlaps(box, c)) found.Add(c);
             return found.ToArray();
         }
@@ -112,7 +114,7 @@ namespace UnityEngine
         public static bool CheckSphere(Vector3 position, float radius,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            foreach (var c in PhysicsWorld.Query(layerMask, queryTriggerInteraction))
+            foreach (var c in PhysicsWorld.Query(layerMask, queryTriggerInteraction, new Bounds(position, Vector3.one * (2f * radius))))
                 if (PhysicsWorld.SphereOverlaps(position, radius, c)) return true;
             return false;
         }

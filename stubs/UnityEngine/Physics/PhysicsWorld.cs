@@ -17,6 +17,17 @@ namespace UnityEngine
         static HashSet<(Collider, Collider)> contactPairs = new HashSet<(Collider, Collider)>();
         static bool hooked;
 
+        // Each live collider's entry (Collider.entry) is made again at a Refresh only when the collider is a body's or
+        // something that moves or shows it may have changed (Moved). Those without a body are filed in the cells of a
+        // grid over x and z, so a box looks only at the cells it touches; the rest (the bodies, and colliders over many
+        // cells) are in wide, always looked at.
+        const float CellSize = 64f;
+        static readonly List<Entry> wide = new List<Entry>();
+        static readonly Dictionary<long, List<Entry>> cells = new Dictionary<long, List<Entry>>();
+        static readonly HashSet<Transform> moved = new HashSet<Transform>();
+        static readonly List<Collider> added = new List<Collider>();
+        static readonly List<Rigidbody> addedBodies = new List<Rigidbody>();
+
         // A collider as seen at one moment: its world box, its body, and for a sphere its world center and radius.
         internal sealed class Entry
         {
@@ -26,6 +37,9 @@ namespace UnityEngine
             public bool sphere;
             public Vector3 sc;
             public float sr;
+            // The grid cells it is filed in.
+            public int x0, x1, z0, z1;
+            public bool filed;
             public bool body => rb != null || c is CharacterController;
 
             public Entry(Collider c, Rigidbody rb)
@@ -45,8 +59,11 @@ namespace UnityEngine
             EngineLoop.onReset += Reset;
         }
 
-        internal static void Register(Collider c) { Hook(); colliders.Add(c); }
-        internal static void Register(Rigidbody rb) { Hook(); rigidbodies.Add(rb); }
+        internal static void Register(Collider c) { Hook(); colliders.Add(c); added.Add(c); }
+        internal static void Register(Rigidbody rb) { Hook(); rigidbodies.Add(rb); addedBodies.Add(rb); }
+
+        /// <summary>The transform (or a parent) moved or changed, or its object's activation or a collider on it did: its colliders and its children's are looked at again.</summary>
+        internal static void Moved(Transform t) { if (hooked) moved.Add(t); }
 
         static void Reset()
         {
@@ -54,6 +71,11 @@ namespace UnityEngine
             rigidbodies.Clear();
             triggerPairs.Clear();
             contactPairs.Clear();
+            wide.Clear();
+            cells.Clear();
+            moved.Clear();
+            added.Clear();
+            addedBodies.Clear();
             Physics.gravity = new Vector3(0f, -9.81f, 0f);
             Physics.queriesHitTriggers = true;
             Array.Clear(Physics.ignoredLayers);
@@ -64,23 +86,90 @@ namespace UnityEngine
 
         static bool Live(GameObject go) => !ReferenceEquals(go, null) && !go.destroyed && go.activeInHierarchy && go.isLive;
 
-        /// <summary>Colliders taking part now: enabled, on a live active object.</summary>
-        internal static List<Collider> Active(bool solidOnly = false)
+        /// <summary>Brings the entries up to date with the colliders taking part now: enabled, on a live active object.</summary>
+        static void Refresh()
         {
-            colliders.RemoveAll(c => c.destroyed);
-            var list = new List<Collider>();
-            foreach (var c in colliders)
-                if (c.enabled && !(solidOnly && c.isTrigger) && Live(c.gameObject)) list.Add(c);
-            return list;
+            colliders.RemoveAll(c => { if (c.destroyed) Drop(c); return c.destroyed; });
+            // A body that comes or goes changes the body of the colliders under it.
+            rigidbodies.RemoveAll(r => { if (r.destroyed && r.gameObject != null) moved.Add(r.transform); return r.destroyed; });
+            foreach (var rb in addedBodies)
+                if (rb.gameObject != null) moved.Add(rb.transform);
+            var map = BodyMap();
+            foreach (var c in added) Make(c, map);
+            foreach (var t in moved)
+                foreach (var c in t.GetComponentsInChildren<Collider>(true)) Make(c, map);
+            foreach (var e in wide.ToArray())
+                if (e.body) Make(e.c, map);
+            added.Clear();
+            addedBodies.Clear();
+            moved.Clear();
         }
 
-        internal static List<Collider> Query(int layerMask, QueryTriggerInteraction q)
+        static void Make(Collider c, Dictionary<Transform, Rigidbody> map)
+        {
+            Drop(c);
+            if (c.destroyed || !c.enabled || !Live(c.gameObject)) return;
+            var e = c.entry = new Entry(c, BodyOf(c, map));
+            e.x0 = Cell(e.b.min.x); e.x1 = Cell(e.b.max.x); e.z0 = Cell(e.b.min.z); e.z1 = Cell(e.b.max.z);
+            e.filed = !e.body && (e.x1 - e.x0) * (e.z1 - e.z0) <= 16;
+            if (!e.filed)
+            {
+                int i = wide.FindIndex(w => w.c.GetInstanceID() > c.GetInstanceID());
+                wide.Insert(i < 0 ? wide.Count : i, e);
+                return;
+            }
+            for (int x = e.x0; x <= e.x1; x++)
+                for (int z = e.z0; z <= e.z1; z++)
+                {
+                    if (!cells.TryGetValue(Key(x, z), out var list)) cells[Key(x, z)] = list = new List<Entry>();
+                    list.Add(e);
+                }
+        }
+
+        static void Drop(Collider c)
+        {
+            var e = c.entry;
+            c.entry = null;
+            if (e == null) return;
+            if (!e.filed) { wide.Remove(e); return; }
+            for (int x = e.x0; x <= e.x1; x++)
+                for (int z = e.z0; z <= e.z1; z++)
+                    cells[Key(x, z)].Remove(e);
+        }
+
+        static int Cell(float v) => (int)Math.Floor(v / CellSize);
+        static long Key(int x, int z) => ((long)x << 32) | (uint)z;
+
+        /// <summary>The entries that may touch the box (within the contact margin), in the colliders' order; all of them for a box over much of the world.</summary>
+        static List<Entry> Near(Bounds box)
+        {
+            int x0 = Cell(box.min.x - ContactMargin), x1 = Cell(box.max.x + ContactMargin);
+            int z0 = Cell(box.min.z - ContactMargin), z1 = Cell(box.max.z + ContactMargin);
+            var found = new HashSet<Entry>(wide);
+            if ((long)(x1 - x0) * (z1 - z0) > 64)
+            {
+                foreach (var c in colliders)
+                    if (c.entry != null) found.Add(c.entry);
+            }
+            else
+            {
+                for (int x = x0; x <= x1; x++)
+                    for (int z = z0; z <= z1; z++)
+                        if (cells.TryGetValue(Key(x, z), out var list)) found.UnionWith(list);
+            }
+            var near = new List<Entry>(found);
+            near.Sort((p, q) => p.c.GetInstanceID() - q.c.GetInstanceID());
+            return near;
+        }
+
+        /// <summary>The colliders taking part now that may touch the box, on the mask's layers, triggers as q says.</summary>
+        internal static List<Collider> Query(int layerMask, QueryTriggerInteraction q, Bounds box)
         {
             bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && Physics.queriesHitTriggers);
-            colliders.RemoveAll(c => c.destroyed);
+            Refresh();
             var list = new List<Collider>();
-            foreach (var c in colliders)
-                if (c.enabled && (triggers || !c.isTrigger) && (layerMask & (1 << c.gameObject.layer)) != 0 && Live(c.gameObject)) list.Add(c);
+            foreach (var e in Near(box))
+                if ((triggers || !e.c.isTrigger) && (layerMask & (1 << e.c.gameObject.layer)) != 0) list.Add(e.c);
             return list;
         }
 
@@ -237,12 +326,12 @@ namespace UnityEngine
         /// <summary>Solid colliders near box b that are not the mover's own, for a CharacterController's Move.</summary>
         internal static List<Entry> Obstacles(Bounds area, Collider self)
         {
+            Refresh();
             var obs = new List<Entry>();
-            foreach (var c in Active(true))
+            foreach (var e in Near(area))
             {
-                if (Within(c.transform, self.transform) || !Meet(c, self)) continue;
-                Bounds cb = c.bounds;
-                if (Touch(area, cb, ContactMargin)) obs.Add(new Entry(c, null));
+                if (e.c.isTrigger || Within(e.c.transform, self.transform) || !Meet(e.c, self)) continue;
+                if (Touch(area, e.b, ContactMargin)) obs.Add(e);
             }
             return obs;
         }
@@ -256,23 +345,21 @@ namespace UnityEngine
         static void Step()
         {
             float dt = Time.fixedDeltaTime;
-            var entries = new List<Entry>();
-            var map = BodyMap();
-            foreach (var c in Active()) entries.Add(new Entry(c, BodyOf(c, map)));
+            Refresh();
 
             foreach (var rb in rigidbodies.ToArray())
             {
                 if (rb.destroyed || !Live(rb.gameObject)) continue;
                 if (rb.isKinematic) { rb.pendingAcceleration = Vector3.zero; continue; }
-                MoveBody(rb, dt, entries);
+                MoveBody(rb, dt);
             }
 
             // Triggers: a body's collider and a trigger, exactly one of the two a trigger (two triggers do not meet).
             var now = new HashSet<(Collider, Collider)>();
-            foreach (var a in entries)
+            foreach (var a in wide)
             {
                 if (!a.body) continue;
-                foreach (var b in entries)
+                foreach (var b in Near(a.b))
                 {
                     if (a == b || a.c.isTrigger == b.c.isTrigger || (a.rb != null && a.rb == b.rb) || a.c.gameObject == b.c.gameObject || !Meet(a.c, b.c)) continue;
                     var key = a.c.isTrigger ? (a.c, b.c) : (b.c, a.c);
@@ -287,10 +374,10 @@ namespace UnityEngine
 
             // Collisions: a moving (non-kinematic) body's solid collider touching another solid collider (not a CharacterController).
             var touching = new HashSet<(Collider, Collider)>();
-            foreach (var a in entries)
+            foreach (var a in wide)
             {
                 if (a.rb == null || a.rb.isKinematic || a.c.isTrigger) continue;
-                foreach (var b in entries)
+                foreach (var b in Near(a.b))
                 {
                     if (a == b || b.c.isTrigger || b.c is CharacterController || a.rb == b.rb || !Meet(a.c, b.c) || !Touch(a.b, b.b, ContactMargin)) continue;
                     touching.Add(a.c.GetInstanceID() < b.c.GetInstanceID() ? (a.c, b.c) : (b.c, a.c));
@@ -314,21 +401,21 @@ namespace UnityEngine
             return rb != null && !rb.isKinematic ? rb.velocity : Vector3.zero;
         }
 
-        static void MoveBody(Rigidbody rb, float dt, List<Entry> entries)
+        static void MoveBody(Rigidbody rb, float dt)
         {
             rb.velocity += ((rb.useGravity ? Physics.gravity : Vector3.zero) + rb.pendingAcceleration) * dt;
             rb.pendingAcceleration = Vector3.zero;
             if (rb.drag > 0f) rb.velocity *= 1f / (1f + rb.drag * dt);
             Vector3 motion = rb.velocity * dt;
 
-            var own = entries.FindAll(e => e.rb == rb && !e.c.isTrigger);
-            if (own.Count == 0) { rb.transform.position += motion; ShiftOwn(entries, rb, motion); return; }
+            var own = wide.FindAll(e => e.rb == rb && !e.c.isTrigger);
+            if (own.Count == 0) { rb.transform.position += motion; ShiftOwn(rb, motion); return; }
             Bounds b = own[0].b;
             foreach (var e in own) b.Encapsulate(e.b);
             Bounds area = b;
             area.Encapsulate(b.min + motion);
             area.Encapsulate(b.max + motion);
-            var obs = entries.FindAll(e => e.rb != rb && !e.c.isTrigger && !(e.c is CharacterController) && own.Exists(o => Meet(o.c, e.c))
+            var obs = Near(area).FindAll(e => e.rb != rb && !e.c.isTrigger && !(e.c is CharacterController) && own.Exists(o => Meet(o.c, e.c))
                 && Touch(area, e.b, ContactMargin));
             Bounds moved = Sweep(b, motion, obs, 0f, null, out CollisionFlags flags);
             Vector3 delta = moved.center - b.center, v = rb.velocity;
@@ -342,12 +429,12 @@ namespace UnityEngine
             }
             rb.velocity = v;
             rb.transform.position += delta;
-            ShiftOwn(entries, rb, delta);
+            ShiftOwn(rb, delta);
         }
 
-        static void ShiftOwn(List<Entry> entries, Rigidbody rb, Vector3 delta)
+        static void ShiftOwn(Rigidbody rb, Vector3 delta)
         {
-            foreach (var e in entries)
+            foreach (var e in wide)
                 if (e.rb == rb) { e.b.center += delta; e.sc += delta; }
         }
 
