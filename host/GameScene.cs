@@ -18,8 +18,12 @@ namespace Host
     /// </summary>
     public static partial class GameScene
     {
-        /// <summary>Where the airship starts: it sinks from here onto the ground the Terraformer makes.</summary>
-        static readonly Vector3 AirshipStart = new Vector3(0f, 4f, 0f);
+        /// <summary>
+        /// Where the airship starts: it sinks from here onto the ground the Terraformer makes. It is on
+        /// the Terraformer's route loop (radius 6000 here), where the loop runs along +z, the way the
+        /// world is first made and the start location placed ahead.
+        /// </summary>
+        static readonly Vector3 AirshipStart = new Vector3(-6000f, 4f, 0f);
 
         static GameObject playerPrefab;
         static GameObject[] structurePrefabs;
@@ -58,9 +62,6 @@ namespace Host
             terraformer.normalZoneDefinition = GameData.NormalZone;
             terraformer.explorationModeZoneDefinition = GameData.ExplorationZone;
             terraformer.hardModeZoneDefinition = GameData.HardZone;
-            // A small world around the airship: what a person can walk to, and few objects to run.
-            terraformer.terrainSpawnRadiusTiles = 6;
-            terraformer.contentsSpawnRadiusTiles = 5;
             terraformer.averagePerTileDistribution = AnimationCurve.Linear(0f, 0.5f, 1f, 1.5f);
             terraformer.locationLoaderPrefab = WorldPrefabs.LocationLoaderPrefab;
             terraformer.birdPrefab = WorldPrefabs.Bird;

@@ -86,9 +86,10 @@ namespace Game.Tests
         {
             AtTheBurner(0, 1);
             Play("press G", "frames 1", "press E");
+            var grounded = Vector3.Scale(Airship.transform.position, new Vector3(1f, 0f, 1f));
             for (int i = 0; i < 40 && Airship.transform.position.y < Terraformer.elevationHeight + Airship.yWindKicksIn; i++)
             {
-                Assert.Equal(Vector3.zero, Vector3.Scale(Airship.transform.position, new Vector3(1f, 0f, 1f)));   // becalmed below
+                Assert.Equal(grounded, Vector3.Scale(Airship.transform.position, new Vector3(1f, 0f, 1f)));   // becalmed below
                 Play("seconds 0.5");
             }
             var start = Airship.transform.position;
@@ -106,8 +107,9 @@ namespace Game.Tests
         {
             AtTheBurner(0, 1);
             var before = TileRows();
+            float z = Airship.transform.position.z;
             Play("press G", "frames 1", "press E");
-            for (int i = 0; i < 40 && Airship.transform.position.z < 16f; i++)
+            for (int i = 0; i < 40 && Airship.transform.position.z < z + 16f; i++)
                 Play("seconds 0.5");                                // up into the wind and on into the next tile, 30 ahead
             var after = TileRows();
             Assert.Equal(before.Select(z => z + 30f), after);
@@ -119,7 +121,7 @@ namespace Game.Tests
         {
             NewGame();
             var location = Find<LocationController>();
-            Assert.Equal(new Vector3(0f, 0f, 30f), location.GetComponentInParent<LocationLoader>().transform.position);
+            Assert.Equal(new Vector3(0f, 0f, 30f), location.GetComponentInParent<LocationLoader>().transform.position - Vector3.Scale(Find<AirshipController>().transform.position, new Vector3(1f, 0f, 1f)));
             Assert.Equal("The camp falls behind. The desert opens ahead.", location.onExitMessage);
             // The start cadence's loot, with the zone's 25% buffer on the wood.
             Assert.Equal(5, LocationLoot(GameData.Wood));

@@ -55,7 +55,9 @@ namespace Game.Tests
         public void SeekerHuntsThePlayerDown()
         {
             NewGame();
-            var player = InCampWithSeeker();
+            // It rises at the spawn point nearest the player, with open ground between (from the other, the chest and the rock pile stand in the way).
+            Find<LocationController>().spawnAtClosestPoint = true;
+            var player = InCampWithSeeker("Journal");
 
             // It spots the player, roars and runs at them (to the chase music), and strikes.
             Play("seconds 3");
