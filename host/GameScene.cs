@@ -95,6 +95,9 @@ namespace Host
             // when it touches the ground or bumps into something. Build rays and checks pass it by.
             Box(Go("Keel", root.transform), new Vector3(0f, -Cell / 2f - 0.3f, 0f), new Vector3(Cell - 0.1f, 0.2f, Cell - 0.1f),
                 "Ignore Raycast", null, true);
+            // The space the airship is built in (AirshipStructure's grid): the Terraformer grows nothing
+            // on a tile whose spawn_blocker_target reaches it.
+            Box(Go("Spawn Blocker", root.transform), Vector3.zero, new Vector3(11 * Cell, 9 * Cell, 11 * Cell), "Spawn Blocker", null, true);
 
             // Dust blown past the hull while the wind carries it.
             var dustObject = Go("Wind Dust", root.transform);

@@ -158,6 +158,11 @@ namespace Host
             terrainTile = NewPrefab("Terrain Tile", "Terrain", "Terrain");
             Box(terrainTile, new Vector3(42.5f, 1f, 42.5f), new Vector3(0f, -0.5f, 0f));
             Model(terrainTile, GameData.TerrainMaterials[0]);
+            // The sphere the Terraformer checks for spawn blockers before it fills the tile: only its
+            // place and radius are read, so it stays inactive, out of the physics.
+            var blockerTarget = Child(terrainTile, "spawn_blocker_target");
+            blockerTarget.AddComponent<SphereCollider>().radius = 15f;
+            blockerTarget.SetActive(false);
             cliffTile = NewPrefab("Cliff Tile", "Terrain", "Terrain");
             Box(cliffTile, new Vector3(30f, 1f, 30f), new Vector3(0f, -0.5f, 0f));
             Model(cliffTile, GameData.CliffMaterials[0]);

@@ -117,6 +117,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void NothingGrowsOnTheAirshipsTile()
+        {
+            NewGame();
+            var at = Airship.transform.position;
+            bool OnItsTile(Transform t) => Mathf.Abs(t.position.x - at.x) < 15f && Mathf.Abs(t.position.z - at.z) < 15f;
+
+            // Trees, cacti and boulders (their activators) and bushes grow all around, but not where it stands.
+            var harvestables = Object.FindObjectsOfType<DsNetworkActivator>().Select(a => a.transform.parent).ToArray();
+            var bushes = Object.FindObjectsOfType<MeshRenderer>().Select(r => r.transform.parent).Where(t => t != null && t.name.StartsWith("Dry Bush")).ToArray();
+            Assert.NotEmpty(harvestables);
+            Assert.NotEmpty(bushes);
+            Assert.DoesNotContain(harvestables, OnItsTile);
+            Assert.DoesNotContain(bushes, OnItsTile);
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void StartLocationLoadsWithItsLoot()
         {
             NewGame();

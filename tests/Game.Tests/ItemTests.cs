@@ -64,7 +64,8 @@ namespace Game.Tests
         public void AxeHarvestsWoodFromADeadTree()
         {
             Give(GameData.Axe); // as looted from the camp's chest (the container job)
-            var tree = Nearest<Harvestable>(h => h.madeOf == MadeOfType.Wood);
+            // The nearest tree, off the airship's own tile (kept clear); it is raised as the player comes near.
+            var tree = Nearest<DsNetworkActivator>(a => a.transform.parent.name.StartsWith("Dead Tree")).transform.parent;
             Play("press 1");
             // Off the airship's deck first, then up to the tree.
             WalkTo(1.5f, tree.transform.position + new Vector3(0f, 0f, 1.5f), tree.transform.position);
