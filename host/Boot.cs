@@ -30,12 +30,14 @@ namespace Host
         /// The physics settings' layer collision matrix: the layers whose colliders never meet. The
         /// large trigger spheres on Ignore Raycast (the harvestables' activators, the locations'
         /// entry triggers) are for players on foot; the airship, which stops on any trigger it
-        /// touches, passes them by. The spawn blocker volumes are only for the Terraformer's check:
-        /// they meet nothing.
+        /// touches, passes them by, and so do the rolling tumbleweeds, on that layer too. The spawn
+        /// blocker volumes are only for the Terraformer's check: they meet nothing.
         /// </summary>
         static void DefineLayerCollisions()
         {
-            Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Ignore Raycast"), LayerMask.NameToLayer("Airship"));
+            int ignoreRaycast = LayerMask.NameToLayer("Ignore Raycast");
+            Physics.IgnoreLayerCollision(ignoreRaycast, LayerMask.NameToLayer("Airship"));
+            Physics.IgnoreLayerCollision(ignoreRaycast, ignoreRaycast);
             for (int layer = 0; layer < 32; layer++)
                 Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Spawn Blocker"), layer);
         }

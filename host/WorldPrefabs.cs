@@ -210,7 +210,7 @@ namespace Host
             birdScript.sound = GameData.Clip("Bird Call");
             birdScript.volume = 0.5f;
             Model(bird);
-            tumbleweed = NewPrefab("Tumbleweed");
+            tumbleweed = NewPrefab("Tumbleweed", null, "Ignore Raycast");
             Add<Rigidbody>(tumbleweed);
             tumbleweed.AddComponent<SphereCollider>().radius = 0.5f;
             Add<TumbleWithWind>(tumbleweed);

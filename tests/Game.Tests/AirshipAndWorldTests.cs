@@ -134,6 +134,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TumbleweedsRollThroughTheHarvestablesActivators()
+        {
+            NewGame();
+            var player = Find<PlayerController>().transform.position;
+            var activator = Object.FindObjectsOfType<DsNetworkActivator>()
+                .First(a => a.GetComponent<SphereCollider>().enabled && Vector3.Distance(a.transform.position, player) > 12f);
+
+            var tumbleweed = Object.Instantiate(WorldPrefabs.Tumbleweed, activator.transform.position + Vector3.up, Quaternion.identity);
+            tumbleweed.GetComponent<TumbleWithWind>().airship = Airship.transform;
+            Play("seconds 1");
+
+            // Nobody is near: the harvestable is not raised.
+            Assert.Null(activator.transform.parent.GetComponentInChildren<Harvestable>());
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void StartLocationLoadsWithItsLoot()
         {
             NewGame();
