@@ -39,7 +39,7 @@ namespace UnityEngine
                 b.Sleep();
                 if (b.awoken) EngineLoop.Call(b, "OnDestroy");
                 if (b is MonoBehaviour mb) mb.StopAllCoroutines();
-                EngineLoop.behaviours.Remove(b);
+                EngineLoop.Remove(b);
             }
             destroyed = true;
             go?.components.Remove(this);

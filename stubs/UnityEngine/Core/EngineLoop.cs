@@ -40,7 +40,8 @@ namespace UnityEngine
         internal static int wakeHold;
         internal static int fixedSteps;
         internal static bool inFrame;
-        internal static readonly List<Behaviour> behaviours = new List<Behaviour>();
+        // The behaviours that have a FixedUpdate, an Update, a LateUpdate, each in the order they came.
+        static readonly List<Behaviour>[] behaviours = { new List<Behaviour>(), new List<Behaviour>(), new List<Behaviour>() };
         internal static readonly List<Behaviour> pendingStart = new List<Behaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
@@ -114,7 +115,7 @@ namespace UnityEngine
             foreach (var go in GameObject.all.ToArray())
                 if (go.transform.parentT == null) go.DestroyNow();
             GameObject.all.Clear();
-            behaviours.Clear();
+            foreach (var list in behaviours) list.Clear();
             pendingStart.Clear();
             coroutines.Clear();
             operations.Clear();
@@ -172,10 +173,21 @@ namespace UnityEngine
             }
         }
 
+        internal static void Add(Behaviour b)
+        {
+            for (int i = 0; i < 3; i++)
+                if (Find(b.GetType(), loopNames[i], 0) != null) behaviours[i].Add(b);
+        }
+
+        internal static void Remove(Behaviour b)
+        {
+            foreach (var list in behaviours) list.Remove(b);
+        }
+
         // Update, FixedUpdate or LateUpdate of every started, enabled behaviour, through delegates made once per behaviour.
         static void RunAll(int which)
         {
-            foreach (var b in behaviours.ToArray())
+            foreach (var b in behaviours[which].ToArray())
             {
                 if (!b.started || !b.enabledState || b.destroyed) continue;
                 if (b.loopCalls == null)

@@ -51,7 +51,7 @@ namespace UnityEngine
             c.go = this;
             components.Add(c);
             added++;
-            if (c is Behaviour b) EngineLoop.behaviours.Add(b);
+            if (c is Behaviour b) EngineLoop.Add(b);
         }
 
         public Transform transform => m_Transform;
@@ -130,7 +130,7 @@ namespace UnityEngine
             foreach (var c in components)
             {
                 c.destroyed = true;
-                if (c is Behaviour b) EngineLoop.behaviours.Remove(b);
+                if (c is Behaviour b) EngineLoop.Remove(b);
             }
             destroyed = true;
             all.Remove(this);
