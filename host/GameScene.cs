@@ -62,6 +62,10 @@ namespace Host
             terraformer.normalZoneDefinition = GameData.NormalZone;
             terraformer.explorationModeZoneDefinition = GameData.ExplorationZone;
             terraformer.hardModeZoneDefinition = GameData.HardZone;
+            // The terrain reaches past the route point 6 degrees ahead, where the Terraformer places the
+            // next location (21 to 25 tiles away here), so the location is in view from the start and
+            // not cleared on its way in; the contents radius is the code's own.
+            terraformer.terrainSpawnRadiusTiles = 26;
             terraformer.averagePerTileDistribution = AnimationCurve.Linear(0f, 0.5f, 1f, 1.5f);
             terraformer.locationLoaderPrefab = WorldPrefabs.LocationLoaderPrefab;
             terraformer.birdPrefab = WorldPrefabs.Bird;
