@@ -17,6 +17,8 @@ namespace Host
     {
         /// <summary>The location scene's name (the zones' fixed and random locations use it).</summary>
         public const string LocationSceneName = "Desert Camp";
+        /// <summary>The zone's last location: the same camp, whose leaving ends the zone (gameOverAfterExit).</summary>
+        public const string LastLocationSceneName = "Desert Ruin";
 
         static GameObject terrainTile, cliffTile, treeHarvestable, cactusHarvestable, rockHarvestable;
         static GameObject decoration, cloud, vista, bird, tumbleweed, locationLoader;
@@ -72,10 +74,11 @@ namespace Host
 
         internal static bool Stale => terrainTile == null;
 
-        /// <summary>Registers the location scene by name.</summary>
+        /// <summary>Registers the location scenes by name.</summary>
         public static void RegisterLocationScenes()
         {
-            SceneManager.Register(LocationSceneName, BuildLocationScene);
+            SceneManager.Register(LocationSceneName, () => BuildLocationScene(false));
+            SceneManager.Register(LastLocationSceneName, () => BuildLocationScene(true));
         }
 
         // ---------------------------------------------------------------- shapes
@@ -385,7 +388,7 @@ namespace Host
         /// patches (the loader keeps half), a book, a well (water source and tool charger), a wind
         /// chime and a tent's ambient area.
         /// </summary>
-        static void BuildLocationScene()
+        static void BuildLocationScene(bool gameOverAfterExit)
         {
             GameData.Build();
 
@@ -417,6 +420,7 @@ namespace Host
             controller.afterSeekerDeathSoundVolume = 0.5f;
             controller.musicOnExit = GameData.Clip("Leaving Camp");
             controller.musicOnExitVolume = 0.5f;
+            controller.gameOverAfterExit = gameOverAfterExit;
 
             var chest = new GameObject("Chest");
             chest.transform.localPosition = new Vector3(4f, 0f, 3f);

@@ -4,6 +4,7 @@ using Host;
 using TormeTec;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.WorldPropsTests;
 
 namespace Game.Tests
 {
@@ -38,6 +39,19 @@ namespace Game.Tests
             count += location.GetComponentsInChildren<TriggerItemPickup>().Where(p => p.itemDefinition == item).Sum(p => p.amount);
             count += location.GetComponentsInChildren<HarvestableSpawner>().Where(s => s.harvestItem == item).Sum(s => s.numberOfNodesToSpawn);
             return count;
+        }
+
+        /// <summary>
+        /// Setup only: the director a tile before its next location, as the flight along the route brings it (24 tiles
+        /// and more apart); then the airship, its burner lit, flies on until the location is placed.
+        /// </summary>
+        LocationLoader FlyToNextLocation()
+        {
+            var before = Object.FindObjectsOfType<LocationLoader>();
+            GameData.Set(TerraformerDirector.instance, "tilesToNextLocation", 1);
+            for (int i = 0; i < 60 && Object.FindObjectsOfType<LocationLoader>().Length == before.Length; i++)
+                Play("seconds 0.5");
+            return Object.FindObjectsOfType<LocationLoader>().Except(before).Single();
         }
 
         // The z of each row of ground tiles in the world.
@@ -147,6 +161,36 @@ namespace Game.Tests
 
             // Nobody is near: the harvestable is not raised.
             Assert.Null(activator.transform.parent.GetComponentInChildren<Harvestable>());
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void LeavingTheZonesLastLocationEndsItAndLocationsGoOn()
+        {
+            AtTheBurner(0, 2);
+            Play("press F", "frames 1", "press G", "frames 1", "press G", "frames 1", "press E");
+            GameData.Set(TerraformerDirector.instance, "nextLocationIndex", 2);   // past the camp
+            var ruin = FlyToNextLocation().GetComponentInChildren<LocationController>();
+            Assert.True(ruin.gameOverAfterExit);
+
+            // Five tiles on, the zone's end: the ground drops a level.
+            float ground = Terraformer.elevationHeight;
+            for (int i = 0; i < 60 && Terraformer.elevationHeight == ground; i++)
+                Play("seconds 0.5");
+            Assert.Equal(ground - GameData.NormalZone.tileElevationPerLevelUnits, Terraformer.elevationHeight);
+
+            // On foot into the ruin and out again, past the edge of its trigger.
+            PutAt(ruin.transform.position);
+            Assert.Contains("story: An abandoned camp. Someone may still live here.", Play("seconds 2"));
+            for (int i = 0; i < 20 && HUD.instance.storyMessageTextbox.text != ""; i++)
+                Play("seconds 0.5");                                // a look round while the line fades
+            PutAt(ruin.transform.position + Vector3.right * 14.6f);
+            Assert.Contains("story: The ruin sinks back into the sand.", Play("seconds 1"));
+            Assert.True(TerraformerDirector.instance.infiniteMode);
+
+            // The airship flies on, and locations go on being placed, drawn from the cadence after the start.
+            var next = FlyToNextLocation().GetComponentInChildren<LocationController>();
+            Assert.Contains(next.onExitMessage, new[] { "Another camp left behind.", "The ruin sinks back into the sand." });
             AssertNoErrors();
         }
 

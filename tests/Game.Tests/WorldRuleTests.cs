@@ -38,7 +38,9 @@ namespace Game.Tests
             var start = placed[0].at;
             Assert.True(start.isFixedLocation && start.startLocation);
             Assert.Equal(GameData.NormalZone.startLocationGridOffset, start.locationGridOffset);
-            Assert.All(placed.Skip(1), p => Assert.False(p.at.isFixedLocation || p.at.startLocation));
+            Assert.All(placed.Skip(1), p => Assert.False(p.at.startLocation));
+            // The camp is drawn from the random locations; the ruin, the last, is the zone's fixed one.
+            Assert.Equal(placed.Skip(1).Select(p => p.at.locationCadenceIndex == 2), placed.Skip(1).Select(p => p.at.isFixedLocation));
 
             // The last cadence location (at 50) ends the zone: four generations on the ground drops a
             // level, and the generations after are in end-of-zone mode.
