@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Devdog.Rucksack.Items;
 using Host;
 using TormeTec;
@@ -25,12 +27,12 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// How many of the item the start location holds: in its containers, lying about, and as
+        /// How many of the item the start location (or that location) holds: in its containers, lying about, and as
         /// harvestable nodes its spawners will raise.
         /// </summary>
-        internal static int LocationLoot(UnityItemDefinition item)
+        internal static int LocationLoot(UnityItemDefinition item, LocationLoader location = null)
         {
-            var location = Find<LocationController>().GetComponentInParent<LocationLoader>();
+            location = location ?? Find<LocationController>().GetComponentInParent<LocationLoader>();
             int count = 0;
             foreach (var container in location.GetComponentsInChildren<DsItemCollectionCreator>())
                 for (int i = 0; i < container.collection.slotCount; i++)
@@ -163,6 +165,44 @@ namespace Game.Tests
             Assert.Null(activator.transform.parent.GetComponentInChildren<Harvestable>());
             AssertNoErrors();
         }
+
+        [Fact]
+        public void AlongTheRouteTheCampAndWhatGrowsOnTheWayComeAheadOnTheGround()
+        {
+            AtTheBurner(0, 1);
+            Play("press G", "frames 1", "press E");
+            // Setup only: a vista at every pass, and a boulder by the flight path at the next one, as the director
+            // draws them now and then.
+            var director = TerraformerDirector.instance;
+            GameData.Set(director, "vistaSpawnChance", 1f);
+            var camp = FlyToNextLocation();
+            int pass = (int)typeof(TerraformerDirector).GetField("numberOfPrimaryGenerations", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(director);
+            ((List<TerraformerDirector.FlightPathHarvestable>)typeof(TerraformerDirector).GetField("flightPathHarvestables", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(director))
+                .Add(new TerraformerDirector.FlightPathHarvestable { flightPathHarvestable = GameData.NormalZone.flightPathHarvestables[0], primaryGenerationNumsToSpawnAt = new[] { pass } });
+            float bearing = Bearing(Airship.transform.position);
+            Play("seconds 8");
+
+            // The airship keeps to the loop (radius 6000, give or take 500) and goes round it.
+            var at = Airship.transform.position;
+            Assert.InRange(new Vector2(at.x, at.z).magnitude, 5500f, 6500f);
+            Assert.True(Bearing(at) > bearing + 0.5f, "bearing " + Bearing(at) + " from " + bearing);
+            // The camp, ahead on the route, with the revolver its loot gives in its chest.
+            Assert.True(Bearing(camp.transform.position) > Bearing(at) + 4f);
+            Assert.Equal("Another camp left behind.", camp.GetComponentInChildren<LocationController>().onExitMessage);
+            Assert.Equal(1, LocationLoot(GameData.Revolver, camp));
+            // The boulder by the flight path, ahead, stands on a ground tile (it goes with the tile).
+            var boulder = Object.FindObjectsOfType<DsNetworkActivator>().Select(a => a.transform.parent).Single(t => t.name.StartsWith("Boulder") && t.GetComponentInParent<LocationLoader>() == null);
+            Assert.True(boulder.parent.CompareTag("Terrain"));
+            Assert.True(Bearing(boulder.position) > Bearing(at) + 4f);
+            // The vistas stand ahead, off to the side, and stay after the passes that made them.
+            var vistas = Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith("Mesa")).ToArray();
+            Assert.True(vistas.Length >= 2, vistas.Length + " vistas");
+            Assert.All(vistas, v => Assert.True(Bearing(v.position) > Bearing(at)));
+            AssertNoErrors();
+        }
+
+        // Degrees round the origin, the way the route runs.
+        static float Bearing(Vector3 point) => Mathf.Atan2(point.x, point.z) * Mathf.Rad2Deg;
 
         [Fact]
         public void LeavingTheZonesLastLocationEndsItAndLocationsGoOn()
