@@ -436,10 +436,15 @@ namespace Host
                         airship.MaxBurnerFuelTime, airship.IsBurnerAscending ? ", ascending" : "");
                 }
                 catch (NullReferenceException) { fuel = "burner not started"; }
-                output.WriteLine("airship at " + Position(airship.transform.position) + ", " + fuel);
+                // The ground below it, which the zone's end drops a level.
+                string ground = Physics.Raycast(airship.transform.position, Vector3.down, out RaycastHit hit, 500f, LayerMask.GetMask("Terrain"))
+                    ? string.Format(CultureInfo.InvariantCulture, ", over ground at {0:0.0}", hit.point.y) : "";
+                output.WriteLine("airship at " + Position(airship.transform.position) + ground + ", " + fuel);
             }
             if (Wind.instance != null)
                 output.WriteLine("wind " + Position(Wind.instance.Velocity));
+            if (player != null)
+                Sights(player.transform.position);
 
             foreach (var ui in Object.FindObjectsOfType<DsItemCollectionUI>())
                 if (ui.window == null)
@@ -465,6 +470,22 @@ namespace Host
         }
 
         static string Percent(string label, Image bar) => string.Format(CultureInfo.InvariantCulture, "{0} {1:0}%", label, bar.fillAmount * 100f);
+
+        // What stands out in the world around: the locations, the vistas, the boulders by the flight path (not in a
+        // location) and the trees within 50, nearest first, by distance and compass bearing from the player.
+        void Sights(Vector3 from)
+        {
+            var harvestables = Object.FindObjectsOfType<DsNetworkActivator>().Select(a => a.transform.parent).ToList();
+            var sights = Object.FindObjectsOfType<LocationLoader>().Select(l => ("location", l.transform))
+                .Concat(Object.FindObjectsOfType<Transform>().Where(t => t.name == "Mesa(Clone)").Select(t => ("vista", t)))
+                .Concat(harvestables.Where(t => t.name.StartsWith("Boulder") && t.GetComponentInParent<LocationLoader>() == null).Select(t => ("boulder", t)))
+                .Concat(harvestables.Where(t => t.name.StartsWith("Dead Tree") && Vector3.Distance(t.position, from) < 50f).Select(t => ("tree", t)))
+                .Select(s => (s.Item1, to: s.Item2.position - from)).OrderBy(s => s.to.magnitude)
+                .Select(s => string.Format(CultureInfo.InvariantCulture, "{0} {1:0} at {2:0}°", s.Item1, new Vector2(s.to.x, s.to.z).magnitude,
+                    (Mathf.Atan2(s.to.x, s.to.z) * Mathf.Rad2Deg + 360f) % 360f)).ToList();
+            if (sights.Count > 0)
+                output.WriteLine("in sight: " + string.Join(", ", sights));
+        }
 
         static string Position(Vector3 v) => string.Format(CultureInfo.InvariantCulture, "({0:0.0}, {1:0.0}, {2:0.0})", v.x, v.y, v.z);
 

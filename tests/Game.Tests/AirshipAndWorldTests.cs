@@ -198,6 +198,9 @@ namespace Game.Tests
             var vistas = Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith("Mesa")).ToArray();
             Assert.True(vistas.Length >= 2, vistas.Length + " vistas");
             Assert.All(vistas, v => Assert.True(Bearing(v.position) > Bearing(at)));
+            string sights = Play("show");                           // what the player sees of them
+            Assert.Matches("in sight: .*location [0-9]+ at", sights);
+            Assert.Matches("in sight: .*boulder [0-9]+ at", sights);
             AssertNoErrors();
         }
 
