@@ -18,8 +18,12 @@ namespace Host
     /// </summary>
     public static partial class GameScene
     {
-        /// <summary>Where the airship starts: it sinks from here onto the ground the Terraformer makes.</summary>
-        static readonly Vector3 AirshipStart = new Vector3(0f, 4f, 0f);
+        /// <summary>
+        /// Where the airship starts: it sinks from here onto the ground the Terraformer makes. It is on
+        /// the Terraformer's route loop (radius 6000 here), where the loop runs along +z, the way the
+        /// world is first made and the start location placed ahead.
+        /// </summary>
+        static readonly Vector3 AirshipStart = new Vector3(-6000f, 4f, 0f);
 
         static GameObject playerPrefab;
         static GameObject[] structurePrefabs;
@@ -58,9 +62,10 @@ namespace Host
             terraformer.normalZoneDefinition = GameData.NormalZone;
             terraformer.explorationModeZoneDefinition = GameData.ExplorationZone;
             terraformer.hardModeZoneDefinition = GameData.HardZone;
-            // A small world around the airship: what a person can walk to, and few objects to run.
-            terraformer.terrainSpawnRadiusTiles = 6;
-            terraformer.contentsSpawnRadiusTiles = 5;
+            // The terrain reaches past the route point 6 degrees ahead, where the Terraformer places the
+            // next location (21 to 25 tiles away here), so the location is in view from the start and
+            // not cleared on its way in; the contents radius is the code's own.
+            terraformer.terrainSpawnRadiusTiles = 26;
             terraformer.averagePerTileDistribution = AnimationCurve.Linear(0f, 0.5f, 1f, 1.5f);
             terraformer.locationLoaderPrefab = WorldPrefabs.LocationLoaderPrefab;
             terraformer.birdPrefab = WorldPrefabs.Bird;
@@ -94,6 +99,9 @@ namespace Host
             // when it touches the ground or bumps into something. Build rays and checks pass it by.
             Box(Go("Keel", root.transform), new Vector3(0f, -Cell / 2f - 0.3f, 0f), new Vector3(Cell - 0.1f, 0.2f, Cell - 0.1f),
                 "Ignore Raycast", null, true);
+            // The space the airship is built in (AirshipStructure's grid): the Terraformer grows nothing
+            // on a tile whose spawn_blocker_target reaches it.
+            Box(Go("Spawn Blocker", root.transform), Vector3.zero, new Vector3(11 * Cell, 9 * Cell, 11 * Cell), "Spawn Blocker", null, true);
 
             // Dust blown past the hull while the wind carries it.
             var dustObject = Go("Wind Dust", root.transform);

@@ -17,6 +17,8 @@ namespace Host
     {
         /// <summary>The location scene's name (the zones' fixed and random locations use it).</summary>
         public const string LocationSceneName = "Desert Camp";
+        /// <summary>The zone's last location: the same camp, whose leaving ends the zone (gameOverAfterExit).</summary>
+        public const string LastLocationSceneName = "Desert Ruin";
 
         static GameObject terrainTile, cliffTile, treeHarvestable, cactusHarvestable, rockHarvestable;
         static GameObject decoration, cloud, vista, bird, tumbleweed, locationLoader;
@@ -74,10 +76,11 @@ namespace Host
 
         internal static bool Stale => terrainTile == null;
 
-        /// <summary>Registers the location scene by name.</summary>
+        /// <summary>Registers the location scenes by name.</summary>
         public static void RegisterLocationScenes()
         {
-            SceneManager.Register(LocationSceneName, BuildLocationScene);
+            SceneManager.Register(LocationSceneName, () => BuildLocationScene(false));
+            SceneManager.Register(LastLocationSceneName, () => BuildLocationScene(true));
         }
 
         // ---------------------------------------------------------------- shapes
@@ -160,6 +163,11 @@ namespace Host
             terrainTile = NewPrefab("Terrain Tile", "Terrain", "Terrain");
             Box(terrainTile, new Vector3(42.5f, 1f, 42.5f), new Vector3(0f, -0.5f, 0f));
             Model(terrainTile, GameData.TerrainMaterials[0]);
+            // The sphere the Terraformer checks for spawn blockers before it fills the tile: only its
+            // place and radius are read, so it stays inactive, out of the physics.
+            var blockerTarget = Child(terrainTile, "spawn_blocker_target");
+            blockerTarget.AddComponent<SphereCollider>().radius = 15f;
+            blockerTarget.SetActive(false);
             cliffTile = NewPrefab("Cliff Tile", "Terrain", "Terrain");
             Box(cliffTile, new Vector3(30f, 1f, 30f), new Vector3(0f, -0.5f, 0f));
             Model(cliffTile, GameData.CliffMaterials[0]);
@@ -207,7 +215,7 @@ namespace Host
             birdScript.sound = GameData.Clip("Bird Call");
             birdScript.volume = 0.5f;
             Model(bird);
-            tumbleweed = NewPrefab("Tumbleweed");
+            tumbleweed = NewPrefab("Tumbleweed", null, "Ignore Raycast");
             Add<Rigidbody>(tumbleweed);
             tumbleweed.AddComponent<SphereCollider>().radius = 0.5f;
             Add<TumbleWithWind>(tumbleweed);
@@ -393,7 +401,7 @@ namespace Host
         /// patches (the loader keeps half), a book, a well (water source and tool charger), a wind
         /// chime and a tent's ambient area.
         /// </summary>
-        static void BuildLocationScene()
+        static void BuildLocationScene(bool gameOverAfterExit)
         {
             GameData.Build();
 
@@ -425,6 +433,7 @@ namespace Host
             controller.afterSeekerDeathSoundVolume = 0.5f;
             controller.musicOnExit = GameData.Clip("Leaving Camp");
             controller.musicOnExitVolume = 0.5f;
+            controller.gameOverAfterExit = gameOverAfterExit;
 
             var chest = new GameObject("Chest");
             chest.transform.localPosition = new Vector3(4f, 0f, 3f);

@@ -50,7 +50,8 @@ namespace UnityEngine
         {
             c.go = this;
             components.Add(c);
-            if (c is Behaviour b) EngineLoop.behaviours.Add(b);
+            added++;
+            if (c is Behaviour b) EngineLoop.Add(b);
         }
 
         public Transform transform => m_Transform;
@@ -83,6 +84,7 @@ namespace UnityEngine
             if (m_Active == value) return;
             bool was = activeInHierarchy;
             m_Active = value;
+            PhysicsWorld.Moved(m_Transform);
             if (was == activeInHierarchy) return;
             if (value) WakeTree(); else DeactivateTree();
         }
@@ -128,7 +130,7 @@ namespace UnityEngine
             foreach (var c in components)
             {
                 c.destroyed = true;
-                if (c is Behaviour b) EngineLoop.behaviours.Remove(b);
+                if (c is Behaviour b) EngineLoop.Remove(b);
             }
             destroyed = true;
             all.Remove(this);
