@@ -16,6 +16,7 @@ namespace Game.Tests
 
         public BuildingTests()
         {
+            Settle();
             ship = Find<AirshipStructure>();
             floor = ship.ToWorldPosition(5, 4, 6, Spot.Floor) - Vector3.up;
             wall = ship.ToWorldPosition(5, 4, 7, Spot.ZWall);

@@ -33,9 +33,7 @@ namespace Game.Tests
         protected void WalkTo(float reach, params Vector3[] path)
         {
             // Not off the airship while it still settles (it would carry the player into the ground).
-            var airship = Find<AirshipController>().transform;
-            for (float y = float.NaN; y != airship.position.y; Play("frames 10"))
-                y = airship.position.y;
+            Settle();
             for (int p = 0; p < path.Length; p++)
             {
                 Vector3 point = path[p];
@@ -47,6 +45,14 @@ namespace Game.Tests
                 }
             }
             Play("seconds 0.5");
+        }
+
+        /// <summary>Waits until the airship has sunk onto the ground the Terraformer made.</summary>
+        protected void Settle()
+        {
+            var airship = Find<AirshipController>().transform;
+            for (float y = float.NaN; y != airship.position.y; Play("frames 10"))
+                y = airship.position.y;
         }
 
         float Across(Vector3 point) => new Vector2(point.x - Player.transform.position.x, point.z - Player.transform.position.z).magnitude;
