@@ -76,10 +76,12 @@ namespace Game.Tests
             Find<PlayerController>().CreateAndAddItem(GameData.Bait, 1); // as looted from the camp's chest
             var player = InCampWithSeeker();
 
-            // Thrown from the action bar onto the sand ahead, it rattles there, and the seeker goes to it.
-            Play("mouse 0 -15", "press 1", "seconds 1");
+            // Thrown from the action bar (eastwards, a little down) onto the sand ahead, it rattles there, and the
+            // seeker goes to it.
+            Play(WorldPropsTests.Aim(Camera.main.transform.position + new Vector3(10f, -2.7f, 0f)), "press 1", "seconds 1");
             var bait = Find<Bait>();
             Assert.True(bait.IsBaiting);
+            Assert.True(bait.transform.position.x - player.transform.position.x > 5f, "landed at " + bait.transform.position);
             Assert.Equal(0, player.GetItemCount(GameData.Bait));
             Play("seconds 3");
 

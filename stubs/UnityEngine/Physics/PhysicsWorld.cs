@@ -419,8 +419,9 @@ namespace UnityEngine
                 && Touch(area, e.b, ContactMargin));
             Bounds moved = Sweep(b, motion, obs, 0f, null, out CollisionFlags flags);
             Vector3 delta = moved.center - b.center, v = rb.velocity;
+            // Cut short on an axis: stopped there (beyond the rounding of floats as far out as the body is).
             for (int i = 0; i < 3; i++)
-                if (Math.Abs(delta[i] - motion[i]) > 1e-6f) v[i] = 0f;
+                if (Math.Abs(delta[i] - motion[i]) > 1e-6f * (1f + Math.Abs(b.center[i]))) v[i] = 0f;
             if ((flags & CollisionFlags.Below) != 0)
             {
                 float keep = Math.Max(0f, 1f - GroundFriction * dt);
