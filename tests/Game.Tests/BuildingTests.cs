@@ -67,15 +67,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TakingDownAWallGivesItsWoodBack()
+        public void TakingDownAWorkbenchAndAWallGivesTheirWoodBack()
         {
             Build("Platforms", "Platform", floor);
             Build("Walls", "Wall", wall);
+            Build("Appliances", "Workbench", floor);
             Play("press B", "click Deconstruct");
+            // The first click selects the workbench (it glows, its recipe icon too), the second takes it down.
+            Aim(Find<ItemCrafter>().transform.position + Vector3.up * 0.5f);
+            string screen = Play("press Build", "frames 1", "press Build", "frames 1");
+
+            Assert.DoesNotContain(ship.GetBuildLog(), l => l.applianceType == AirshipStructure.Appliances.Workbench);
+            Assert.Contains("log: +3 Wood", screen);
             Aim(wall + Vector3.up * 0.5f);
             Assert.StartsWith("Left click to select for deconstruction", HUD.instance.storyMessageTextbox.text);
 
-            string screen = Play("press Build", "frames 1", "press Build", "frames 1");
+            screen = Play("press Build", "frames 1", "press Build", "frames 1");
 
             Assert.Empty(Built(AirshipStructure.Structures.Wall));
             Assert.Contains("log: +2 Wood", screen);

@@ -140,6 +140,9 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
+
+        /// <summary>As Unity: a sprite renderer comes with the default sprite material.</summary>
+        public SpriteRenderer() { sharedMaterial = new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" }; }
     }
 
     public class MeshFilter : Component
