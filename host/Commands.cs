@@ -481,7 +481,8 @@ namespace Host
         static string Percent(string label, Image bar) => string.Format(CultureInfo.InvariantCulture, "{0} {1:0}%", label, bar.fillAmount * 100f);
 
         // What stands out in the world around: the locations, the vistas, the boulders by the flight path (not in a
-        // location) and the trees within 50, nearest first, by distance and compass bearing from the player.
+        // location) and the trees within 50, nearest first, by distance and compass bearing from the player; and how many
+        // tumbleweeds roll.
         void Sights(Vector3 from)
         {
             var harvestables = Object.FindObjectsOfType<DsNetworkActivator>().Select(a => a.transform.parent).ToList();
@@ -494,6 +495,9 @@ namespace Host
                     (Mathf.Atan2(s.to.x, s.to.z) * Mathf.Rad2Deg + 360f) % 360f)).ToList();
             if (sights.Count > 0)
                 output.WriteLine("in sight: " + string.Join(", ", sights));
+            int tumbleweeds = Object.FindObjectsOfType<TumbleWithWind>().Length;
+            if (tumbleweeds > 0)
+                output.WriteLine("tumbleweeds rolling: " + tumbleweeds);
         }
 
         static string Position(Vector3 v) => string.Format(CultureInfo.InvariantCulture, "({0:0.0}, {1:0.0}, {2:0.0})", v.x, v.y, v.z);

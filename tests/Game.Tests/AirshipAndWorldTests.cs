@@ -163,6 +163,9 @@ namespace Game.Tests
 
             // Nobody is near: the harvestable is not raised.
             Assert.Null(activator.transform.parent.GetComponentInChildren<Harvestable>());
+            // It rolls on, faster and faster with the wind, and is gone 800 units from the airship.
+            Play("seconds 30");
+            Assert.True(tumbleweed == null);
             AssertNoErrors();
         }
 

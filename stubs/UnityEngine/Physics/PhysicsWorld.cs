@@ -9,7 +9,7 @@ namespace UnityEngine
     {
         const float Eps = 1e-4f;            // overlap needed before boxes count as intersecting
         const float ContactMargin = 0.01f;  // gap still counted as touching, for collisions
-        const float GroundFriction = 5f;    // per second, on the horizontal velocity of a body resting on something
+        const float GroundFriction = 5f;    // per second, on the horizontal velocity of a body sliding on something
 
         static readonly List<Collider> colliders = new List<Collider>();
         static readonly List<Rigidbody> rigidbodies = new List<Rigidbody>();
@@ -422,7 +422,8 @@ namespace UnityEngine
             // Cut short on an axis: stopped there (beyond the rounding of floats as far out as the body is).
             for (int i = 0; i < 3; i++)
                 if (Math.Abs(delta[i] - motion[i]) > 1e-6f * (1f + Math.Abs(b.center[i]))) v[i] = 0f;
-            if ((flags & CollisionFlags.Below) != 0)
+            // A body resting on something slides to a stop; a sphere rolls, and keeps the speed it is pushed to.
+            if ((flags & CollisionFlags.Below) != 0 && !own.TrueForAll(e => e.c is SphereCollider))
             {
                 float keep = Math.Max(0f, 1f - GroundFriction * dt);
                 v.x *= keep;
