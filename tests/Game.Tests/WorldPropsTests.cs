@@ -122,27 +122,18 @@ namespace Game.Tests
             AssertNoErrors();
         }
 
-        [Fact]
-        public void JournalIsRead()
+        /// <summary>ShowStory's two windows: the journal is a book, the note a scroll.</summary>
+        [Theory]
+        [InlineData("Journal", "StoryBook", "Day 12. The wind has not stopped for a week.\n  Something moves under the sand when we dig.", "Close Book")]
+        [InlineData("Note", "StoryScroll", "We strung a wire west of the camp to warn us.", "Close Scroll")]
+        public void StoryIsReadInABookOrAScroll(string prop, string window, string text, string close)
         {
-            Assert.Contains("prompt: E to read", Before("Journal"));
+            Assert.Contains("prompt: E to read", Before(prop));
 
             string screen = Play("press E");
 
-            Assert.Contains("[StoryBook opens]\n  Day 12. The wind has not stopped for a week.\n  Something moves under the sand when we dig.", screen.Replace("\r", ""));
-            Assert.Contains("[StoryBook closes]", Play("click Close Book"));
-            AssertNoErrors();
-        }
-
-        [Fact]
-        public void NoteIsReadAsAScroll()
-        {
-            Assert.Contains("prompt: E to read", Before("Note"));
-
-            string screen = Play("press E");
-
-            Assert.Contains("[StoryScroll opens]\n  We strung a wire west of the camp to warn us.", screen.Replace("\r", ""));
-            Assert.Contains("[StoryScroll closes]", Play("click Close Scroll"));
+            Assert.Contains("[" + window + " opens]\n  " + text, screen.Replace("\r", ""));
+            Assert.Contains("[" + window + " closes]", Play("click " + close));
             AssertNoErrors();
         }
 
