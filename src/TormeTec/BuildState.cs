@@ -465,11 +465,13 @@ namespace TormeTec
                     StructureSpaceDefinition.Direction oldInnerDirection = blueprintInnerDirection;
 
                     blueprintInnerDirection = GetNextInnerDirection(oldInnerDirection);
+                    // Anticlockwise is three quarter turns on, one back, as the model angle turns.
+                    if (!rotationDirection)
+                        blueprintInnerDirection = GetNextInnerDirection(GetNextInnerDirection(blueprintInnerDirection));
 
                     // The ramp turns by the difference between the old and new direction values,
-                    // which the code treats as degrees. Because each step moves one quarter turn
-                    // through GetNextInnerDirection, the ramp ends up matching its new inner
-                    // direction.
+                    // which the code treats as degrees. Each step moves one quarter turn either
+                    // way, so the ramp ends up matching its new inner direction.
                     blueprint.transform.Rotate(new Vector3(0, (int)blueprintInnerDirection - (int)oldInnerDirection, 0), Space.Self);
                 }
                 else

@@ -47,10 +47,14 @@ namespace TormeTec
         /// </summary>
         private float creakChance = 0.1f;
 
-        public override void OnStartClient()
+        private void Awake()
         {
             animator = GetComponent<Animator>();
             audioSource = GetComponent<AudioSource>();
+        }
+
+        public override void OnStartClient()
+        {
             // Sets the initial state on clients so the visual matches the serialized isOpen.
             animator.SetBool("IsOpen", isOpen);
         }

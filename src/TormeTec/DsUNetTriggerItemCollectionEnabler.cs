@@ -39,7 +39,7 @@ namespace TormeTec
         void Awake()
         {
             collectionCreator = GetComponent<DsItemCollectionCreator>();
-            if (collectionUIs == null || collectionUIs[0].window == null)
+            if (collectionUIs == null || collectionUIs.Length == 0 || collectionUIs[0].window == null)
             {
                 collectionUIs = FindObjectsOfType<DsItemCollectionUI>();
             }

@@ -419,6 +419,8 @@ namespace TormeTec
         /// </summary>
         void MakeGlow(GameObject toGlow)
         {
+            // Only the renderers lit here are kept, so StopGlow leaves others' own emission on.
+            var lit = new System.Collections.Generic.List<Renderer>();
             Renderer renderer = toGlow.GetComponent<Renderer>();
             if (renderer != null)
             {
@@ -430,14 +432,14 @@ namespace TormeTec
                         // other objects sharing the material do not glow.
                         renderer.material.SetColor("_EmissionColor", new UnityEngine.Color(0.3f, 0.22f, 0f));
                         renderer.material.EnableKeyword("_EMISSION");
+                        lit.Add(renderer);
                     }
                 }
             }
 
             // GetComponentsInChildren includes the root renderer, so the root is visited again.
             // Its emission is already on by then, so it is not changed twice.
-            glowingObjects = toGlow.GetComponentsInChildren<Renderer>();
-            foreach (Renderer child in glowingObjects)
+            foreach (Renderer child in toGlow.GetComponentsInChildren<Renderer>())
             {
                 if (child.sharedMaterial != owner.itemAlertMaterial)
                 {
@@ -445,9 +447,11 @@ namespace TormeTec
                     {
                         child.material.SetColor("_EmissionColor", new UnityEngine.Color(0.3f, 0.22f, 0f));
                         child.material.EnableKeyword("_EMISSION");
+                        lit.Add(child);
                     }
                 }
             }
+            glowingObjects = lit.ToArray();
         }
 
         void StopGlow()

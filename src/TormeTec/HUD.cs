@@ -100,6 +100,8 @@ namespace TormeTec
 
     public void DeregisterAirship()
     {
+      if (airship != null)
+        airship.OnFuelChanged -= HandleFuelChanged;
       fuelContainer.gameObject.SetActive(false);
     }
 
@@ -215,6 +217,9 @@ namespace TormeTec
       }
       if (fadingOutStoryMessageCoroutine != null)
         StopCoroutine(fadingOutStoryMessageCoroutine);
+      // A stopped fade is over: the new message shows in full and later ones are not queued.
+      fadingOutStoryMessage = false;
+      storyMessageCanvasGroup.alpha = 1;
       // The message shown now replaces whatever was queued.
       pendingStoryMessage = string.Empty;
       storyMessageTextbox.SetText(message);

@@ -262,6 +262,7 @@ namespace TormeTec
 
                         DoHarvest(player, playerController, altTrigger, harvested, recharge);
                     });
+                    return;
                 }
             }
 
@@ -292,9 +293,9 @@ namespace TormeTec
                         }
                     }
 
-                    // The final bonus is granted while the count is still 1, before the decrement
-                    // below.
-                    if (harvested && remainingNumberOfHarvests == 1 && finalHarvestItemCount > 0)
+                    // The final bonus is granted when this harvest takes the last ones, before the
+                    // decrement below.
+                    if (harvested && remainingNumberOfHarvests <= numHarvests && finalHarvestItemCount > 0)
                     {
                         playerController.CreateAndAddItem(harvestItem, finalHarvestItemCount, true);
                     }

@@ -49,7 +49,7 @@ namespace TormeTec {
 
 		int noiseAlerts = 2;
 
-		void Awake() {
+		public override void OnStartClient() {
 			if(!parentNetId.IsEmpty()) {
 				var parent = ClientScene.FindLocalObject(parentNetId);
 				transform.SetParent(parent.transform);

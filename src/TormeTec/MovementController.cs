@@ -78,7 +78,7 @@ namespace TormeTec
         private bool isFalling;
         private bool justLanded;
         private bool justJumped;
-        private float fallStartY; // The Y position of the player when they started falling. Used to calculate fall damage.
+        private float fallStartY; // The Y position of the player when they started falling, or jumping. Used to calculate fall damage.
         private bool onlyStickToGroundMovement; // Special scenario in MoveController() to keep the player attached to the ground, for example when they move onto high terrain.
         [SerializeField] [Header("Movement Speed")] private float crouchSpeed = 1.35f;
         [SerializeField] private float runSpeed = 5.0f;
@@ -515,6 +515,7 @@ namespace TormeTec
             if (flyingToggle) { return; }
 
             movement.y = jumpSpeed;
+            fallStartY = transform.position.y;
             isJumping = true;
             canJump = false;
             doJump = false;

@@ -24,8 +24,8 @@ namespace TormeTec
         public bool IsDead { get; private set; }
 
         /// <summary>
-        /// Starts at the enum default Yes. Only the StandUp, Sit and LayDown branches of
-        /// DoAnimation change it.
+        /// Set in Start to the starting pose; after that only the StandUp, Sit and LayDown
+        /// branches of DoAnimation change it.
         /// </summary>
         private NpcAnimation bodyPosition;
         
@@ -73,6 +73,8 @@ namespace TormeTec
             // No animation is sent when the chosen pose is StandUp.
             if (randomStartingPosition != NpcAnimation.StandUp)
                 DoAnimation(randomStartingPosition);
+            else
+                bodyPosition = NpcAnimation.StandUp;
         }
 
         public SaveData Save()

@@ -40,9 +40,11 @@ namespace TormeTec
                 animator.SetTrigger("Front Legs Attack");
                 roars++;
 
-                // The trigger fires six times, 3 seconds apart, and then the animator is disabled.
+                // The trigger fires six times, 3 seconds apart, and the animator is disabled 3
+                // seconds after the last.
                 if(roars > 5)
                 {
+                    yield return new WaitForSeconds(3);
                     animator.enabled = false;
                     break;
                 }

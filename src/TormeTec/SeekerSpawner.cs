@@ -20,6 +20,11 @@ namespace TormeTec
         private void Start()
         {
             audioSource = GetComponent<AudioSource>();
+            // Only the server makes the seeker; clients are sent it by its spawn.
+            if (!isServer)
+            {
+                return;
+            }
             // Hard mode is checked first, so it wins even when exploration mode is also set; in
             // exploration mode nothing spawns and nothing after this runs.
             if (DsGameSettings.settings.hardMode)
