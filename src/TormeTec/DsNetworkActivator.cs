@@ -112,8 +112,8 @@ public partial class DsNetworkActivator : MonoBehaviour
         }
         activatedObject = null;
         
-        // If we still have remaining uses, restore the model as there are still resources available
-        if(remainingUses > 0)
+        // If we still have remaining uses, or a plain artifact's unknown count, restore the model as there are still resources available
+        if(remainingUses > 0 || (remainingUses < 0 && !isItem))
         {
             model.gameObject.SetActive(true);
         }

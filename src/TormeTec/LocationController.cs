@@ -193,13 +193,16 @@ namespace TormeTec
                 SeekerAlertSystem.instance.Server_PlayerLeftSpawner(player);
 
                 // No exit message in infinite mode. Since the check comes before gameOverAfterExit
-                // sets it, the exit that ends the game still shows its message.
-                if (!TerraformerDirector.instance.infiniteMode && !string.IsNullOrEmpty(onExitMessage))
+                // sets it, the exit that ends the game still shows its message. While the seeker
+                // still hunts, its own exit message shows instead and the game goes on.
+                bool seekerAlive = !seekerDead && SeekerAlertSystem.instance.SpawnedSeeker != null;
+                string exitMessage = seekerAlive ? onSeekerNotDeadExitMessage : onExitMessage;
+                if (!TerraformerDirector.instance.infiniteMode && !string.IsNullOrEmpty(exitMessage))
                 {
-                    player.SetStoryMessage(onExitMessage, true, 10f, false);
+                    player.SetStoryMessage(exitMessage, true, 10f, false);
                 }
 
-                if(gameOverAfterExit)
+                if(gameOverAfterExit && !seekerAlive)
                 {
                     TerraformerDirector.instance.infiniteMode = true;
                     Ambience.instance.PlayAmbience(false);

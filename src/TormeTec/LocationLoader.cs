@@ -142,6 +142,10 @@ namespace TormeTec {
       }
 
       foreach (var root in rootGameObjects) {
+        if (!isServer && rootObjectsToExclude.Contains(root.name)) {
+          Destroy(root);
+          continue;
+        }
         if (!root.activeInHierarchy)
           continue;
         // Parenting under this loader makes the new objects' transforms relative to it, so the

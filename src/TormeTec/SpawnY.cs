@@ -52,9 +52,8 @@ namespace TormeTec
                 }
             }
 
-            // Randomised only when both bounds differ from 1, so min 1 with max 2 leaves the scale
-            // alone.
-            if (minScale != 1 && maxScale != 1)
+            // Randomised unless both bounds are 1, so min 1 with max 2 still varies the scale.
+            if (minScale != 1 || maxScale != 1)
             {
                 float scale = UnityEngine.Random.Range(minScale, maxScale);
                 transform.localScale = new Vector3(scale, scale, scale);

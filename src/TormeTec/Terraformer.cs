@@ -897,6 +897,8 @@ namespace TormeTec
             generating = true;
             
             GenerateLandPieces(terrainPositions, instructions);
+            // Newly placed tiles are checked for blockers only now, once their prefabs exist.
+            CheckContentsForSpawnBlocker(contentPositions);
             yield return new WaitForFixedUpdate();
             // Vistas beyond 1.5 times the terrain radius are returned to the pool. Index is
             // stepped back after a removal so the next entry is not skipped.
@@ -1792,7 +1794,7 @@ namespace TormeTec
                 blockerCheckBeforeContentGridPositions.Add(terrainGrid[airshipGrid.x + gendMask.x, airshipGrid.z + gendMask.z]);
             }
             // Content candidates are found from tiles already in place. Tiles added this pass are
-            // not filtered here; GenerateTiles checks them again after their terrain exists.
+            // not filtered here; AsyncTerraform checks them again after their terrain exists.
             CheckContentsForSpawnBlocker(blockerCheckBeforeContentGridPositions, contentGridPositions);
             
             foreach (var despawnPos in tileDespawnMask)

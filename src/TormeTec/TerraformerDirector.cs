@@ -183,14 +183,14 @@ namespace TormeTec
 					// With N cadence entries, N - 1 are eligible (index 0 is excluded), so the
 					// history is cleared once each has been used. Because the previous index is
 					// still rejected after the clear, the same location never appears twice in a
-					// row. With only two cadence entries this loop can never find a valid index.
+					// row, unless it is the only eligible one (two cadence entries).
 					if (infiniteModeCadenceIndexes.Count == zoneDefinition.locationCadence.Length - 1)
 					{
 						// Throw our all locations (including prev) into the mix.
 						infiniteModeCadenceIndexes.Clear();
 					}
 					locationCadenceIndex = UnityEngine.Random.Range(1, zoneDefinition.locationCadence.Length); // 0 is the start location so ignore that
-					while (locationCadenceIndex == prevLocationIndex || infiniteModeCadenceIndexes.Contains(locationCadenceIndex))
+					while ((locationCadenceIndex == prevLocationIndex && zoneDefinition.locationCadence.Length > 2) || infiniteModeCadenceIndexes.Contains(locationCadenceIndex))
 					{
 						locationCadenceIndex = UnityEngine.Random.Range(1, zoneDefinition.locationCadence.Length); // 0 is the start location so ignore that
 					}
@@ -302,6 +302,8 @@ namespace TormeTec
 						// The int Range excludes its upper bound, hence the + 1 to make
 						// maxNumBetweenLocations reachable.
 						int spawned = UnityEngine.Random.Range(actualFlightPathHarvestable.minNumBetweenLocations, actualFlightPathHarvestable.maxNumBetweenLocations + 1);
+						// No more than the window has slots (one where it is empty), so the draw below ends.
+						spawned = Mathf.Min(spawned, Mathf.Max(1, tilesToNextLocation - 19));
 						if (spawned > 0)
 						{
 							List<int> primaryGenerationNumsToSpawnAt = new List<int>();
@@ -309,10 +311,9 @@ namespace TormeTec
 							for (int x = 0; x < spawned; x++)
 							{
 								// Slots are drawn at least 10 generations after this location and
-								// more than 9 before the next one. If that window has fewer free
-								// slots than spawned requires, this loop never ends. For example,
-								// with tilesToNextLocation 30 and current generation 100, slots
-								// fall in 110 to 120.
+								// more than 9 before the next one. For example, with
+								// tilesToNextLocation 30 and current generation 100, slots fall in
+								// 110 to 120.
 								while (primaryGenerationToSpawn == -1 || primaryGenerationNumsToSpawnAt.Contains(primaryGenerationToSpawn))
 								{
 									primaryGenerationToSpawn = UnityEngine.Random.Range(numberOfPrimaryGenerations + 10, numberOfPrimaryGenerations + tilesToNextLocation - 9);
@@ -619,6 +620,9 @@ namespace TormeTec
 						goalTerrainMaterialIndex = randomMaterial;
 						cliffMaterialIndex = randomMaterial; // Cliff material just matches regular material. The cliff stuff is configured so that they can be different if being lead
 					}
+					// The first material, with none before it, is blended from itself.
+					if (currentTerrainMaterialIndex == -1)
+						currentTerrainMaterialIndex = goalTerrainMaterialIndex;
 					terrainMaterialLerp = 0;
 					// For example, an interval of 8 gives steps of 0.125, so the blend completes
 					// after 8 generations.
@@ -762,11 +766,12 @@ namespace TormeTec
 				}
 			}
 
-			// Clouds are recreated on every style change, so the previous cloud values are only
-			// used as the starting point through the branches below.
+			// Clouds are recreated on every style change; the current density carries over as the
+			// starting point for the branches below.
 			clouds = new Clouds()
 			{
-				clouds = zoneDefinition.clouds
+				clouds = zoneDefinition.clouds,
+				averagePerTile = clouds.averagePerTile
 			};
 			if (nextLocation == 0 && zoneDefinition.specialStartLocation)
 			{
