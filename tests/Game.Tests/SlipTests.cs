@@ -12,7 +12,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    /// <summary>The rules behind the mended slips of issues 17 and 24, each played or called as the game does.</summary>
+    /// <summary>The rules behind the mended slips of issues 17, 24 and 32, each played or called as the game does.</summary>
     public class SlipTests : GameTest
     {
         const BindingFlags AnyMember = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
@@ -234,6 +234,13 @@ namespace Game.Tests
             Player.SetStoryMessage("Something stirs beneath the sand");
 
             Assert.Contains("story: Something stirs beneath the sand", Play("seconds 7"));
+
+            // Issue 32, 19: a message that cuts a fade short ends the fade, so the next one shows.
+            Player.SetStoryMessage("An abandoned camp.", true);
+            Play("seconds 5.5");
+            Player.SetStoryMessage("E to open", false, 5f, true);
+            Player.SetStoryMessage("Someone may still live here.");
+            Assert.Contains("story: Someone may still live here.", Play("frames 2"));
         }
 
         // Issue 24, 2: a door left open is still open after Save and Continue.

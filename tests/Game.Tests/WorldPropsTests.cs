@@ -158,6 +158,10 @@ namespace Game.Tests
             Play("hold A 30");
 
             Assert.False(SeekerAlertSystem.instance.SeekerCanSpawn);
+            // Leaving while it hunts tells so, instead of the camp's own exit line.
+            string left = Play("seconds 5", "hold A 120", "seconds 12");
+            Assert.Contains("story: The seeker still hunts here.", left);
+            Assert.DoesNotContain("The camp falls behind.", left);
             AssertNoErrors();
         }
 
