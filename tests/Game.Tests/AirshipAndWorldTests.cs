@@ -132,6 +132,21 @@ namespace Game.Tests
             AssertNoErrors();
         }
 
+        // Issue 33, 22: a player left behind on the ground walks on where the tiles were cleared.
+        [Fact]
+        public void PlayerLeftBehindWalksOnWhereTheGroundWasCleared()
+        {
+            var player = AtTheBurner(0, 4);
+            Play("press G", "frames 1", "press G", "frames 1", "press G", "frames 1", "press G", "frames 1", "press E", "seconds 3");
+            Play("mouse -112.5 20", "hold W 60", "seconds 2");
+            Assert.True(player.OnGround);
+
+            Play("seconds 100");
+            Assert.True(Vector3.Distance(player.transform.position, Airship.transform.position) > 900f);
+            Play("hold W 400");
+            AssertNoErrors();
+        }
+
         [Fact]
         public void NothingGrowsOnTheAirshipsTile()
         {
