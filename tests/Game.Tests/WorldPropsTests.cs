@@ -3,6 +3,7 @@ using System.Linq;
 using Host;
 using TormeTec;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityStandardAssets.Characters.FirstPerson;
 using Xunit;
 
@@ -256,6 +257,46 @@ namespace Game.Tests
             Ambience.instance.PlayAmbience();
             Play("seconds 1.5");
             Assert.Equal("flying wind", Heard());
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void ChestOpensAfterAContainerWokeWhereNoWindowWas()
+        {
+            // A container woken on the menu, which has no container windows.
+            new GameObject("Box", typeof(DsUNetTriggerItemCollectionEnabler));
+            Before("Chest");
+            Assert.Contains("[Container opens]", Play("press E"));
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void PlainArtifactIsScaledFromOneAndShownAgainWhenThePlayerLeaves()
+        {
+            NewGame();
+            // An artifact with no harvestable, set on the ground at a scale of 1 to 1.5.
+            var relic = new GameObject("Relic", typeof(NetworkIdentity));
+            EngineLoop.MakePrefab(relic);
+            new GameObject("Model").transform.SetParent(relic.transform, false);
+            relic.AddComponent<SpawnY>().maxScale = 1.5f;
+            // Raised in its placeholder's place as the player comes near.
+            var placeholder = Object.Instantiate(WorldPrefabs.RockHarvestable, Find<PlayerController>().transform.position, Quaternion.identity);
+            var activator = placeholder.GetComponentInChildren<DsNetworkActivator>();
+            GameData.Set(activator, "activatedPrefab", relic);
+            activator.ResetForNewSpawn();
+            activator.GetComponent<SphereCollider>().enabled = true;
+            Play("frames 2");
+            var model = placeholder.transform.Find("Model").gameObject;
+            float scale = placeholder.GetComponentInChildren<SpawnY>().transform.localScale.x;
+            Assert.False(model.activeSelf);
+            Assert.InRange(scale, 1f, 1.5f);
+            Assert.NotEqual(1f, scale);
+
+            // Out of the player's range it goes, and the placeholder's model shows again.
+            placeholder.transform.position += Vector3.forward * 50f;
+            Play("frames 2");
+            Assert.True(model.activeSelf);
+            Assert.Null(placeholder.GetComponentInChildren<SpawnY>());
             AssertNoErrors();
         }
 

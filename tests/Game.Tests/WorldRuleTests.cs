@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Host;
 using TormeTec;
 using UnityEngine;
@@ -102,6 +104,32 @@ namespace Game.Tests
             // The first generation keeps the restored style; the second picks a new one (a blend).
             Assert.Contains(after[0].terrainMaterial, zone.terrainMaterials);
             Assert.DoesNotContain(after[1].terrainMaterial, zone.terrainMaterials);
+        }
+
+        [Fact]
+        public async Task ZoneWithoutASpecialStartAndTwoCadenceEntriesGeneratesPastItsCadence()
+        {
+            // A copy of the zone: no special start, only the start and the camp, locations 20
+            // generations apart, and a boulder by the flight path that rolls two each time.
+            var zone = Object.Instantiate(GameData.NormalZone);
+            zone.specialStartLocation = false;
+            zone.generationsBetweenLocationsStart = zone.generationsBetweenLocationsMaximum = 20;
+            zone.generationsBetweenLocationsIncrease = 0;
+            zone.locationCadence = new ZoneDefinition.LocationCadenceList { zone.locationCadence[0], zone.locationCadence[1] };
+            var boulder = zone.flightPathHarvestables[0];
+            boulder.spawnAfterLocationIndex = 0;
+            boulder.minNumBetweenLocations = boulder.maxNumBetweenLocations = 2;
+            Director.Configure(zone);
+
+            // The first style blends from its own material; a hang fails too, timed out.
+            var all = new List<Instructions>();
+            await Task.Run(() => { while (all.Count < 61) all.Add(Director.GetGenerationInstructions(true)); }).WaitAsync(TimeSpan.FromSeconds(10));
+            // After the cadence the camp, the only one left, comes again; each stretch has one slot
+            // for a boulder, ten generations after its location.
+            var at = Enumerable.Range(0, 61).Where(g => all[g].locationIndex >= 0);
+            Assert.Equal(new[] { 20, 40, 60 }, at);
+            Assert.Equal(new[] { 0, 1, 1 }, at.Select(g => all[g].locationCadenceIndex));
+            Assert.Equal(new[] { 30, 50 }, Enumerable.Range(0, 61).Where(g => all[g].flightPathHarvestables.Count > 0));
         }
 
         [Fact]
