@@ -54,6 +54,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RampTurnedAnticlockwiseFacesTheWayItsModelTurned()
+        {
+            Build("Platforms", "Platform", floor);
+            Play("press B", "click Ramps", "click Ramp");
+            Aim(ship.ToWorldPosition(5, 4, 6, Spot.Inner));
+
+            Play("press Rotate Blueprint Anticlockwise", "frames 1", "press Build", "frames 1");
+
+            // Direction values are the model's y angle in degrees.
+            var ramp = Assert.Single(Built(AirshipStructure.Structures.Ramp));
+            Assert.Equal((int)ramp.innerDirection, ((int)ramp.modelRotation.y % 360 + 360) % 360);
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void EscapePausesBuildingWhichGoesOnAfter()
         {
             Play("press B", "click Platforms", "click Platform");
