@@ -189,6 +189,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SpringFillsTheCanteenOncePerUse()
+        {
+            Give(GameData.Canteen); // with 3 of its 5 sips
+            Play("press 1");
+            var canteen = Player.CurrentTool;
+            // A spring that gives a waterskin with each fill, ahead of the player (the host's camps have none).
+            var spring = new GameObject("Spring");
+            spring.transform.position = Player.transform.position + Vector3.forward * 2f;
+            spring.AddComponent<DsUNetTrigger>();
+            spring.AddComponent<DsTriggerInputButtonHandler>();
+            var harvestable = spring.AddComponent<Harvestable>();
+            harvestable.madeOf = MadeOfType.Water;
+            harvestable.harvestTools = new[] { ToolType.Canteen };
+            harvestable.harvestItem = GameData.Waterskin;
+            harvestable.perHarvestToolRecharge = 1;
+            harvestable.Activate();
+            Aim(spring.transform.position);
+            Assert.Equal("E to drink\nF to take water", Prompt);
+
+            Play("press Alt Use", "seconds 1");
+
+            Assert.Equal(4, canteen.ChargeCount);
+            Assert.Equal(2, harvestable.RemainingNumberOfHarvests);
+            Assert.Equal(1, Player.GetItemCount(GameData.Waterskin));
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void WellFillsTheBucketAndTakesItBack()
         {
             Give(GameData.Bucket); // as picked up in the camp (PickingUpTheBucket), empty
