@@ -118,6 +118,8 @@ namespace Game.Tests
 
             Play("press Use", "seconds 5");
             var rope = Nearest<DsUNetItemPickup>(p => p.itemDefinition == GameData.Rope);
+            // It waits where the workbench made it, held there rather than dropped.
+            Assert.InRange(Vector3.Distance(rope.transform.position, workbench.craftings[0].outputSpawnPoint.position), 0f, 0.01f);
             Aim(rope.transform.position);
             string screen = Play("press Use");
 
