@@ -63,6 +63,11 @@ namespace Game.Tests
 
             Assert.Contains("story: Travellers! It has been years.", Play("press E"));
             Assert.Contains("story: The seeker hunts by sound. Keep quiet near the camps.", Play("frames 1", "press E"));
+            // Standing, the hermit has turned to face the player who came near (90 degrees a second).
+            var hermit = GameObject.Find("Hermit").transform;
+            Play("seconds 2");
+            var toPlayer = Find<PlayerController>().transform.position - hermit.position;
+            Assert.InRange(Vector3.Angle(hermit.forward, new Vector3(toPlayer.x, 0f, toPlayer.z)), 0f, 5f);
             AssertNoErrors();
         }
 
