@@ -29,8 +29,10 @@ namespace TormeTec {
         [ClientRpc]
         public static void GenericRpc(Action a)
         {
-            // The action is invoked directly, so a null action throws here.
-            a();
+            // The server has already run it; the RPC's run is the clients'. The action is invoked
+            // directly, so a null action throws here.
+            if (!NetworkServer.active)
+                a();
         }
 
     }
