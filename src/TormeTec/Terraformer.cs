@@ -117,8 +117,8 @@ namespace TormeTec
             {
                 TerraformerDirector.instance.Configure(zoneDefinition);
 
-                float angleAheadWaveRouteTarget;
-                var target = GetWaveRouteTarget(1f, out angleAheadWaveRouteTarget);
+                float routeRadius;
+                var target = GetWaveRouteTarget(1f, out routeRadius);
                 var x = target.x - airship.transform.position.x;
                 var z = target.z - airship.transform.position.z;
                 wind.Server_StartWind(new Vector3(x, 0f, z).normalized, 1);
@@ -574,8 +574,8 @@ namespace TormeTec
                 }
                 else
                 {
-                    float angleAheadWaveRouteTarget;
-                    var target = GetWaveRouteTarget(6f, out angleAheadWaveRouteTarget);
+                    float routeRadius;
+                    var target = GetWaveRouteTarget(6f, out routeRadius);
 
                     int xOffset = 0;
                     if (directionMoving.z != 0 && location.size.x > 2)
@@ -1372,8 +1372,8 @@ namespace TormeTec
 
         private void GenerateVista(TerraformerDirector.GenerationInstructions instructions, bool startVista = false)
         {
-            float angleAheadWaveRouteTarget;
-            var target = GetWaveRouteTarget(startVista ? 3f : 6f, out angleAheadWaveRouteTarget);
+            float routeRadius;
+            var target = GetWaveRouteTarget(startVista ? 3f : 6f, out routeRadius);
             target.y = 0;
             var airshipPosition = airship.transform.position;
             airshipPosition.y = 0;
@@ -1554,8 +1554,8 @@ namespace TormeTec
 
         private void GenerateFlightPathHarvestable(ZoneDefinition.FlightPathHarvestable flightPathHarvestable)
         {
-            float angleAheadWaveRouteTarget;
-            var target = GetWaveRouteTarget(5f, out angleAheadWaveRouteTarget);
+            float routeRadius;
+            var target = GetWaveRouteTarget(5f, out routeRadius);
             target.y = 0;
             var airshipPosition = airship.transform.position;
             airshipPosition.y = 0;
@@ -1627,8 +1627,8 @@ namespace TormeTec
                 airship.transform.position.x + randomRotatedVector.x * (terrainSpawnRadiusTiles + 3) * zoneDefinition.tileWidthUnits, 0, 
                 airship.transform.position.z + randomRotatedVector.y * (terrainSpawnRadiusTiles + 3) * zoneDefinition.tileWidthUnits);
 
-            float angleAheadWaveRouteTarget;
-            var lotwTarget = GetWaveRouteTarget(6f, out angleAheadWaveRouteTarget);
+            float routeRadius;
+            var lotwTarget = GetWaveRouteTarget(6f, out routeRadius);
             var lookRotation = Quaternion.LookRotation(lotwTarget - spawnPoint);
             
             spawnPoint.y = elevationHeight + airship.yMaxAirshipHeight + 3f;
@@ -1882,8 +1882,8 @@ namespace TormeTec
 
         private void UpdateWind()
         {
-            float angleAheadWaveRouteTarget;
-            var target = GetWaveRouteTarget(1f, out angleAheadWaveRouteTarget);
+            float routeRadius;
+            var target = GetWaveRouteTarget(1f, out routeRadius);
             var distance = Mathf.Sqrt(Mathf.Pow(airship.transform.position.x, 2) +
                                       Mathf.Pow(airship.transform.position.z, 2));
             var x = target.x - airship.transform.position.x;
@@ -1894,7 +1894,7 @@ namespace TormeTec
             // The out value is the route radius, not an angle. Subtracting the airship's distance
             // from the origin gives how far it sits inside the loop: 1000 or more gives transition
             // 3, 600 or more gives 2, anything less gives 1.
-            var distanceUntilEnd = angleAheadWaveRouteTarget - distance;
+            var distanceUntilEnd = routeRadius - distance;
             if (distanceUntilEnd >= 1000f)
             {
                 transitionIntensity = 3;
@@ -2300,8 +2300,8 @@ namespace TormeTec
             realPos.y = 0;
             // Finds the airship-independent loop point at this tile's bearing. The result is the
             // tile's radial distance from the route in whole tiles.
-            var angleAheadWaveRouteTarget = Mathf.Atan2(realPos.x, realPos.z) * Mathf.Rad2Deg;
-            var targetPos = GetWaveRouteTarget(angleAheadWaveRouteTarget);
+            var tileBearing = Mathf.Atan2(realPos.x, realPos.z) * Mathf.Rad2Deg;
+            var targetPos = GetWaveRouteTarget(tileBearing);
             targetPos.y = 0;
             return Mathf.RoundToInt(Vector3.Distance(targetPos, realPos) / zoneDefinition.tileWidthUnits);
         }
