@@ -590,24 +590,24 @@ namespace TormeTec
                         zOffset = Mathf.FloorToInt((location.size.x - 1) / 2f);
                     }
 
-                    int durationMoveOffset = location.fixedOffsetRelativeToGoal;
+                    int goalLineOffset = location.fixedOffsetRelativeToGoal;
                     if (!location.spawnOnGoalLine || TerraformerDirector.instance.infiniteMode)
                     {
                         // Locations off the goal line move sideways by half their width plus 2
                         // tiles, on a random side, so they sit beside the route. For size.x 5 that
                         // is 2 + 2 = 4 tiles.
-                        durationMoveOffset = Mathf.FloorToInt((location.size.x - 1) / 2f) + 2;
+                        goalLineOffset = Mathf.FloorToInt((location.size.x - 1) / 2f) + 2;
                         if (Random.Range(0, 2) == 0)
                         {
                             if (location.size.x % 2 == 0)
                             {
-                                durationMoveOffset++;
+                                goalLineOffset++;
                             }
-                            durationMoveOffset *= -1;
+                            goalLineOffset *= -1;
                         }
                     }
 
-                    var goalGoalPosition = GetGrid(target);
+                    var goalGridPosition = GetGrid(target);
 
                     if (directionMoving.z > 0)
                     {
@@ -626,9 +626,9 @@ namespace TormeTec
                         angle = 270;
                     }
                     // Sideways offsets are applied along the axis across travel. For +Z travel, x
-                    // moves by -xOffset + durationMoveOffset; for travel along x, z moves instead.
-                    int x = goalGoalPosition.x - directionMoving.z * xOffset + directionMoving.z * durationMoveOffset;
-                    int z = goalGoalPosition.z + directionMoving.x * zOffset + directionMoving.x * durationMoveOffset;
+                    // moves by -xOffset + goalLineOffset; for travel along x, z moves instead.
+                    int x = goalGridPosition.x - directionMoving.z * xOffset + directionMoving.z * goalLineOffset;
+                    int z = goalGridPosition.z + directionMoving.x * zOffset + directionMoving.x * goalLineOffset;
                     locationGridPosition = terrainGrid[x, z];
                 }
                 
