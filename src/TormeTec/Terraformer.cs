@@ -1144,7 +1144,7 @@ namespace TormeTec
 
             // Square of the tile width, the number of inner cells. Dividing the Perlin sum by it
             // gives the average.
-            float tileTileWidthUnits = Mathf.Pow(zoneDefinition.tileWidthUnits, 2);
+            float innerCellCount = Mathf.Pow(zoneDefinition.tileWidthUnits, 2);
             float innerPerlinScale = instructions.perlinScale / zoneDefinition.tileWidthUnits;
             gridPosition.tileConfig.hasContent = true;
 
@@ -1171,7 +1171,7 @@ namespace TormeTec
             float adjustedAverageSpawn;
             // Sharpens contrast: an average of 0.4 drops to 0.2 while 0.6 rises to 1.2, so dense
             // patches sit beside sparse ones.
-            var avgPerlinValue = totalPerlin / tileTileWidthUnits;
+            var avgPerlinValue = totalPerlin / innerCellCount;
             if (avgPerlinValue <= 0.5f)
             {
                 adjustedAverageSpawn = avgPerlinValue / 2f;
