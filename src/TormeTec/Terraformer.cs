@@ -1628,8 +1628,8 @@ namespace TormeTec
                 airship.transform.position.z + randomRotatedVector.y * (terrainSpawnRadiusTiles + 3) * zoneDefinition.tileWidthUnits);
 
             float routeRadius;
-            var lotwTarget = GetWaveRouteTarget(6f, out routeRadius);
-            var lookRotation = Quaternion.LookRotation(lotwTarget - spawnPoint);
+            var target = GetWaveRouteTarget(6f, out routeRadius);
+            var lookRotation = Quaternion.LookRotation(target - spawnPoint);
             
             spawnPoint.y = elevationHeight + airship.yMaxAirshipHeight + 3f;
             var birdObj = Instantiate(birdPrefab, spawnPoint, lookRotation);
@@ -1657,8 +1657,8 @@ namespace TormeTec
             var spawnPoint = new Vector3(
                 airship.transform.position.x + randomVector.x, elevationHeight + 3f,
                 airship.transform.position.z + randomVector.y);
-            var tblObj = Instantiate(tumbleweedPrefab, spawnPoint, Quaternion.identity);
-            tblObj.GetComponent<TumbleWithWind>().airship = airship.transform;
+            var tumbleweedObj = Instantiate(tumbleweedPrefab, spawnPoint, Quaternion.identity);
+            tumbleweedObj.GetComponent<TumbleWithWind>().airship = airship.transform;
         }
         
         public void SpawnActivatedObject(DsNetworkActivator activator, Transform attachTo, Transform activatorModel,
