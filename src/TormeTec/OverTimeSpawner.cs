@@ -37,7 +37,7 @@ namespace TormeTec
             
             // Each spawn loops the whole spline over loopTime seconds. The percent chosen above is
             // not passed here.
-            var tween = Tween.Spline(spline, spawn.transform, 0, 1, true, loopTime, 0, null, Tween.LoopType.Loop);
+            Tween.Spline(spline, spawn.transform, 0, 1, true, loopTime, 0, null, Tween.LoopType.Loop);
             Harvestable harvestable = spawn.GetComponent<Harvestable>();
 
             if(harvestable != null)
