@@ -92,7 +92,7 @@ namespace TormeTec
           DsGameSettings.GameLoadFinished();
         }
         DsGameSettings.Pause();
-        TormeTec.DsGameSettings.SetInGame(true);
+        DsGameSettings.SetInGame(true);
         message.SetText("Press any key to continue");
         Cursor.visible = false;
       }
