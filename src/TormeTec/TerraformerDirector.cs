@@ -897,7 +897,7 @@ namespace TormeTec
 				// with a 25% buffer gives 4 + ceil(1) = 5.
 				if (loot.required >= 3 && cadence.addBufferLoot)
 				{
-					loot.required += Mathf.CeilToInt((float)loot.required * zoneDefinition.itemBufferPercent);
+					loot.required += Mathf.CeilToInt(loot.required * zoneDefinition.itemBufferPercent);
 				}
 
 				if (cadence.excludeHarvestablesFor.Contains(loot.itemDefinition))
@@ -925,7 +925,7 @@ namespace TormeTec
 				// This is rounded up so partial batches still get the full inputs. For example,
 				// needing 3 outputs from a recipe that makes 2 per craft and uses 5 of an input
 				// gives ceil(7.5) = 8.
-				int inputCount = Mathf.CeilToInt((float)count * (float)input.count / recipe.outputCount);
+				int inputCount = Mathf.CeilToInt((float)count * input.count / recipe.outputCount);
 				if (mustBeSpecificItem)
 				{
 					AddToLocationLoot(instructions, input.itemDefinition, inputCount, dontUseContainers);
