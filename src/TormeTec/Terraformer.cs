@@ -1153,7 +1153,7 @@ namespace TormeTec
                 contentParent = gridPosition.tileConfig.tile.transform.Find("batchable");
                 if (contentParent == null)
                 {
-                    contentParent = new GameObject(("batchable")).transform;
+                    contentParent = new GameObject("batchable").transform;
                     contentParent.SetParent(gridPosition.tileConfig.tile.transform);
                 }
             }
