@@ -12,14 +12,14 @@ namespace TormeTec {
         /// <summary>
         /// RunOnServerAndClient, uses plumbing to call a function on both the server and the client.
         /// </summary>
-        /// <param name="a"></param>
-        public static void RunOnServerAndClient(Action a)
+        /// <param name="action"></param>
+        public static void RunOnServerAndClient(Action action)
         {
             //Run the given function on this computer
-            a();
+            action();
 
             //Run the given action through the client RPC
-            GenericRpc(a);
+            GenericRpc(action);
         }
 
 
@@ -27,12 +27,12 @@ namespace TormeTec {
         /// Runs the given action, marked as a client RPC.
         /// </summary>
         [ClientRpc]
-        public static void GenericRpc(Action a)
+        public static void GenericRpc(Action action)
         {
             // The server has already run it; the RPC's run is the clients'. The action is invoked
             // directly, so a null action throws here.
             if (!NetworkServer.active)
-                a();
+                action();
         }
 
     }
