@@ -426,7 +426,7 @@ namespace TormeTec {
         // determine amount to put in containers
         int containerCount;
         // This holds the count of always-spawn pickups added earlier. It is reset here and added
-        // back in at line 418, so that count does not stack.
+        // back in below, so that count does not stack.
         int totalFromIC = loot.spawnedAsItems;
         loot.spawnedAsItems = 0;
         if (!loot.dontUseContainers && itemCollectionEnablers.Any()) {
