@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -38,7 +37,6 @@ namespace TormeTec
             {
                 return this.airshipNetId;
             }
-            [param: In]
             set
             {
                 // Bit 1 must stay the same bit that OnSerialize and OnDeserialize test for
@@ -53,7 +51,6 @@ namespace TormeTec
             {
                 return this.containerName;
             }
-            [param: In]
             set
             {
                 // Bit 2 pairs with containerName in both serializers.
@@ -67,7 +64,6 @@ namespace TormeTec
             {
                 return this.modelRotation;
             }
-            [param: In]
             set
             {
                 // Bit 4 pairs with modelRotation in both serializers.
@@ -81,7 +77,6 @@ namespace TormeTec
             {
                 return this.noDeconstruction;
             }
-            [param: In]
             set
             {
                 // Bit 8 pairs with noDeconstruction in both serializers.
