@@ -14,16 +14,16 @@ namespace TormeTec
             // An empty id means there is no parent vessel, so the part keeps its current parent.
             if (!this.airshipNetId.IsEmpty())
             {
-                GameObject gameObject = ClientScene.FindLocalObject(this.airshipNetId);
-                Transform transform = gameObject.transform.Find(this.containerName);
-                base.transform.SetParent(transform.transform);
+                GameObject airship = ClientScene.FindLocalObject(this.airshipNetId);
+                Transform container = airship.transform.Find(this.containerName);
+                base.transform.SetParent(container.transform);
             }
             // A zero rotation is skipped. Any other value turns only the "Model" child, about its
             // own axes, so the part's own transform stays unchanged.
             if (this.modelRotation != Vector3.zero)
             {
-                Transform transform2 = base.transform.Find("Model").transform;
-                transform2.Rotate(this.modelRotation, Space.Self);
+                Transform model = base.transform.Find("Model");
+                model.Rotate(this.modelRotation, Space.Self);
             }
         }
 
