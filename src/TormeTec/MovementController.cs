@@ -773,8 +773,7 @@ namespace TormeTec
 
         public override bool OnSerialize(NetworkWriter writer, bool forceAll)
         {
-            bool value = false;
-            return value;
+            return false;
         }
 
         public override void OnDeserialize(NetworkReader reader, bool initialState)
