@@ -392,8 +392,8 @@ namespace TormeTec
                         }
                         else
                         {
-                            ShowStory showStroy = trigger.transform.GetComponent<ShowStory>();
-                            if (showStroy != null)
+                            ShowStory showStory = trigger.transform.GetComponent<ShowStory>();
+                            if (showStory != null)
                             {
                                 owner.SetCrosshairMessage("E to read");
                             }
