@@ -342,8 +342,7 @@ namespace TormeTec
 
         public override bool OnSerialize(NetworkWriter writer, bool forceAll)
         {
-            bool result = default(bool);
-            return result;
+            return false;
         }
 
         public override void OnDeserialize(NetworkReader reader, bool initialState)
