@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
@@ -73,7 +72,6 @@ namespace TormeTec
             {
                 return itemCrafterNetId;
             }
-            [param: In]
             set
             {
                 base.SetSyncVar<NetworkInstanceId>(value, ref itemCrafterNetId, 1u);
