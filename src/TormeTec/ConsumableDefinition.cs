@@ -21,7 +21,7 @@ namespace TormeTec
             // Read through GetUnityObjectValue rather than the field, so the value is looked up
             // the way the library resolves it instead of read directly.
             get =>
-                this.GetUnityObjectValue((ConsumableDefinition t) => t._useModel, (GameObject)null);
+                this.GetUnityObjectValue((ConsumableDefinition t) => t._useModel, null);
             set => this._useModel = value;
         }
 
