@@ -57,7 +57,7 @@ namespace TormeTec
             }
 
             // Wraps the source so Move can transfer out of it into the player's inventory group.
-            CollectionGroup<IItemInstance> destinationGroup = new CollectionGroup<IItemInstance>(new Devdog.Rucksack.Collections.ICollection<IItemInstance>[] { source });
+            CollectionGroup<IItemInstance> sourceGroup = new CollectionGroup<IItemInstance>(new Devdog.Rucksack.Collections.ICollection<IItemInstance>[] { source });
 
             InventoryPlayer playerInventory = PlayerManager.currentPlayer.GetComponent<InventoryPlayer>();
             if (playerInventory == null)
@@ -93,7 +93,7 @@ namespace TormeTec
                             // The simulated add mirrors the real move so fits for later slots stay
                             // accurate.
                             simulation.group.Add(slot.item, adding);
-                            destinationGroup.Move(slot.item, adding, playerInventory.itemCollectionGroup);
+                            sourceGroup.Move(slot.item, adding, playerInventory.itemCollectionGroup);
                             anyAdded = true;
                         }
                         else
