@@ -557,9 +557,9 @@ namespace TormeTec
                 // works because Unity only destroys objects at the end of the frame.
                 NetworkServer.Destroy(seeker);
                 GameObject seekerLoot = Instantiate(seekerLootContainerPrefab, seeker.transform.position, seeker.transform.rotation, seeker.transform.parent);
-                var spawner = seekerLoot.GetOrAddComponent<DsUNetItemCollectionGenerator>();
+                var lootGenerator = seekerLoot.GetOrAddComponent<DsUNetItemCollectionGenerator>();
                 // Exactly one trophy per kill.
-                spawner.AddItem(seekerTrophyItem, 1, -1);
+                lootGenerator.AddItem(seekerTrophyItem, 1, -1);
             }
         }
 
@@ -600,22 +600,22 @@ namespace TormeTec
 
         private void SpawnInDesert()
         {
-            Vector3 spawnVector = lastNoisePosition;
+            Vector3 spawnPosition = lastNoisePosition;
             Vector3 airshipPos = Devdog.General2.PlayerManager.currentPlayer.GetComponent<PlayerController>().CurrentAirship.transform.position;
             // Spawns are pushed away from the airship: within 30 units the point moves 30 further
             // out, otherwise only 3. Example: noise 10 units from the ship spawns 40 units away.
-            if (Vector3.Distance(spawnVector, airshipPos) < 30)
+            if (Vector3.Distance(spawnPosition, airshipPos) < 30)
             {
-                spawnVector += (spawnVector - airshipPos).normalized * 30;
+                spawnPosition += (spawnPosition - airshipPos).normalized * 30;
             }
             else
             {
-                spawnVector += (spawnVector - airshipPos).normalized * 3;
+                spawnPosition += (spawnPosition - airshipPos).normalized * 3;
             }
-            Vector3 direction = (Devdog.General2.PlayerManager.currentPlayer.transform.position - spawnVector).normalized;
+            Vector3 direction = (Devdog.General2.PlayerManager.currentPlayer.transform.position - spawnPosition).normalized;
             // Y is zeroed so the seeker turns to face the player only around the vertical axis.
             direction.y = 0;
-            Server_SpawnSeeker(spawnVector, Quaternion.LookRotation(direction), true);
+            Server_SpawnSeeker(spawnPosition, Quaternion.LookRotation(direction), true);
             isLocationSeeker = false;
         }
 
