@@ -180,8 +180,8 @@ namespace TormeTec
             for (var j = 0; j < this.waypoints.Length; j++)
             {
                 // Each point lies up to 20 units away on the ground plane, with no navmesh check.
-                Vector2 vector = 20f * UnityEngine.Random.insideUnitCircle;
-                this.waypoints[j] = this.owner.transform.position + new Vector3(vector.x, 0f, vector.y);
+                Vector2 offset = 20f * UnityEngine.Random.insideUnitCircle;
+                this.waypoints[j] = this.owner.transform.position + new Vector3(offset.x, 0f, offset.y);
             }
         }
     }
