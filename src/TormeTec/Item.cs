@@ -139,9 +139,9 @@ namespace TormeTec {
 		/// </summary>
 		IEnumerator StickToGround() {
 			yield return new WaitForSeconds(3f);
-			Rigidbody outputRigidbody = GetComponent<Rigidbody>();
-			if(outputRigidbody != null) {
-				outputRigidbody.isKinematic = true;
+			Rigidbody body = GetComponent<Rigidbody>();
+			if(body != null) {
+				body.isKinematic = true;
 			}
 		}
 	}
