@@ -122,7 +122,7 @@ namespace UnityEngine
         }
     }
 
-    // The deep copy behind Instantiate (see the team contract): fields chosen per declaring type, references remapped.
+    // The deep copy behind Instantiate: fields chosen per declaring type, references remapped.
     internal static class Cloner
     {
         static readonly Assembly stubs = typeof(Object).Assembly;
