@@ -5,7 +5,7 @@ namespace TormeTec
 {
     public partial class FleeState : State<EnemyController>
     {
-        private bool hasFleed;
+        private bool hasFled;
         private float minimumFleeTime;
         private Vector3 fleeTarget;
         private Vector3 afterFleeTarget;
@@ -22,7 +22,7 @@ namespace TormeTec
         public override void OnStateEnter()
         {
             Debug.Log("Enemy - Flee");
-            hasFleed = false;
+            hasFled = false;
             afterFleeTarget = owner.transform.position;
             // Stays in flee for at least one second after the destination is set, so IsWaiting is
             // not checked before the move has started.
@@ -41,11 +41,11 @@ namespace TormeTec
 
         public override void FixedTick()
         {
-            if (!hasFleed)
+            if (!hasFled)
             {
                 // The flee destination is set only once, on the first tick.
                 owner.Server_SetDestination(fleeTarget, true, true);
-                hasFleed = true;
+                hasFled = true;
             }
             else if (minimumFleeTime > 0f)
             {
