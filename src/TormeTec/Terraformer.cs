@@ -417,7 +417,7 @@ namespace TormeTec
             
             // Set after generation because airshipGrid's elevation is only filled in once its tile
             // has been placed.
-            airship.Server_SetElevation((airshipGrid.terrainElevation * zoneDefinition.tileElevationPerLevelUnits));
+            airship.Server_SetElevation(airshipGrid.terrainElevation * zoneDefinition.tileElevationPerLevelUnits);
             
             ActivateAround(airshipGrid);
             
