@@ -170,9 +170,9 @@ namespace TormeTec
 		/// locations or change style; every call still steps the gradual scale, noise, material and
 		/// density changes toward their goals.
 		/// </summary>
-		public TerraformerDirector.GenerationInstructions GetGenerationInstructions(bool isPrimaryDirectionGen)
+		public GenerationInstructions GetGenerationInstructions(bool isPrimaryDirectionGen)
 		{
-			TerraformerDirector.GenerationInstructions instructions = new TerraformerDirector.GenerationInstructions();
+			GenerationInstructions instructions = new GenerationInstructions();
 			if (isPrimaryDirectionGen && tilesToNextLocation <= 0)
 			{
 				int locationCadenceIndex = 0;
@@ -367,7 +367,7 @@ namespace TormeTec
 				}
 
 				// Add flight path harvestables to spawn
-				foreach (TerraformerDirector.FlightPathHarvestable flightPathHarvestable in flightPathHarvestables)
+				foreach (FlightPathHarvestable flightPathHarvestable in flightPathHarvestables)
 				{
 					// The current generation number is checked before it is incremented, matching
 					// the absolute numbers chosen when the slots were planned.
@@ -465,7 +465,7 @@ namespace TormeTec
 			}
 			instructions.perlinScale = perlinScale;
 
-			foreach (TerraformerDirector.Harvestable harvestable in harvestables)
+			foreach (Harvestable harvestable in harvestables)
 			{
 				if (harvestable.averagePerTileChangePerGeneration > 0)
 				{
@@ -486,7 +486,7 @@ namespace TormeTec
 			// the live values.
 			instructions.harvestables = harvestables;
 
-			foreach (TerraformerDirector.Decoration decoration in decorations)
+			foreach (Decoration decoration in decorations)
 			{
 				if (decoration.averagePerTileChangePerGeneration > 0)
 				{
@@ -661,14 +661,14 @@ namespace TormeTec
 			{
 				for (int i = 0; i < zoneDefinition.harvestables.Count; i++)
 				{
-					harvestables.Add(new TerraformerDirector.Harvestable()
+					harvestables.Add(new Harvestable()
 					{
 						harvestable = zoneDefinition.harvestables[i],
 						zoneDefinitionIndex = i
 					});
 				}
 			}
-			foreach (TerraformerDirector.Harvestable harvestable in harvestables)
+			foreach (Harvestable harvestable in harvestables)
 			{
 				if (nextLocation == 0 && zoneDefinition.specialStartLocation)
 				{
@@ -719,14 +719,14 @@ namespace TormeTec
 			{
 				for (int i = 0; i < zoneDefinition.decorations.Count; i++)
 				{
-					decorations.Add(new TerraformerDirector.Decoration()
+					decorations.Add(new Decoration()
 					{
 						decoration = zoneDefinition.decorations[i],
 						zoneDefinitionIndex = i
 					});
 				}
 			}
-			foreach (TerraformerDirector.Decoration decoration in decorations)
+			foreach (Decoration decoration in decorations)
 			{
 				if (nextLocation == 0 && zoneDefinition.specialStartLocation)
 				{
@@ -1176,10 +1176,10 @@ namespace TormeTec
 			public float perlinScale;
 			public float goalPerlinScale;
 			public float perlinScaleChangePerGeneration;
-			public TerraformerDirector.Decoration[] decorations;
-			public TerraformerDirector.Clouds clouds;
-			public TerraformerDirector.Harvestable[] harvestables;
-			public TerraformerDirector.FlightPathHarvestable[] flightPathHarvestables;
+			public Decoration[] decorations;
+			public Clouds clouds;
+			public Harvestable[] harvestables;
+			public FlightPathHarvestable[] flightPathHarvestables;
 			public bool infiniteMode;
 			public int[] infiniteModeCadenceIndexes;
 		}
