@@ -292,14 +292,14 @@ namespace TormeTec {
       var alwaysSpawnItems = itemPickups.Where(i => i.GetComponent<Item>().alwaysSpawn).ToList();
       foreach (var alwaysSpawnItem in alwaysSpawnItems) {
         // SingleOrDefault expects at most one loot entry per item definition.
-        var correspondingLootItem = locationLoot.SingleOrDefault(l => (UnityItemDefinition) l.itemDefinition == alwaysSpawnItem.itemDefinition);
+        var correspondingLootItem = locationLoot.SingleOrDefault(l => l.itemDefinition == alwaysSpawnItem.itemDefinition);
         if (correspondingLootItem != null)
           correspondingLootItem.spawnedAsItems++;
         itemPickups.Remove(alwaysSpawnItem);
       }
 
       // DESTROY ALL ITEMS THAT ARE LEFTOVERS - INCLUDES QUEST KEYS SINCE THEY WILL BE SPAWNED BELOW IF NEEDED
-      var itemPickupsToDestroy = itemPickups.Where(i => !locationLoot.Any(l => (UnityItemDefinition) l.itemDefinition == i.itemDefinition)).ToList();
+      var itemPickupsToDestroy = itemPickups.Where(i => !locationLoot.Any(l => l.itemDefinition == i.itemDefinition)).ToList();
       foreach (var pickup in itemPickupsToDestroy) {
         Destroy(pickup.gameObject);
         itemPickups.Remove(pickup);
@@ -329,7 +329,7 @@ namespace TormeTec {
             lootEntryForLocation.spawnedAsHarvestable += alwaysSpawnHarvestable.numberOfHarvests;
           }
         } else {
-         var lootEntryForLocation = locationLoot.SingleOrDefault(l => (UnityItemDefinition) l.itemDefinition == alwaysSpawnHarvestable.harvestItem);
+         var lootEntryForLocation = locationLoot.SingleOrDefault(l => l.itemDefinition == alwaysSpawnHarvestable.harvestItem);
           if (lootEntryForLocation != null && !lootEntryForLocation.dontIncludeHarvestables) {
             lootEntryForLocation.spawnedAsHarvestable += alwaysSpawnHarvestable.TotalHarvestCount;
           }
@@ -340,14 +340,14 @@ namespace TormeTec {
       }
 
       // DESTROY ALL HARVESTABLES THAT ARE LEFTOVERS
-      var harvestablesToDestroy = harvestables.Where(h => !locationLoot.Any(l => (UnityItemDefinition)l.itemDefinition == h.harvestItem)).ToList();
+      var harvestablesToDestroy = harvestables.Where(h => !locationLoot.Any(l => l.itemDefinition == h.harvestItem)).ToList();
       foreach (var harvestable in harvestablesToDestroy) {
         Destroy(harvestable.gameObject);
         harvestables.Remove(harvestable);
       }
       // DESTROY ALL HARVESTABLE SPAWNERS THAT ARE LEFTOVERS
       var harvestableSpawnersToDestroy = harvestableSpawners
-        .Where(h => !h.alwaysSpawn && !locationLoot.Any(l => (UnityItemDefinition) l.itemDefinition == (UnityItemDefinition)h.harvestItem))
+        .Where(h => !h.alwaysSpawn && !locationLoot.Any(l => l.itemDefinition == h.harvestItem))
         .ToList();
       foreach (var harvestableSpawner in harvestableSpawnersToDestroy) {
         Destroy(harvestableSpawner.gameObject);
@@ -356,10 +356,10 @@ namespace TormeTec {
 
       foreach (var loot in locationLoot) {
         // prepare containers with items
-        var prefabItems = itemPickups.Where(i => i.itemDefinition == (UnityItemDefinition)loot.itemDefinition).OrderBy(i => Random.Range(0, int.MaxValue)).ToList();
+        var prefabItems = itemPickups.Where(i => i.itemDefinition == loot.itemDefinition).OrderBy(i => Random.Range(0, int.MaxValue)).ToList();
 
         // prepare pre made harvestables to add
-        var prefabHarvestables = harvestables.Where(h => h.harvestItem == (UnityItemDefinition)loot.itemDefinition 
+        var prefabHarvestables = harvestables.Where(h => h.harvestItem == loot.itemDefinition 
         || (h.madeOf == MadeOfType.Water && loot.itemDefinition is ConsumableDefinition && (loot.itemDefinition as ConsumableDefinition).ConsumableType == ConsumableType.Waterskin)
         || (h.madeOf == MadeOfType.Food && loot.itemDefinition is ConsumableDefinition && (loot.itemDefinition as ConsumableDefinition).ConsumableType == ConsumableType.FoodTin))
         .OrderBy(i => Random.Range(0, int.MaxValue))
@@ -367,7 +367,7 @@ namespace TormeTec {
 
         // spawners are added the same as above
         var harvestableSpawnersAfterAdding = harvestableSpawners
-        .Where(hs => (UnityItemDefinition)hs.harvestItem == (UnityItemDefinition)loot.itemDefinition
+        .Where(hs => hs.harvestItem == loot.itemDefinition
         || (hs.harvestItemMadeOf == MadeOfType.Water && loot.itemDefinition is ConsumableDefinition && (loot.itemDefinition as ConsumableDefinition).ConsumableType == ConsumableType.Waterskin)
         || (hs.harvestItemMadeOf == MadeOfType.Food && loot.itemDefinition is ConsumableDefinition && (loot.itemDefinition as ConsumableDefinition).ConsumableType == ConsumableType.FoodTin))
         .OrderBy(i => Random.Range(0, int.MaxValue))
@@ -452,7 +452,7 @@ namespace TormeTec {
                 break;
             }
             if (itemCollectionEnablersRemaining.Any()) {
-              itemCollectionGenerator.AddItem((UnityItemDefinition)loot.itemDefinition, 1, -1);
+              itemCollectionGenerator.AddItem(loot.itemDefinition, 1, -1);
               loot.spawnedInContainers++;
             } else {
               containerCount += keepCount - i;
