@@ -400,7 +400,7 @@ namespace TormeTec
             }
 
             // Set moving or sprinting
-            SetMoving((movement.z != 0 || movement.x != 0));
+            SetMoving(movement.z != 0 || movement.x != 0);
             SetSprinting(isMoving && inputSprint && (!player.StaminaActive || player.Stamina > 0));
         }
 
