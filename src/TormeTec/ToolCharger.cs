@@ -66,7 +66,7 @@ namespace TormeTec
             // Drinking needs no tool, only charges left.
             if (isWaterSource && chargeCount > 0)
             {
-                message = string.Format("E to drink");
+                message = "E to drink";
             }
 
             if (player.CurrentTool != null && toolTypes.Contains(player.CurrentTool.ToolDefinition.ToolType))
