@@ -984,7 +984,7 @@ namespace TormeTec
                 // can select them.
                 if (!owner.CanDeconstructPlatform(deconstructionPart))
                 {
-                    owner.SetStoryMessage(string.Format("<#D45A49>This platform is supporting other structures and can't be deconstructed.</color>\nRight click to exit deconstruct mode"));
+                    owner.SetStoryMessage("<#D45A49>This platform is supporting other structures and can't be deconstructed.</color>\nRight click to exit deconstruct mode");
 
                     deconstructionPart = null;
 
@@ -997,7 +997,7 @@ namespace TormeTec
             {
                 if (!owner.CanDeconstructWall(deconstructionPart))
                 {
-                    owner.SetStoryMessage(string.Format("<#D45A49>This wall is supporting something and can't be deconstructed.</color>\nRight click to exit deconstruct mode"));
+                    owner.SetStoryMessage("<#D45A49>This wall is supporting something and can't be deconstructed.</color>\nRight click to exit deconstruct mode");
 
                     deconstructionPart = null;
 
@@ -1010,7 +1010,7 @@ namespace TormeTec
             {
                 if (!owner.CanDeconstructAppliance(deconstructionPart))
                 {
-                    owner.SetStoryMessage(string.Format("<#D45A49>This is supporting a decoration and can't be deconstructed.</color>\nRight click to exit deconstruct mode"));
+                    owner.SetStoryMessage("<#D45A49>This is supporting a decoration and can't be deconstructed.</color>\nRight click to exit deconstruct mode");
 
                     deconstructionPart = null;
 
