@@ -477,7 +477,7 @@ namespace TormeTec
                 else
                 {
                     // model is the one that's rotating so that we get rid of the blueprint bulb on the side of walls
-                    Transform model = blueprint.transform.Find("Model").transform;
+                    Transform model = blueprint.transform.Find("Model");
                     model.Rotate(localRotationAngles, Space.World);
                 }
             }
