@@ -21,8 +21,7 @@ namespace TormeTec
 
         public bool Equals(DsItemInstance other)
         {
-            // The cast selects the library's comparison instead of calling this method again.
-            return base.Equals((UnityItemInstance)other);
+            return base.Equals(other);
         }
     }
 }
