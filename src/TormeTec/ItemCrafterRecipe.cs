@@ -45,7 +45,7 @@ namespace TormeTec
                 return;
             }
 
-            DsPlayer player =  (character as DsPlayer);
+            DsPlayer player = character as DsPlayer;
 
             // AltTrigger is checked first, so when both alternates are held the recipe moves to
             // the next one.
