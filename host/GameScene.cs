@@ -169,7 +169,7 @@ namespace Host
 
         static GameObject[] StructurePrefabs()
         {
-            if (structurePrefabs != null && structurePrefabs[1] != null)
+            if (structurePrefabs != null && structurePrefabs[(int)AirshipStructure.Structures.Platform] != null)
                 return structurePrefabs;
             var platform = Platform("Platform");
             var wall = Wall("Wall", Cell, 0.2f);
@@ -193,7 +193,7 @@ namespace Host
 
         static GameObject[] AppliancePrefabs()
         {
-            if (appliancePrefabs != null && appliancePrefabs[1] != null)
+            if (appliancePrefabs != null && appliancePrefabs[(int)AirshipStructure.Appliances.Burner] != null)
                 return appliancePrefabs;
             appliancePrefabs = new GameObject[Enum.GetValues(typeof(AirshipStructure.Appliances)).Length];
             appliancePrefabs[(int)AirshipStructure.Appliances.Burner] = Burner();
