@@ -27,7 +27,7 @@ public class DsNetworkSync : NetworkBehaviour
             Transform worldTransform = GameObject.Find("World").transform;
             // Needs a root object named "World" with a direct child named worldContainerName.
             Transform worldContainer = worldTransform.Find(worldContainerName);
-            transform.SetParent(worldContainer.transform);
+            transform.SetParent(worldContainer);
         }
 	}
 }
