@@ -57,7 +57,7 @@ public class DsGameSaver
         string fullPath = Path.Combine(Application.persistentDataPath, filename);  
         // The JSON is built from this object, so fields such as resetCurrentLocationsLoot are
         // written with whatever value they hold at save time.
-        byte[] bytes = OdinSerializer.SerializationUtility.SerializeValue(this, DataFormat.JSON);  
+        byte[] bytes = SerializationUtility.SerializeValue(this, DataFormat.JSON);  
         // The whole file is overwritten in one call; there is no backup copy of the previous save.
         File.WriteAllBytes(fullPath, bytes);
 
