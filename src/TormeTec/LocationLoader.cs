@@ -537,10 +537,9 @@ namespace TormeTec {
         } else {
           var itemCollectionGenerator = container.gameObject.GetOrAddComponent<DsUNetItemCollectionGenerator>();
           foreach (var item in containerData.items) {
-            var result = DsGameSettings.ItemDefinitionDatabase.Get(new Identifier(item.definitionID));
             // Slot indices from the save are passed through, so items return to their original
             // slots.
-            itemCollectionGenerator.AddItem(result.result, item.amount, item.slot);
+            itemCollectionGenerator.AddItem(DsGameSettings.ItemDefinitionDatabase.Get(new Identifier(item.definitionID)).result, item.amount, item.slot);
           }
         }
       }
