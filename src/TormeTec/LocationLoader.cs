@@ -777,13 +777,13 @@ namespace TormeTec {
       }
       saveData.npcInteractions = npcInteractionsSaveData.ToArray();
 
-      var info = transform.GetComponentInChildren<LocationController>();
-      if (info != null) {
-        saveData.hasBeenTriggered = info.hasBeenTriggered;
+      var locationController = transform.GetComponentInChildren<LocationController>();
+      if (locationController != null) {
+        saveData.hasBeenTriggered = locationController.hasBeenTriggered;
         // Seeker presence is read from the live alert system when saving, and becomes instant
         // spawn on restore.
-        saveData.isSeekerPresent = SeekerAlertSystem.instance.IsLocationSeekerPresent(info);
-        saveData.alertSettings = info.alertSettings;
+        saveData.isSeekerPresent = SeekerAlertSystem.instance.IsLocationSeekerPresent(locationController);
+        saveData.alertSettings = locationController.alertSettings;
       }
 
       return saveData;
