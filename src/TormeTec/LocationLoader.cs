@@ -366,7 +366,7 @@ namespace TormeTec {
         .ToList();
 
         // spawners are added the same as above
-        var harvestableSpawnersAfterAdding = harvestableSpawners
+        var prefabHarvestableSpawners = harvestableSpawners
         .Where(hs => hs.harvestItem == loot.itemDefinition
         || (hs.harvestItemMadeOf == MadeOfType.Water && loot.itemDefinition is ConsumableDefinition && (loot.itemDefinition as ConsumableDefinition).ConsumableType == ConsumableType.Waterskin)
         || (hs.harvestItemMadeOf == MadeOfType.Food && loot.itemDefinition is ConsumableDefinition && (loot.itemDefinition as ConsumableDefinition).ConsumableType == ConsumableType.FoodTin))
@@ -404,8 +404,8 @@ namespace TormeTec {
         }
 
         // add harvestable spawners
-        int remainingCountForSpawners = harvestableSpawnersAfterAdding.Count;
-        foreach (var harvestableSpawner in harvestableSpawnersAfterAdding) {
+        int remainingCountForSpawners = prefabHarvestableSpawners.Count;
+        foreach (var harvestableSpawner in prefabHarvestableSpawners) {
           remainingCountForSpawners--;
           // The last spawner in the shuffled list is given the maximum it can take, up to what
           // remains. The others get a random amount from 0 or 1 up to that same limit.
