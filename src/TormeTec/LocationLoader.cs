@@ -735,18 +735,18 @@ namespace TormeTec {
       saveData.harvestables = harvestableSaveData.ToArray();
 
       var harvestableSpawnerSaveData = new List<HarvestableSpawnerData>();
-      int remainingUses;
+      int nodesWithUsesLeft;
       foreach (var harvestableSpawner in transform.GetComponentsInChildren<HarvestableSpawner>()) {
-        remainingUses = 0;
+        nodesWithUsesLeft = 0;
         // Only nodes with uses left are counted, matching how Restore uses this value as the
         // number of nodes to spawn.
         foreach (var node in harvestableSpawner.GetComponentsInChildren<DsNetworkActivator>(true)) {
           if (node.GetRemainingNumberOfUses() != 0)
-            remainingUses++;
+            nodesWithUsesLeft++;
         }
         harvestableSpawnerSaveData.Add(new HarvestableSpawnerData {
           localPosition = harvestableSpawner.transform.localPosition,
-          count = remainingUses
+          count = nodesWithUsesLeft
         });
       }
       saveData.harvestableSpawners = harvestableSpawnerSaveData.ToArray();
