@@ -853,12 +853,12 @@ namespace TormeTec
             }
 
             // raise clipping content up due to terrain scaling
-            foreach (var config in toAdjust)
+            foreach (var gridPosition in toAdjust)
             {
-                Transform tileModel = config.tileConfig.tile.transform.Find("Model");
-                for (int i = 0; i < config.tileConfig.tile.transform.childCount; i++)
+                Transform tileModel = gridPosition.tileConfig.tile.transform.Find("Model");
+                for (int i = 0; i < gridPosition.tileConfig.tile.transform.childCount; i++)
                 {
-                    var child = config.tileConfig.tile.transform.GetChild(i);
+                    var child = gridPosition.tileConfig.tile.transform.GetChild(i);
                     if (child.gameObject.activeInHierarchy && child != tileModel && !child.name.Contains("Cloud"))
                     {
                         // Props on a rescaled tile are cast down again so they neither float nor
