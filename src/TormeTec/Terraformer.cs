@@ -729,7 +729,7 @@ namespace TormeTec
             var locationGridPositions = new GridPosition[(location.size.x * location.size.z) - 1];
             if (location.size.x > 1 || location.size.z > 1)
             {
-                int inX = 0;
+                int extraCellIndex = 0;
                 for (int i = 0; i < location.size.x; i++)
                 {
                     for (int j = 0; j < location.size.z; j++)
@@ -770,7 +770,7 @@ namespace TormeTec
 
                         if (gp != locationSpawnGridPosition)
                         {
-                            locationGridPositions[inX++] = gp;
+                            locationGridPositions[extraCellIndex++] = gp;
                         }
                     }
                 }
