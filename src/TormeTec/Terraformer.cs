@@ -200,15 +200,15 @@ namespace TormeTec
             }
             else
             {
-                var _player = PlayerManager.currentPlayer;
-                if (_player != null)
+                var player = PlayerManager.currentPlayer;
+                if (player != null)
                 {
-                    var curPlayerGrid = GetGrid(_player.transform.position);
+                    var curPlayerGrid = GetGrid(player.transform.position);
 
                     // Collider toggling only follows the player on or near the ground, within 20
                     // units of the terrain height. A player on the airship leaves the current
                     // state alone.
-                    if (_player.transform.position.y < elevationHeight + 20f)
+                    if (player.transform.position.y < elevationHeight + 20f)
                     {
                         // Ground
                         if (previousPlayerGrid.x != curPlayerGrid.x || previousPlayerGrid.z != curPlayerGrid.z)
