@@ -2314,8 +2314,7 @@ namespace TormeTec
             // gives the full 6500.
             var distance = 6000f + 500f * Mathf.Sin(6f * radians);
             var rotation = Quaternion.Euler(0f, radians * Mathf.Rad2Deg, 0f);
-            var target = rotation * Vector3.forward * distance;
-            return target;
+            return rotation * Vector3.forward * distance;
         }
         
         private Vector3 GetWaveRouteTarget(float angleAheadOfAirship, out float distanceWaveRouteTarget)
@@ -2329,8 +2328,7 @@ namespace TormeTec
             var radians = currentRadians + (angleAheadOfAirship * Mathf.Deg2Rad);
             distanceWaveRouteTarget = 6000f + 500f * Mathf.Sin(6f * radians);
             var rotation = Quaternion.Euler(0f, radians * Mathf.Rad2Deg, 0f);
-            var target = rotation * Vector3.forward * distanceWaveRouteTarget;
-            return target;
+            return rotation * Vector3.forward * distanceWaveRouteTarget;
         }
 
         public SaveData Save()
