@@ -301,14 +301,14 @@ namespace TormeTec
 					{
 						// The int Range excludes its upper bound, hence the + 1 to make
 						// maxNumBetweenLocations reachable.
-						int spawned = UnityEngine.Random.Range(actualFlightPathHarvestable.minNumBetweenLocations, actualFlightPathHarvestable.maxNumBetweenLocations + 1);
+						int spawnCount = UnityEngine.Random.Range(actualFlightPathHarvestable.minNumBetweenLocations, actualFlightPathHarvestable.maxNumBetweenLocations + 1);
 						// No more than the window has slots (one where it is empty), so the draw below ends.
-						spawned = Mathf.Min(spawned, Mathf.Max(1, tilesToNextLocation - 19));
-						if (spawned > 0)
+						spawnCount = Mathf.Min(spawnCount, Mathf.Max(1, tilesToNextLocation - 19));
+						if (spawnCount > 0)
 						{
 							List<int> primaryGenerationNumsToSpawnAt = new List<int>();
 							int primaryGenerationToSpawn = -1;
-							for (int x = 0; x < spawned; x++)
+							for (int x = 0; x < spawnCount; x++)
 							{
 								// Slots are drawn at least 10 generations after this location and
 								// more than 9 before the next one. For example, with
