@@ -99,54 +99,54 @@ namespace TormeTec
             }
             else
             {
-                bool flag = false;
+                bool maskWritten = false;
                 // The dirty mask is written once, just before the first changed field, so a delta
                 // is the mask followed only by the changed values in bit order. With bits 2 and 8
                 // dirty (mask 10), the payload is the mask, then containerName, then
                 // noDeconstruction.
                 if ((base.syncVarDirtyBits & 1U) != 0U)
                 {
-                    if (!flag)
+                    if (!maskWritten)
                     {
                         writer.WritePackedUInt32(base.syncVarDirtyBits);
-                        flag = true;
+                        maskWritten = true;
                     }
                     writer.Write(this.airshipNetId);
                 }
                 if ((base.syncVarDirtyBits & 2U) != 0U)
                 {
-                    if (!flag)
+                    if (!maskWritten)
                     {
                         writer.WritePackedUInt32(base.syncVarDirtyBits);
-                        flag = true;
+                        maskWritten = true;
                     }
                     writer.Write(this.containerName);
                 }
                 if ((base.syncVarDirtyBits & 4U) != 0U)
                 {
-                    if (!flag)
+                    if (!maskWritten)
                     {
                         writer.WritePackedUInt32(base.syncVarDirtyBits);
-                        flag = true;
+                        maskWritten = true;
                     }
                     writer.Write(this.modelRotation);
                 }
                 if ((base.syncVarDirtyBits & 8U) != 0U)
                 {
-                    if (!flag)
+                    if (!maskWritten)
                     {
                         writer.WritePackedUInt32(base.syncVarDirtyBits);
-                        flag = true;
+                        maskWritten = true;
                     }
                     writer.Write(this.noDeconstruction);
                 }
                 // With nothing dirty the mask, here zero, is still written so the reader always
                 // finds one, and false is returned to report no change.
-                if (!flag)
+                if (!maskWritten)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
                 }
-                result = flag;
+                result = maskWritten;
             }
             return result;
         }
