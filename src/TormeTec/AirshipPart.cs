@@ -166,20 +166,20 @@ namespace TormeTec
             {
                 // The mask comes first in a delta, and only bits set here have a value following,
                 // read in the same 1, 2, 4, 8 order the writer used.
-                int num = (int)reader.ReadPackedUInt32();
-                if ((num & 1) != 0)
+                int dirtyBits = (int)reader.ReadPackedUInt32();
+                if ((dirtyBits & 1) != 0)
                 {
                     this.airshipNetId = reader.ReadNetworkId();
                 }
-                if ((num & 2) != 0)
+                if ((dirtyBits & 2) != 0)
                 {
                     this.containerName = reader.ReadString();
                 }
-                if ((num & 4) != 0)
+                if ((dirtyBits & 4) != 0)
                 {
                     this.modelRotation = reader.ReadVector3();
                 }
-                if ((num & 8) != 0)
+                if ((dirtyBits & 8) != 0)
                 {
                     this.noDeconstruction = reader.ReadBoolean();
                 }
