@@ -86,7 +86,6 @@ namespace TormeTec
 
         public override bool OnSerialize(NetworkWriter writer, bool forceAll)
         {
-            bool result;
             // A full write sends all four fields in this fixed order with no mask. OnDeserialize's
             // initialState branch must read them in the same order.
             if (forceAll)
@@ -95,7 +94,7 @@ namespace TormeTec
                 writer.Write(this.containerName);
                 writer.Write(this.modelRotation);
                 writer.Write(this.noDeconstruction);
-                result = true;
+                return true;
             }
             else
             {
@@ -146,9 +145,8 @@ namespace TormeTec
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
                 }
-                result = maskWritten;
+                return maskWritten;
             }
-            return result;
         }
 
         public override void OnDeserialize(NetworkReader reader, bool initialState)
