@@ -117,9 +117,9 @@ namespace TormeTec
                 itemCrafterNetId = reader.ReadNetworkId();
                 return;
             }
-            int num = (int)reader.ReadPackedUInt32();
+            int dirtyBits = (int)reader.ReadPackedUInt32();
 
-            if ((num & 1) != 0)
+            if ((dirtyBits & 1) != 0)
             {
                 itemCrafterNetId = reader.ReadNetworkId();
             }
