@@ -673,11 +673,11 @@ namespace TormeTec
                     {
                         if (maxFuel > 0)
                         {
-                            time = Mathf.Min((CurrentRecipe.craftingSeconds - craftingProgressSeconds), currentFuelSeconds, leftOverDelay);
+                            time = Mathf.Min(CurrentRecipe.craftingSeconds - craftingProgressSeconds, currentFuelSeconds, leftOverDelay);
                         }
                         else
                         {
-                            time = Mathf.Min((CurrentRecipe.craftingSeconds - craftingProgressSeconds), leftOverDelay);
+                            time = Mathf.Min(CurrentRecipe.craftingSeconds - craftingProgressSeconds, leftOverDelay);
                         }
                         leftOverDelay -= time;
                     }
@@ -685,11 +685,11 @@ namespace TormeTec
                     {
                         if (maxFuel > 0)
                         {
-                            time = Mathf.Min((CurrentRecipe.craftingSeconds - craftingProgressSeconds), currentFuelSeconds, sound.length);
+                            time = Mathf.Min(CurrentRecipe.craftingSeconds - craftingProgressSeconds, currentFuelSeconds, sound.length);
                         }
                         else
                         {
-                            time = Mathf.Min((CurrentRecipe.craftingSeconds - craftingProgressSeconds), sound.length);
+                            time = Mathf.Min(CurrentRecipe.craftingSeconds - craftingProgressSeconds, sound.length);
                         }
                         leftOverDelay = sound.length - time;
                         // Plays the clip only when its whole length fits in this step.
@@ -701,7 +701,7 @@ namespace TormeTec
                 }
                 else if (maxFuel > 0)
                 {
-                    time = Mathf.Min((CurrentRecipe.craftingSeconds - craftingProgressSeconds), currentFuelSeconds);
+                    time = Mathf.Min(CurrentRecipe.craftingSeconds - craftingProgressSeconds, currentFuelSeconds);
                 }
                 else
                 {
