@@ -86,7 +86,7 @@ namespace TormeTec
             // Decay per physics step, so the meter drains by 0.1 per second of game time; with the
             // default 0.02 step that is 0.002 per tick, and a full meter of 1.0 empties in ten
             // seconds.
-            noiseAccumulationDecay = (Time.fixedDeltaTime / 10);
+            noiseAccumulationDecay = Time.fixedDeltaTime / 10;
         }
 
         private void FixedUpdate()
