@@ -601,7 +601,7 @@ namespace TormeTec
         private void SpawnInDesert()
         {
             Vector3 spawnPosition = lastNoisePosition;
-            Vector3 airshipPos = Devdog.General2.PlayerManager.currentPlayer.GetComponent<PlayerController>().CurrentAirship.transform.position;
+            Vector3 airshipPos = PlayerManager.currentPlayer.GetComponent<PlayerController>().CurrentAirship.transform.position;
             // Spawns are pushed away from the airship: within 30 units the point moves 30 further
             // out, otherwise only 3. Example: noise 10 units from the ship spawns 40 units away.
             if (Vector3.Distance(spawnPosition, airshipPos) < 30)
@@ -612,7 +612,7 @@ namespace TormeTec
             {
                 spawnPosition += (spawnPosition - airshipPos).normalized * 3;
             }
-            Vector3 direction = (Devdog.General2.PlayerManager.currentPlayer.transform.position - spawnPosition).normalized;
+            Vector3 direction = (PlayerManager.currentPlayer.transform.position - spawnPosition).normalized;
             // Y is zeroed so the seeker turns to face the player only around the vertical axis.
             direction.y = 0;
             Server_SpawnSeeker(spawnPosition, Quaternion.LookRotation(direction), true);
