@@ -16,7 +16,7 @@ namespace TormeTec
 
         [SerializeField]
         private GameObject _useModel;
-        public UnityEngine.GameObject useModel
+        public GameObject useModel
         {
             // Read through GetUnityObjectValue rather than the field, so the value is looked up
             // the way the library resolves it instead of read directly.
