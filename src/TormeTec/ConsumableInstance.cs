@@ -12,7 +12,7 @@ namespace TormeTec
 
         protected ConsumableInstance() { }
 
-        public ConsumableInstance(System.Guid ID, IUnityItemDefinition itemDefinition)
+        public ConsumableInstance(Guid ID, IUnityItemDefinition itemDefinition)
             : base(ID, itemDefinition)
         {
         }
