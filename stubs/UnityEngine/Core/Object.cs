@@ -42,10 +42,10 @@ namespace UnityEngine
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             if (source == null)
             {
-                var map1 = new Dictionary<Object, Object>();
+                var copies = new Dictionary<Object, Object>();
                 var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                map1[original] = copy;
-                Cloner.CopyFields(original, copy, map1);
+                copies[original] = copy;
+                Cloner.CopyFields(original, copy, copies);
                 copy.name = original.name + "(Clone)";
                 return (T)copy;
             }
