@@ -298,11 +298,11 @@ namespace UnityEngine
                     lifted.center += new Vector3(0f, rise, 0f);
                     if (rise > 0f && rise <= stepOffset && !obs.Exists(o => Touch(lifted, o.b, -Eps)))
                     {
-                        Bounds stepped = Axis(lifted, axis, d, obs, out int blocker2);
+                        Bounds stepped = Axis(lifted, axis, d, obs, out int stepBlocker);
                         if (Math.Abs(stepped.center[axis] - b.center[axis]) > Math.Abs(moved.center[axis] - b.center[axis]))
                         {
                             moved = stepped;
-                            blocker = blocker2;
+                            blocker = stepBlocker;
                         }
                     }
                 }
