@@ -94,21 +94,21 @@ namespace Host
         internal static GameObject SettingsPanel(Transform parent, SettingsMenu settings)
         {
             var settingsPanel = Panel("Settings Panel", parent);
-            var p = settingsPanel.transform;
-            Set(settings, "normalMouseButtonText", Label(Button("Normal Mouse", p, "Normal", () => settings.SetMouseInvertY(false))));
-            Set(settings, "invertMouseButtonText", Label(Button("Invert Mouse", p, "Inverted", () => settings.SetMouseInvertY(true))));
-            Set(settings, "musicOnButtonText", Label(Button("Music On", p, "On", () => settings.SetMusicEnabled(true))));
-            Set(settings, "musicOffButtonText", Label(Button("Music Off", p, "Off", () => settings.SetMusicEnabled(false))));
-            Set(settings, "mouseSensitivitySlider", Slider("Mouse Sensitivity", p, 0.1f, 10f, settings.SetMouseSensitivity));
-            Set(settings, "musicVolumeSlider", Slider("Music Volume", p, 0f, 1f, settings.SetMusicVolume));
-            Set(settings, "brightnessSlider", Slider("Brightness", p, 0f, 2f, settings.SetBrightness));
-            Set(settings, "fieldOfViewSlider", Slider("Field Of View", p, 40f, 100f, settings.SetFieldOfView));
+            var panel = settingsPanel.transform;
+            Set(settings, "normalMouseButtonText", Label(Button("Normal Mouse", panel, "Normal", () => settings.SetMouseInvertY(false))));
+            Set(settings, "invertMouseButtonText", Label(Button("Invert Mouse", panel, "Inverted", () => settings.SetMouseInvertY(true))));
+            Set(settings, "musicOnButtonText", Label(Button("Music On", panel, "On", () => settings.SetMusicEnabled(true))));
+            Set(settings, "musicOffButtonText", Label(Button("Music Off", panel, "Off", () => settings.SetMusicEnabled(false))));
+            Set(settings, "mouseSensitivitySlider", Slider("Mouse Sensitivity", panel, 0.1f, 10f, settings.SetMouseSensitivity));
+            Set(settings, "musicVolumeSlider", Slider("Music Volume", panel, 0f, 1f, settings.SetMusicVolume));
+            Set(settings, "brightnessSlider", Slider("Brightness", panel, 0f, 2f, settings.SetBrightness));
+            Set(settings, "fieldOfViewSlider", Slider("Field Of View", panel, 40f, 100f, settings.SetFieldOfView));
             Set(settings, "selectedOptionColour", Color.white);
             Set(settings, "notSelectedOptionColour", dimmed);
-            Button("Apply", p, "Apply", settings.ApplyChanges);
-            Button("Cancel", p, "Cancel", settings.CancelChanges);
-            Button("Reset Settings", p, "Reset to defaults", settings.ResetToDefaults);
-            Button("Close Settings", p, "Back", () => { settings.CancelChanges(); settingsPanel.SetActive(false); });
+            Button("Apply", panel, "Apply", settings.ApplyChanges);
+            Button("Cancel", panel, "Cancel", settings.CancelChanges);
+            Button("Reset Settings", panel, "Reset to defaults", settings.ResetToDefaults);
+            Button("Close Settings", panel, "Back", () => { settings.CancelChanges(); settingsPanel.SetActive(false); });
             return settingsPanel;
         }
 
