@@ -97,22 +97,22 @@ namespace TormeTec
                 writer.Write(itemCrafterNetId);
                 return true;
             }
-            bool result = false;
+            bool maskWritten = false;
 
             if ((base.syncVarDirtyBits & 1u) != 0u)
             {
-                if (!result)
+                if (!maskWritten)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
-                    result = true;
+                    maskWritten = true;
                 }
                 writer.Write(itemCrafterNetId);
             }
-            if (!result)
+            if (!maskWritten)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
             }
-            return result;
+            return maskWritten;
         }
 
         /// <summary>
