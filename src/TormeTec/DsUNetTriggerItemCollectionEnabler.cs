@@ -72,11 +72,11 @@ namespace TormeTec
                     if (_activeUI == null)
                     {
                         // Matched by collection name. If several match, the last one wins.
-                        foreach (DsItemCollectionUI UI in collectionUIs)
+                        foreach (DsItemCollectionUI ui in collectionUIs)
                         {
-                            if (UI.collectionName == collection.ToString())
+                            if (ui.collectionName == collection.ToString())
                             {
-                                _activeUI = UI;
+                                _activeUI = ui;
                             }
                         }
                     }
