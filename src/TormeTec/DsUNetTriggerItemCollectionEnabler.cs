@@ -52,7 +52,7 @@ namespace TormeTec
             hasLinked = true;
         }
 
-        public void OnTriggerUsed(Character character, TriggerEventData data)
+        public void OnTriggerUsed(Character character, TriggerEventData eventData)
         {
             // If SetGuid was never called, the id comes from the DsItemCollectionCreator on first
             // use.
@@ -131,7 +131,7 @@ namespace TormeTec
             _activeUI.window.OnHide -= DespawnIfEmpty;
         }
 
-        public void OnTriggerUnUsed(Character character, TriggerEventData data)
+        public void OnTriggerUnUsed(Character character, TriggerEventData eventData)
         {
         }
 
