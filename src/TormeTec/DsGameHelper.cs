@@ -59,12 +59,12 @@ public static class DsGameHelper{
     /// The coroutine belongs to the source, so disabling or destroying it cancels the pending
     /// action.
     /// </summary>
-    public static void WaitThenDo(MonoBehaviour source, float waitTime, System.Action action)
+    public static void WaitThenDo(MonoBehaviour source, float waitTime, Action action)
     {
         source.StartCoroutine(DoWaitThenDo(waitTime, action));
     }
 
-    private static IEnumerator DoWaitThenDo(float waitTime, System.Action action)
+    private static IEnumerator DoWaitThenDo(float waitTime, Action action)
     {
         // WaitForSeconds uses scaled time, so while paused with timeScale 0 the action is held
         // back.
