@@ -323,7 +323,7 @@ namespace UnityEngine
             if (hits != null && !hits.Exists(h => h.c == c)) hits.Add((c, n));
         }
 
-        /// <summary>Solid colliders near box b that are not the mover's own, for a CharacterController's Move.</summary>
+        /// <summary>Solid colliders near the area that are not the mover's own, for a CharacterController's Move.</summary>
         internal static List<Entry> Obstacles(Bounds area, Collider self)
         {
             Refresh();
