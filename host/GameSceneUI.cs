@@ -273,9 +273,9 @@ namespace Host
         {
             var window = Window("PauseMenu", canvas, out var content);
             var functions = window.gameObject.AddComponent<MenuFunctions>();
-            var key = window.gameObject.AddComponent<WindowKey>();
-            key.key = KeyCode.Escape;
-            key.window = window;
+            var toggle = window.gameObject.AddComponent<WindowKey>();
+            toggle.key = KeyCode.Escape;
+            toggle.window = window;
 
             Button("Resume", content, "Resume", window.Hide);
             var save = Button("Save", content, "Save", null);
