@@ -358,10 +358,10 @@ namespace TormeTec
         public void Server_InputBurnerFuel(Character character, int fuelIndex)
         {
             if (burnerFuelIndexes.Count >= maxBurnerFuel || !CharacterHasFuel(character, fuelIndex)) return;
-            var invPlayer = character.GetComponent<InventoryPlayer>();
+            var characterInventory = character.GetComponent<InventoryPlayer>();
             var itemInstance = ItemFactory.CreateInstance(burnerFuels[fuelIndex].fuelDefinition, Guid.NewGuid());
-            if (invPlayer.itemCollectionGroup.CanRemove(itemInstance).error == null) {
-                if (invPlayer.itemCollectionGroup.Remove(itemInstance).error == null) {
+            if (characterInventory.itemCollectionGroup.CanRemove(itemInstance).error == null) {
+                if (characterInventory.itemCollectionGroup.Remove(itemInstance).error == null) {
                     AddBurnerFuel(fuelIndex);
                 }
             }
