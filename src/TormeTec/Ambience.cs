@@ -40,7 +40,7 @@ namespace TormeTec
         private int currentAudioSource;
         private Sound currentSound;
         private float musicVolumeModifier;
-        private IEnumerator[] fader = new IEnumerator[2];
+        private IEnumerator[] faders = new IEnumerator[2];
         public float fadeDuration = 1.0f;
         /// <summary>
         /// 15 steps per second, so a 1 s fade is 15 volume changes.
@@ -253,7 +253,7 @@ namespace TormeTec
                 return;
 
             // Old fades are stopped so two coroutines never change the same source's volume.
-            foreach (var f in fader)
+            foreach (var f in faders)
             {
                 if (f != null)
                     StopCoroutine(f);
@@ -262,8 +262,8 @@ namespace TormeTec
             // A silent source needs no fade out.
             if (audioSources[currentAudioSource].volume > 0)
             {
-                fader[0] = FadeAudioSource(audioSources[currentAudioSource], fadeDuration, 0, () => { fader[0] = null; });
-                StartCoroutine(fader[0]);
+                faders[0] = FadeAudioSource(audioSources[currentAudioSource], fadeDuration, 0, () => { faders[0] = null; });
+                StartCoroutine(faders[0]);
             }
 
             currentAudioSource = (currentAudioSource + 1) % audioSources.Length;
@@ -273,8 +273,8 @@ namespace TormeTec
             {
                 audioSources[currentAudioSource].clip = clip;
                 audioSources[currentAudioSource].Play();
-                fader[1] = FadeAudioSource(audioSources[currentAudioSource], fadeDuration, volume, () => { fader[1] = null; });
-                StartCoroutine(fader[1]);
+                faders[1] = FadeAudioSource(audioSources[currentAudioSource], fadeDuration, volume, () => { faders[1] = null; });
+                StartCoroutine(faders[1]);
             }
         }
 
