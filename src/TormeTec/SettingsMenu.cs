@@ -309,9 +309,9 @@ namespace TormeTec
         /// <summary>
         /// Shows the selected option by colour.
         /// </summary>
-        private void RefreshButton(TextMeshProUGUI button, bool enabled)
+        private void RefreshButton(TextMeshProUGUI buttonText, bool enabled)
         {
-            button.color = enabled ? selectedOptionColour : notSelectedOptionColour;
+            buttonText.color = enabled ? selectedOptionColour : notSelectedOptionColour;
         }
     }
 }
