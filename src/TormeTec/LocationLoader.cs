@@ -603,10 +603,10 @@ namespace TormeTec {
       }
       if (saveData.npcInteractions != null) {
         count = npcInteractions.Count;
-        foreach (var npc in npcInteractions) {
-          var npcData = saveData.npcInteractions.SingleOrDefault(n => n.name == npc.npcName);
-          if (npcData != null) {
-            npc.Restore(npcData);
+        foreach (var npcInteraction in npcInteractions) {
+          var npcInteractionData = saveData.npcInteractions.SingleOrDefault(n => n.name == npcInteraction.npcName);
+          if (npcInteractionData != null) {
+            npcInteraction.Restore(npcInteractionData);
           }
         }
         Debug.Log($"{count} NPC interactions in level, {saveData.npcInteractions.Length} NPC interactions in save");
