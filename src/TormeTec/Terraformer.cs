@@ -935,12 +935,12 @@ namespace TormeTec
                             yield return combiner.Current;
                         }
 
-                        Transform batchedContainer = gp.tileConfig.tile.transform.Find("batchable");
-                        if (batchedContainer != null)
+                        Transform combinedParent = gp.tileConfig.tile.transform.Find("batchable");
+                        if (combinedParent != null)
                         {
-                            for (int i = 0; i < batchedContainer.childCount; i++)
+                            for (int i = 0; i < combinedParent.childCount; i++)
                             {
-                                var go = batchedContainer.GetChild(i).gameObject;
+                                var go = combinedParent.GetChild(i).gameObject;
                                 SimplePool.Despawn(go);
                             }
                         }
