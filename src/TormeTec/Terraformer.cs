@@ -1789,9 +1789,9 @@ namespace TormeTec
             }
             
             List<GridPosition> blockerCheckBeforeContentGridPositions = new List<GridPosition>(contentGenerationMask.Length);
-            foreach (var gendMask in contentGenerationMask)
+            foreach (var gridContentPos in contentGenerationMask)
             {
-                blockerCheckBeforeContentGridPositions.Add(terrainGrid[airshipGrid.x + gendMask.x, airshipGrid.z + gendMask.z]);
+                blockerCheckBeforeContentGridPositions.Add(terrainGrid[airshipGrid.x + gridContentPos.x, airshipGrid.z + gridContentPos.z]);
             }
             // Content candidates are found from tiles already in place. Tiles added this pass are
             // not filtered here; AsyncTerraform checks them again after their terrain exists.
