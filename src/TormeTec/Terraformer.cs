@@ -968,9 +968,9 @@ namespace TormeTec
             if (hasCliff)
             {
                 bool hasCliffSpawned = false;
-                foreach (var tileGenMask in tileGenerationMask)
+                foreach (var gridPos in tileGenerationMask)
                 {
-                    if (terrainGrid[airshipGrid.x + tileGenMask.x, airshipGrid.z + tileGenMask.z].tileConfig.isCliff)
+                    if (terrainGrid[airshipGrid.x + gridPos.x, airshipGrid.z + gridPos.z].tileConfig.isCliff)
                     {
                         hasCliffSpawned = true;
                         break;
