@@ -1933,9 +1933,9 @@ namespace TormeTec
                     }
                     else
                     {
-                        foreach (var locationGp in locationGrids)
+                        foreach (var locationGrid in locationGrids)
                         {
-                            if (locationGp.isMultiTileWithinVisibleZone)
+                            if (locationGrid.isMultiTileWithinVisibleZone)
                             {
                                 gp.isMultiTileWithinVisibleZone = false;
                                 return;
