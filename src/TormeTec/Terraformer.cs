@@ -1237,7 +1237,7 @@ namespace TormeTec
                                      gridPosition.z * instructions.perlinScale + innerGrid.y * innerPerlinScale);
                         // Low-noise cells are scaled down by 8, so placements crowd into
                         // high-noise areas. Cells above 0.9 are always accepted.
-                        if (perlin < 0.5)
+                        if (perlin < 0.5f)
                         {
                             perlin /= 8;
                         }
