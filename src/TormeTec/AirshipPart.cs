@@ -16,7 +16,7 @@ namespace TormeTec
             {
                 GameObject airship = ClientScene.FindLocalObject(this.airshipNetId);
                 Transform container = airship.transform.Find(this.containerName);
-                base.transform.SetParent(container.transform);
+                base.transform.SetParent(container);
             }
             // A zero rotation is skipped. Any other value turns only the "Model" child, about its
             // own axes, so the part's own transform stays unchanged.
