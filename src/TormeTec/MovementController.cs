@@ -467,7 +467,7 @@ namespace TormeTec
                     // below.
                     if (justLanded)
                     {
-                        player.Land(justJumped, (fallStartY - transform.position.y));
+                        player.Land(justJumped, fallStartY - transform.position.y);
                     }
                 }
                 // Terrain
@@ -483,7 +483,7 @@ namespace TormeTec
 
                     if (justLanded)
                     {
-                        player.Land(justJumped, (fallStartY - transform.position.y));
+                        player.Land(justJumped, fallStartY - transform.position.y);
                     }
                 }
 
