@@ -259,8 +259,7 @@ namespace TormeTec
     void HandleFuelChanged()
     {
       // Fraction of burn time left, 0 to 1, e.g. 30 of 120 seconds gives 0.25.
-      var fuelPercent = airship.GetFuelTimeLeft() / airship.MaxBurnerFuelTime;
-      fuelBar.fillAmount = fuelPercent;
+      fuelBar.fillAmount = airship.GetFuelTimeLeft() / airship.MaxBurnerFuelTime;
     }
 
     IEnumerator ScrollDownFadeOutLogItem(TextMeshProUGUI logItem)
