@@ -358,19 +358,19 @@ namespace TormeTec
                     }
                     else
                     {
-                        DsUNetTriggerItemCollectionEnabler itemCollection = trigger.transform.GetComponent<DsUNetTriggerItemCollectionEnabler>();
-                        if (itemCollection != null)
+                        DsUNetTriggerItemCollectionEnabler itemCollectionEnabler = trigger.transform.GetComponent<DsUNetTriggerItemCollectionEnabler>();
+                        if (itemCollectionEnabler != null)
                         {
                             // The glow goes on the child named "Model", so a container without
                             // that child makes Find return null and this line throws.
-                            MakeGlow(itemCollection.transform.Find("Model").gameObject);
+                            MakeGlow(itemCollectionEnabler.transform.Find("Model").gameObject);
 
                             if (DsGameSettings.settings.showHints)
                             {
                                 string message;
                                 // An open container lists the close and take controls; a closed
                                 // one puts the trigger's own message, if any, above "E to open".
-                                if (itemCollection.IsOpen(owner.transform))
+                                if (itemCollectionEnabler.IsOpen(owner.transform))
                                 {
                                     message = "E to close\nLeft click to take item\nSpace to take all items";
                                 }
