@@ -415,7 +415,7 @@ namespace TormeTec
             StructureSpaceDefinition.Direction targetInnerDirection;
             Vector3Int targetGridPosition;
             bool inBounds;
-            Vector3 innerRotation = blueprintModelRotationAngles;
+            Vector3 modelRotation = blueprintModelRotationAngles;
 
             // compute what the target is
             bool targetPossible = GetStructureBlueprintTarget(out targetSpaceSpot, out targetInnerDirection, out targetGridPosition, out inBounds);
@@ -539,11 +539,11 @@ namespace TormeTec
                     // A new ramp blueprint starts with its model angles taken from the inner
                     // direction, so the later rotation steps add to a base that agrees with that
                     // direction.
-                    innerRotation = new Vector3(0, (int)targetInnerDirection, 0);
-                    blueprintModelRotationAngles = innerRotation;
+                    modelRotation = new Vector3(0, (int)targetInnerDirection, 0);
+                    blueprintModelRotationAngles = modelRotation;
                 }
 
-                blueprint = owner.DisplayStructureBlueprint(buildingIndex, targetSpaceSpot, targetGridPosition, innerRotation);
+                blueprint = owner.DisplayStructureBlueprint(buildingIndex, targetSpaceSpot, targetGridPosition, modelRotation);
                 UpdateBlueprintCollisionStatus();
                 blueprintGridPosition = targetGridPosition;
                 blueprintSpaceSpot = targetSpaceSpot;
