@@ -349,7 +349,7 @@ namespace TormeTec
             foreach (Collider collider in colliders)
             {
                 Vector3 center = collider.bounds.center;
-                Quaternion innerRotation = collider.transform.rotation;
+                Quaternion colliderRotation = collider.transform.rotation;
                 // The collider is rotated to identity for a moment so that its axis-aligned bounds
                 // give the unrotated half-sizes. The rotation is put back on the next line, and
                 // the same rotation is passed to CheckBox, so the test box follows the collider's
@@ -357,11 +357,11 @@ namespace TormeTec
                 collider.transform.rotation = Quaternion.identity;
 
                 Vector3 extents = collider.bounds.extents;
-                collider.transform.rotation = innerRotation;
+                collider.transform.rotation = colliderRotation;
 
                 // Triggers count as hits here, so trigger volumes on these layers also block
                 // placement.
-                bool checkCollide = Physics.CheckBox(center, extents, innerRotation, mask, QueryTriggerInteraction.Collide);
+                bool checkCollide = Physics.CheckBox(center, extents, colliderRotation, mask, QueryTriggerInteraction.Collide);
 
                 if (checkCollide)
                 {
@@ -374,7 +374,7 @@ namespace TormeTec
                     }
 
                     // doing an overlapbox here for caching reasons
-                    Collider[] overlaps = Physics.OverlapBox(center, extents, innerRotation, mask, QueryTriggerInteraction.Collide);
+                    Collider[] overlaps = Physics.OverlapBox(center, extents, colliderRotation, mask, QueryTriggerInteraction.Collide);
 
                     foreach (Collider overlap in overlaps)
                     {
