@@ -6,12 +6,12 @@ using UnityEngine.Networking;
 
 namespace TormeTec
 {
+	/// <summary>
+	/// Charge reservoir for tools, which can also act as a water source. chargeCount is a
+	/// SyncVar, so it changes on the server and reaches clients.
+	/// </summary>
 	public partial class ToolCharger : NetworkBehaviour, ITriggerCallbacks, ITriggerCallbackMessage
 	{
-		/// <summary>
-		/// Charge reservoir for tools, which can also act as a water source. chargeCount is a
-		/// SyncVar, so it changes on the server and reaches clients.
-		/// </summary>
 		private enum ChargeState
 		{
 			Full = 0,
