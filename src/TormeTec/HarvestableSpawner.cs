@@ -61,8 +61,8 @@ namespace TormeTec
             foreach(int nodePositionIndex in nodeIndexesToSpawn)
             {
                 Transform mount = mountPointsContainer.GetChild(nodePositionIndex);
-                bool wasSpawned;
-                GameObject spawnedNode = SimplePool.Spawn(harvestablePrefab, mount.position, mount.rotation, out wasSpawned);
+                bool newSpawn;
+                GameObject spawnedNode = SimplePool.Spawn(harvestablePrefab, mount.position, mount.rotation, out newSpawn);
                 // Parenting to the mount lets Deactivate find the node among this spawner's
                 // children.
                 spawnedNode.transform.SetParent(mount);
