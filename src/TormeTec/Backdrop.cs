@@ -15,7 +15,7 @@ namespace TormeTec
         void FixedUpdate()
         {
             // Follows the airship on the ground plane.
-            newPosition = airship.transform.position;
+            newPosition = airship.position;
             newPosition.y = 0;
 
             if (newPosition != transform.position)
