@@ -25,7 +25,7 @@ namespace TormeTec
             // The ray starts 8 above elevationHeight and reaches 20 down. If nothing is hit, the
             // position stays unchanged.
             position.y = Terraformer.elevationHeight + 8f;
-            var direction = new Vector3(0, -1, 0);
+            var direction = Vector3.down;
             RaycastHit hitInfo;
             Ray ray = new Ray(position, direction);
 
