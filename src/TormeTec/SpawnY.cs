@@ -15,13 +15,13 @@ namespace TormeTec
         {
             // The prop's own colliders are off during the raycast. They are re-enabled at the end
             // whether or not the ray hit.
-            Collider[] colliders = gameObject.transform.GetComponentsInChildren<Collider>();
+            Collider[] colliders = transform.GetComponentsInChildren<Collider>();
             foreach (Collider col in colliders)
             {
                 col.enabled = false;
             }
             int layerMask = LayerMask.GetMask("Terrain");
-            var position = gameObject.transform.position;
+            var position = transform.position;
             // The ray starts 8 above elevationHeight and reaches 20 down. If nothing is hit, the
             // position stays unchanged.
             position.y = Terraformer.elevationHeight + 8f;
