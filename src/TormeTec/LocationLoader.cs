@@ -272,17 +272,17 @@ namespace TormeTec {
 
       // These pickups are for one-only items. They are removed if the player already holds one,
       // has one in airship storage, or has one placed as a decoration.
-      var alwaysSpawnPickups = itemPickups.Where(i => ((DsItemDefinition)i.itemDefinition).OnlyOne).ToList();
+      var onlyOnePickups = itemPickups.Where(i => ((DsItemDefinition)i.itemDefinition).OnlyOne).ToList();
       var playerController = PlayerManager.currentPlayer.GetComponent<PlayerController>();
-      foreach(var pickup in alwaysSpawnPickups) {
+      foreach(var pickup in onlyOnePickups) {
         // items that allow only one:
         // remove them if player has them, unless it's a key which we only spawn if we don't have enough
-        bool removeAlwaysSpawnItem = playerController.GetItemCount(pickup.itemDefinition) > 0;
-        if (!removeAlwaysSpawnItem)
-          removeAlwaysSpawnItem = playerController.CurrentAirshipStructure.HasItemInStorage(pickup.itemDefinition);
-        if (!removeAlwaysSpawnItem)
-          removeAlwaysSpawnItem = playerController.CurrentAirshipStructure.HasDecoration(pickup.itemDefinition);
-        if (removeAlwaysSpawnItem) {
+        bool removeOnlyOneItem = playerController.GetItemCount(pickup.itemDefinition) > 0;
+        if (!removeOnlyOneItem)
+          removeOnlyOneItem = playerController.CurrentAirshipStructure.HasItemInStorage(pickup.itemDefinition);
+        if (!removeOnlyOneItem)
+          removeOnlyOneItem = playerController.CurrentAirshipStructure.HasDecoration(pickup.itemDefinition);
+        if (removeOnlyOneItem) {
           Destroy(pickup.gameObject);
           itemPickups.Remove(pickup);
         }
