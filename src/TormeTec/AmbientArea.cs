@@ -17,11 +17,11 @@ namespace TormeTec
         /// <summary>
         /// Counts overlapping player colliders so only the first entry and last exit act.
         /// </summary>
-        private int triggered;
+        private int playerCollidersInside;
 
         public void ReturnToNormal()
         {
-            triggered = 0;
+            playerCollidersInside = 0;
 
             if (sound != null || noAmbientSound)
                     Ambience.instance.ClearAmbientOverride();
@@ -40,9 +40,9 @@ namespace TormeTec
             if (!other.CompareTag("Player"))
                 return;
 
-            ++triggered;
+            ++playerCollidersInside;
 
-            if (triggered > 1)
+            if (playerCollidersInside > 1)
                 return;
 
             if (sound != null)
@@ -65,9 +65,9 @@ namespace TormeTec
             if (!other.CompareTag("Player"))
                 return;
 
-            --triggered;
+            --playerCollidersInside;
 
-            if (triggered > 0)
+            if (playerCollidersInside > 0)
                 return;
 
             if (preventSeekerAttack)
