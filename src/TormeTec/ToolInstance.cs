@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace TormeTec {
 	[Serializable]
-	public class ToolInstance : DsItemInstance, System.IEquatable<ToolInstance> {
+	public class ToolInstance : DsItemInstance, IEquatable<ToolInstance> {
 		[CustomSerialization]
 		protected int chargeCount;
 
@@ -40,7 +40,7 @@ namespace TormeTec {
             : base() {
 		}
 
-		public ToolInstance(System.Guid ID, Devdog.Rucksack.Items.IUnityItemDefinition itemDefinition)
+		public ToolInstance(Guid ID, IUnityItemDefinition itemDefinition)
 			: base(ID, itemDefinition) {
 			// itemDefinition must be a ToolDefinition; otherwise the cast yields null and the next
 			// line throws.
