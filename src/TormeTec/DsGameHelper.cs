@@ -47,10 +47,10 @@ public static class DsGameHelper{
     public static Transform FindLocationParent(Transform transform)
     {
         // GetComponentInParent also checks this transform itself and skips inactive objects.
-        LocationLoader collidedLocation = transform.GetComponentInParent<LocationLoader>();
-        if(collidedLocation != null)
+        LocationLoader location = transform.GetComponentInParent<LocationLoader>();
+        if(location != null)
         {
-            return collidedLocation.transform;
+            return location.transform;
         }
         return null;
     }
