@@ -430,7 +430,7 @@ namespace TormeTec
                     {
                         // Renderer.material gives this renderer its own material instance, so
                         // other objects sharing the material do not glow.
-                        renderer.material.SetColor("_EmissionColor", new UnityEngine.Color(0.3f, 0.22f, 0f));
+                        renderer.material.SetColor("_EmissionColor", new Color(0.3f, 0.22f, 0f));
                         renderer.material.EnableKeyword("_EMISSION");
                         lit.Add(renderer);
                     }
@@ -445,7 +445,7 @@ namespace TormeTec
                 {
                     if (!child.sharedMaterial.IsKeywordEnabled("_EMISSION"))
                     {
-                        child.material.SetColor("_EmissionColor", new UnityEngine.Color(0.3f, 0.22f, 0f));
+                        child.material.SetColor("_EmissionColor", new Color(0.3f, 0.22f, 0f));
                         child.material.EnableKeyword("_EMISSION");
                         lit.Add(child);
                     }
