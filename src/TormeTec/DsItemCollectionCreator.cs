@@ -23,7 +23,7 @@ namespace TormeTec
         /// <summary>
         /// Made and registered on first use, so a generator or a loader can fill it before Awake.
         /// </summary>
-        public Devdog.Rucksack.Collections.ICollection<IItemInstance> collection
+        public ICollection<IItemInstance> collection
         {
             get
             {
