@@ -47,7 +47,7 @@ namespace TormeTec
             {
                 bool anyAdded = false;
 
-                Devdog.Rucksack.Items.IItemDefinition itemDefinition = null;
+                IItemDefinition itemDefinition = null;
                 int addedAmount = 0;
 
                 ICollection sourceCollection = _slot.collection;
