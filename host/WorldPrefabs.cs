@@ -97,11 +97,11 @@ namespace Host
         }
 
         /// <summary>A child at that local position. Made under its parent before any component, so a prefab's parts never wake.</summary>
-        static GameObject Child(GameObject parent, string name, Vector3 position = default)
+        static GameObject Child(GameObject parent, string name, Vector3 localPosition = default)
         {
             var go = new GameObject(name);
             go.transform.SetParent(parent.transform, false);
-            go.transform.localPosition = position;
+            go.transform.localPosition = localPosition;
             go.layer = parent.layer;
             return go;
         }
