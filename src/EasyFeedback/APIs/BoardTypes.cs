@@ -36,12 +36,12 @@ namespace EasyFeedback.APIs
         members,
     }
 
+    /// <summary>
+    /// Wrapper types give a single named field around an array of results.
+    /// </summary>
     [Serializable]
     public struct BoardCollection
     {
-        /// <summary>
-        /// Wrapper types give a single named field around an array of results.
-        /// </summary>
         public Board[] boards;
     }
 
@@ -57,12 +57,12 @@ namespace EasyFeedback.APIs
         public List[] lists;
     }
 
+    /// <summary>
+    /// One label name per board colour; a null field carries no name for that colour.
+    /// </summary>
     [Serializable]
     public struct LabelNames
     {
-        /// <summary>
-        /// One label name per board colour; a null field carries no name for that colour.
-        /// </summary>
         public string green;
         public string yellow;
         public string orange;
