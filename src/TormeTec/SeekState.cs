@@ -141,7 +141,7 @@ namespace TormeTec
             if (!hasDone360)
             {
                 Debug.Log("Enemy - Seeking - Doing initial 360");
-                owner.Server_SetRotationTarget(UnityEngine.Random.Range(0, 2) == 0 ? -360f : 360f);
+                owner.Server_SetRotationTarget(Random.Range(0, 2) == 0 ? -360f : 360f);
                 this.hasDone360 = true;
                 return;
             }
@@ -180,7 +180,7 @@ namespace TormeTec
             for (var j = 0; j < this.waypoints.Length; j++)
             {
                 // Each point lies up to 20 units away on the ground plane, with no navmesh check.
-                Vector2 offset = 20f * UnityEngine.Random.insideUnitCircle;
+                Vector2 offset = 20f * Random.insideUnitCircle;
                 this.waypoints[j] = this.owner.transform.position + new Vector3(offset.x, 0f, offset.y);
             }
         }
