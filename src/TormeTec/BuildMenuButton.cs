@@ -13,7 +13,7 @@ namespace TormeTec
   /// Recipe button: works out affordability and the cost tooltip on enable, and is clicked by
   /// hotkey or pointer.
   /// </summary>
-  public class BuildMenuButton : MonoBehaviour, UnityEngine.EventSystems.IPointerEnterHandler, UnityEngine.EventSystems.IPointerExitHandler
+  public class BuildMenuButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
   {
     public Recipe recipe;
     public KeyCode hotkey;
